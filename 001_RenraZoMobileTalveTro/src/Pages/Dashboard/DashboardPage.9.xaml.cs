@@ -1,0 +1,9 @@
+using ReactiveUI;
+using RenraZo.Mobile.TalveTro.Framework;
+using Xamarin.Forms.Xaml;
+
+namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class DashboardPage : BaseView, IViewFor<DashboardPageModel> { }
+}

@@ -1,0 +1,15 @@
+namespace RenraZo.Mobile.TalveTro.Pages.Migration
+{
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InProgressPageTwo : Grid
+    {
+        public InProgressPageTwo()
+        {
+            // Builds the XAML layout; its bindings stay empty until a BindingContext is set.
+            InitializeComponent();
+        }
+    }
+}
