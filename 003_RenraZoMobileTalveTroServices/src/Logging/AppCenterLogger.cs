@@ -39,7 +39,7 @@ namespace RenraZo.Mobile.TalveTro.Services.Logging
         public async Task Start()
         {
             AppCenter.Start($"{ConfigCollection.GetConfigValue("AppCenterAppIds")}",
-                            typeof(Analytics), typeof(Crashes));
+                            typeof(Microsoft.AppCenter.Analytics.Analytics), typeof(Crashes));
             await AppCenter.SetEnabledAsync(true);
 
             //https://learn.microsoft.com/en-us/appcenter/distribution/preferences#persistent-data
@@ -183,7 +183,7 @@ namespace RenraZo.Mobile.TalveTro.Services.Logging
 
             properties["AppId"] = AppIdentifier;
             properties["ConfigEnvironment"] = _configEnvironment;
-            Analytics.TrackEvent(eventName, properties);
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent(eventName, properties);
         }
     }
 }

@@ -5,6 +5,7 @@ using RenraZo.Customer.Info.Nswag.Client.V4;
 using RenraZo.Mobile.TalveTro.Services.Http;
 using System;
 using System.Net.Http;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Serilog;
 

@@ -1,0 +1,6 @@
+namespace RenraZo.Mobile.TalveTro.Services.Http
+{
+    public interface IContentServiceHttpFactory : IHttpClientFactory
+    {
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the maker's RenraZo.Xamarin.Infrastructure.Reactive page model interface.
+namespace RenraZo.Xamarin.Infrastructure.Reactive
+{
+    public interface IViewModel
+    {
+        string Id { get; }
+    }
+}
