@@ -11,7 +11,6 @@ namespace TalveTro.Droid {
     ///  overwritten on each build.  To make changes, edit the associated XML file
     ///  found in the <b>/Resouces</b> directory.
     /// </summary>
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.0.0.73")]
     public partial class Resource {
         static Resource() {
             global::Android.Runtime.ResourceIdManager.UpdateIdValues();
