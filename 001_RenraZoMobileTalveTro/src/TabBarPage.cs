@@ -33,7 +33,7 @@ namespace RenraZo.Mobile.TalveTro
             }
             catch(Exception ex)
             {
-                Locator.CurrentMutable.GetService<Serilog.ILogger>().Error(ex.Message);
+                Locator.Current.GetService<Serilog.ILogger>().Error(ex.Message);
             }
         }
 

@@ -48,7 +48,11 @@ namespace ReactiveUI.XamForms
         }
     }
 
-    public static class Registrations
+    /// <summary>
+    /// Not named Registrations: ReactiveUI instantiates a ReactiveUI.XamForms.Registrations at start-up
+    /// through an interface it keeps internal, and fails when the class is not one.
+    /// </summary>
+    public static class ActivationRegistration
     {
         /// <summary>
         /// Registers the fetcher that WhenActivated needs on Xamarin.Forms pages and views. Call it once

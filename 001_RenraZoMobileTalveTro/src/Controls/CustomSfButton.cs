@@ -6,7 +6,7 @@ namespace RenraZo.Mobile.TalveTro.Controls
     using CommonServiceLocator;
     using RenraZo.Xamarin.Infrastructure.Reactive;
     using Syncfusion.XForms.Buttons;
-    using Xamarin.Forms;
+    using global::Xamarin.Forms;
 
     /// <summary>
     /// Any BackgroundColor change schedules a return to the Normal visual state one second later.

@@ -6,7 +6,7 @@ namespace RenraZo.Mobile.TalveTro.Controls
     /// <summary>
     /// ListViewWithExtraCommands 
     /// </summary>
-    public class ListView : Xamarin.Forms.ListView
+    public class ListView : global::Xamarin.Forms.ListView
     {
         /// <summary>
         /// Each command gets the full event args, not just the item, in both CanExecute and

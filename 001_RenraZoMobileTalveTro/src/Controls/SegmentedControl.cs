@@ -11,7 +11,7 @@ namespace RenraZo.Mobile.TalveTro.Controls
         /// </summary>
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create(
             nameof(TextColor),
-            typeof(Xamarin.Forms.Color),
+            typeof(global::Xamarin.Forms.Color),
             typeof(SegmentedControl),
             Color.Black,
             BindingMode.OneWay,
@@ -41,7 +41,7 @@ namespace RenraZo.Mobile.TalveTro.Controls
 
         public Color TextColor
         {
-            get => (Xamarin.Forms.Color)GetValue(TextColorProperty);
+            get => (global::Xamarin.Forms.Color)GetValue(TextColorProperty);
             set => SetValue(TextColorProperty, value);
         }
 
@@ -64,10 +64,10 @@ namespace RenraZo.Mobile.TalveTro.Controls
         private static object CoerceTextColor(
             BindableObject bindable, object value)
         {
-            var newColor = (Xamarin.Forms.Color)value;
+            var newColor = (global::Xamarin.Forms.Color)value;
 
-            if (newColor == Xamarin.Forms.Color.Default)
-                newColor = Xamarin.Forms.Color.Black;
+            if (newColor == global::Xamarin.Forms.Color.Default)
+                newColor = global::Xamarin.Forms.Color.Black;
 
             return newColor;
         }

@@ -1,6 +1,6 @@
 namespace RenraZo.Mobile.TalveTro.Controls
 {
-    using Xamarin.Forms;
+    using global::Xamarin.Forms;
 
     /// <summary>
     /// Adds nothing to Switch and gives a distinct type that styles can target.

@@ -12,9 +12,9 @@ namespace RenraZo.Mobile.TalveTro.Converters
             if (value != null)
             {
                 Color valueColor;
-                // Only an input that Color.TryParse accepts is turned into a hex string. Anything
-                // else, including null, yields Color.Default.
-                bool isColor = Color.TryParse(value.ToString(), out valueColor);
+                // Only an input that ColorTypeConverter accepts (hex, named colour, rgb()) is turned
+                // into a hex string. Anything else, including null, yields Color.Default.
+                bool isColor = TryParse(value.ToString(), out valueColor);
 
                 if (isColor)
                 {
@@ -26,6 +26,20 @@ namespace RenraZo.Mobile.TalveTro.Converters
             }
 
             return Color.Default;
+        }
+
+        private static bool TryParse(string text, out Color color)
+        {
+            try
+            {
+                color = (Color)new ColorTypeConverter().ConvertFromInvariantString(text);
+                return true;
+            }
+            catch (InvalidOperationException)
+            {
+                color = Color.Default;
+                return false;
+            }
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -1,4 +1,4 @@
-using RenraZo.Mobile.TalveTro.Framework.Culture;
+using static RenraZo.Mobile.TalveTro.Framework.Culture;
 using System;
 namespace RenraZo.Mobile.TalveTro.Extensions
 {

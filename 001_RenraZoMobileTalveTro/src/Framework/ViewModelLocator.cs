@@ -1,6 +1,5 @@
 using CommonServiceLocator;
 using RenraZo.Mobile.TalveTro.Pages.Api;
-using RenraZo.Mobile.TalveTro.Pages.Charging;
 using RenraZo.Mobile.TalveTro.Pages.Dashboard;
 using RenraZo.Mobile.TalveTro.Pages.FullscreenError;
 using RenraZo.Mobile.TalveTro.Pages.Login;

@@ -1,4 +1,3 @@
-using TalveTro.Services;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using RenraZo.Xamarin.Infrastructure;
@@ -8,7 +7,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using Lc = RenraZo.Mobile.TalveTro.Framework.Localization.Localization;
 using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Services.Caches;
 

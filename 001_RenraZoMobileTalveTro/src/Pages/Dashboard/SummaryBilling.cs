@@ -140,7 +140,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             _serviceLocator = serviceLocator ?? ServiceLocator.Current;
 
             // Runs on the main thread because the task pushes popups and pages.
-            SubmitMeterReading = ReactiveCommand.CreateFromTask(SubmitMeterReadingAsync, scheduler: _schedulerProvider.MainThread);
+            SubmitMeterReading = ReactiveCommand.CreateFromTask(SubmitMeterReadingAsync, outputScheduler: _schedulerProvider.MainThread);
             // Feeds IsBusy from the command's executing state so the card can show progress.
             SubmitMeterReading.IsExecuting.ToPropertyEx(this, x => x.IsBusy);
             // Command failures are routed to the error reporter. Otherwise ReactiveUI sends them
@@ -203,7 +203,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             _dialogs = dialogs;
 
             // Runs on the main thread because the task shows a dialog.
-            ViewPayments = ReactiveCommand.CreateFromTask(ViewPaymentsAsync, scheduler: _schedulerProvider.MainThread);
+            ViewPayments = ReactiveCommand.CreateFromTask(ViewPaymentsAsync, outputScheduler: _schedulerProvider.MainThread);
             // Feeds IsBusy from the command's executing state so the card can show progress.
             ViewPayments.IsExecuting.ToPropertyEx(this, x => x.IsBusy);
             // Command failures are routed to the error reporter instead of ReactiveUI's default
@@ -224,7 +224,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
     {
     }
 
-    public sealed class SummaryTariffAction : SummaryItem
+    public sealed class SummaryTariffAction : SummaryItem, ISummaryTariffAction
     {
         private readonly IErrorReporter _errorReporter;
         private readonly IAnalyticsTracker _analyticsTracker;

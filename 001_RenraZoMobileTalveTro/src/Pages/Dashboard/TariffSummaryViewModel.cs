@@ -63,7 +63,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 
             // Runs on the main thread. Exceptions go to the error reporter instead of surfacing to
             // the caller.
-            ViewTariffDetails = ReactiveCommand.CreateFromTask(_ => ViewTariffDetailsAsync(), scheduler: _schedulerProvider.MainThread);
+            ViewTariffDetails = ReactiveCommand.CreateFromTask(_ => ViewTariffDetailsAsync(), outputScheduler: _schedulerProvider.MainThread);
             ViewTariffDetails.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             // Keeps Tariffs in step with the shared cache. DisposeMany disposes items as they

@@ -78,9 +78,9 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
                 // The return value reports the match at once. The page push runs later on the main
                 // thread and is not awaited here.
                 _schedulerProvider.MainThread.ScheduleAsync(async (ctrl, ct) => {
-                    // Only FaceID and TouchID lead to the biometric offer. Every other type goes
+                    // Only FaceId and TouchId lead to the biometric offer. Every other type goes
                     // straight to the completion page.
-                    if (localAuthenticationType == LocalAuthenticationType.FaceID || localAuthenticationType == LocalAuthenticationType.TouchID)
+                    if (localAuthenticationType == LocalAuthenticationType.FaceId || localAuthenticationType == LocalAuthenticationType.TouchId)
                     {
                         _analyticsTracker.TrackEvent("EnableTouchID_Available", "Method", localAuthenticationType.ToString());
 

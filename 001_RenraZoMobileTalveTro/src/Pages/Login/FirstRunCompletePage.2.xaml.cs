@@ -1,7 +1,6 @@
 using System.Reactive;
 using System.Threading;
 using System.Threading.Tasks;
-using PanCardView.Processors;
 using ReactiveUI;
 using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Services.FirstRun;

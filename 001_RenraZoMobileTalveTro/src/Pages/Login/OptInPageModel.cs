@@ -50,10 +50,10 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
             // is resolved from it on each tap.
             _serviceLocator = serviceLocator ?? CommonServiceLocator.ServiceLocator.Current;
 
-            AcceptContinue = ReactiveCommand.CreateFromTask(OnAcceptContinue, scheduler: schedulerProvider.MainThread);
+            AcceptContinue = ReactiveCommand.CreateFromTask(OnAcceptContinue, outputScheduler: schedulerProvider.MainThread);
             AcceptContinue.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
-            PrivacySettings = ReactiveCommand.CreateFromTask(OnPrivacySettings, scheduler: schedulerProvider.MainThread);
+            PrivacySettings = ReactiveCommand.CreateFromTask(OnPrivacySettings, outputScheduler: schedulerProvider.MainThread);
             PrivacySettings.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             // The command is also subscribed here so its results are consumed with errors

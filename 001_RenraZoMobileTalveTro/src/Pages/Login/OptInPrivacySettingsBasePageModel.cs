@@ -41,7 +41,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
             _browser = browser;
             _analyticsTracker = analyticsTracker;
             _serviceStatusController = serviceStatusController;
-            ViewPolicy = ReactiveCommand.CreateFromTask(OnViewPolicy, scheduler: schedulerProvider.MainThread);
+            ViewPolicy = ReactiveCommand.CreateFromTask(OnViewPolicy, outputScheduler: schedulerProvider.MainThread);
             ViewPolicy.ThrownExceptions.Subscribe(errorReporter.TrackError);
         }
 

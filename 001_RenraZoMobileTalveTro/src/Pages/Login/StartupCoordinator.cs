@@ -13,8 +13,6 @@ using RenraZo.Mobile.TalveTro.Services.Configuration;
 using RenraZo.Mobile.TalveTro.Services.CustomerAccounts;
 using RenraZo.Mobile.TalveTro.Services.FeatureToggles;
 using RenraZo.Mobile.TalveTro.Services.MigrationStatus;
-using RenraZo.Mobile.TalveTro.Services.Login;
-using RenraZo.Mobile.TalveTro.Services.OptIn;
 using RenraZo.Mobile.TalveTro.Services.ServiceStatus;
 using RenraZo.Mobile.TalveTro.Services.Caches;
 using RenraZo.Xamarin.Infrastructure.Reactive;

@@ -7,7 +7,6 @@ using ReactiveUI.Fody.Helpers;
 using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Pages.Login;
 using RenraZo.Mobile.TalveTro.Services.Configuration;
-using RenraZo.Mobile.TalveTro.Services.Login;
 using RenraZo.Mobile.TalveTro.Extensions;
 using RenraZo.Xamarin.Infrastructure;
 using RenraZo.Xamarin.Infrastructure.Reactive;

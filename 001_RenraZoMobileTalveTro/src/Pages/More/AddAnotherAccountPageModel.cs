@@ -14,7 +14,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.More
         private readonly IBrowser _browser;
         private readonly IAnalyticsTracker _analyticsTracker;
 
-        public string Id => nameof(AddAnotherAccountPage);
+        public string Id => Framework.ViewModelLocator.AddAnotherAccountPageKey;
 
         public ReactiveCommand<Unit, Unit> GoToTalveTro { get; }
 

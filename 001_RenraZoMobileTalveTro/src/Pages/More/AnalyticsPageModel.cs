@@ -1,4 +1,3 @@
-using TalveTro.Services;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System;

@@ -58,23 +58,23 @@ namespace RenraZo.Mobile.TalveTro.Pages.More
             this.WhenAnyValue(x => x._loginDetailsQuery.IsBusy)
                 .ToPropertyEx(this, x => x.IsBusy, scheduler: _schedulerProvider.MainThread);
 
-            Load = ReactiveCommand.CreateFromTask(_ => OnLoad(), scheduler: _schedulerProvider.MainThread);
+            Load = ReactiveCommand.CreateFromTask(_ => OnLoad(), outputScheduler: _schedulerProvider.MainThread);
             // Load failures go to the API error handler and set ApiErrored; the other commands
             // only report their errors.
             Load.ThrownExceptions.Subscribe(Load_OnError);
 
-            Cancel = ReactiveCommand.CreateFromTask(OnCancel, scheduler: _schedulerProvider.MainThread);
+            Cancel = ReactiveCommand.CreateFromTask(OnCancel, outputScheduler: _schedulerProvider.MainThread);
             Cancel.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
-            ViewYourInformation = ReactiveCommand.CreateFromTask(OnViewYourInformation, scheduler: _schedulerProvider.MainThread);
+            ViewYourInformation = ReactiveCommand.CreateFromTask(OnViewYourInformation, outputScheduler: _schedulerProvider.MainThread);
             ViewYourInformation.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             ChangeEmailAddress =
-                ReactiveCommand.CreateFromTask(OnChangeEmailAddress, scheduler: _schedulerProvider.MainThread);
+                ReactiveCommand.CreateFromTask(OnChangeEmailAddress, outputScheduler: _schedulerProvider.MainThread);
             ChangeEmailAddress.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             ChangePassword =
-                ReactiveCommand.CreateFromTask(OnChangePassword, scheduler: _schedulerProvider.MainThread);
+                ReactiveCommand.CreateFromTask(OnChangePassword, outputScheduler: _schedulerProvider.MainThread);
             ChangePassword.ThrownExceptions.Subscribe(errorReporter.TrackError);
         }
 

@@ -15,7 +15,7 @@ using ReactiveUI.Fody.Helpers;
 using RenraZo.Customer.Info.Nswag.Client.V4;
 using RenraZo.Mobile.TalveTro.Extensions;
 using RenraZo.Mobile.TalveTro.Framework;
-using RenraZo.Mobile.TalveTro.Framework.Culture;
+using static RenraZo.Mobile.TalveTro.Framework.Culture;
 using RenraZo.Mobile.TalveTro.Pages.Dashboard;
 using RenraZo.Mobile.TalveTro.Pages.Shared;
 using RenraZo.Mobile.TalveTro.Services.Caches;

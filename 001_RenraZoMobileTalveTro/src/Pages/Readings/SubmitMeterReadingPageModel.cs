@@ -14,9 +14,7 @@ using ReactiveUI.Fody.Helpers;
 using RenraZo.Customer.Info.Nswag.Client.V4;
 using RenraZo.Mobile.TalveTro.Extensions;
 using RenraZo.Mobile.TalveTro.Framework;
-using RenraZo.Mobile.TalveTro.Pages.Account.Balance;
 using RenraZo.Mobile.TalveTro.Pages.Shared;
-using RenraZo.Mobile.TalveTro.Reactive;
 using RenraZo.Mobile.TalveTro.Services.Caches;
 using RenraZo.Mobile.TalveTro.Services.Commands;
 using RenraZo.Mobile.TalveTro.Services.CustomerAccounts;
@@ -207,7 +205,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
             _registersService.Registers[oldPosition]?.OnDisappearing?.Invoke();
         }
 
-        public string Id => nameof(SubmitMeterReadingPage);
+        public string Id => ViewModelLocator.SubmitMeterReadingPageKey;
 
         public Task OnViewAppearing()
         {

@@ -28,28 +28,24 @@ namespace RenraZo.Mobile.TalveTro.Pages.ServiceStatus
 
         public bool IsShown { get; set; }
 
-        [Reactive]
         public string TitleText
         {
             get => _titleText;
             set => this.RaiseAndSetIfChanged(ref _titleText, value);
         }
 
-        [Reactive]
         public string StartDescription
         {
             get => _startDescription;
             private set => this.RaiseAndSetIfChanged(ref _startDescription, value);
         }
 
-        [Reactive]
         public string EndDescription
         {
             get => _endDescription;
             private set => this.RaiseAndSetIfChanged(ref _endDescription, value);
         }
 
-        [Reactive]
         public string ActionText
         {
             get => _actionText;
@@ -62,7 +58,6 @@ namespace RenraZo.Mobile.TalveTro.Pages.ServiceStatus
 
         public bool IsCompleted { get; set; }
 
-        [Reactive]
         public ServiceOutage Outage
         {
             get => _outage;

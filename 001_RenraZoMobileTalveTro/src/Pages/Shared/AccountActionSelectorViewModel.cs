@@ -118,7 +118,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
             // and both touch the UI.
             CloseAccountActionSelector = ReactiveCommand.CreateFromTask(
                 _ => CloseAccountActionSelectorAsync(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
 
             // Faults are routed to the error reporter. Without a ThrownExceptions subscriber,
             // ReactiveUI rethrows them through its default exception handler.
@@ -128,7 +128,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
 
             ViewBills = ReactiveCommand.CreateFromTask(
                 _ => ViewBillsAsync(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
 
             ViewBills
                 .ThrownExceptions
@@ -136,7 +136,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
 
             ViewUsage = ReactiveCommand.CreateFromTask(
                 _ => ViewUsageAsync(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
 
             ViewUsage
                 .ThrownExceptions
@@ -144,7 +144,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
 
             SubmitMeterReading = ReactiveCommand.CreateFromTask(
                 _ => SubmitMeterReadingAsync(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
 
             SubmitMeterReading
                 .ThrownExceptions
@@ -152,7 +152,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
 
             MakeAPayment = ReactiveCommand.CreateFromTask(
                 _ => MakeAPaymentAsync(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
 
             MakeAPayment
                 .ThrownExceptions
@@ -160,7 +160,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
 
             DirectDebit = ReactiveCommand.CreateFromTask(
                 _ => DirectDebitAsync(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
 
             DirectDebit
                 .ThrownExceptions
@@ -168,7 +168,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
 
             ViewTariffDetails = ReactiveCommand.CreateFromTask(
                 _ => ViewTariffDetailsAsync(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
 
             ViewTariffDetails
                 .ThrownExceptions

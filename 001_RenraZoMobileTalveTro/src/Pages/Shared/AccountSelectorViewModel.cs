@@ -92,7 +92,7 @@ public class AccountSelectorViewModel : ReactiveObject, INavigationAware
                     var ub = new UriBuilder("https://supplier.example/forms/meter-reading-form/name");
 
                     // External launch opens the system browser rather than an in-app view.
-                    await _browser.OpenAsync(ub.Uri, Xamarin.Essentials.BrowserLaunchMode.External);
+                    await _browser.OpenAsync(ub.Uri, global::Xamarin.Essentials.BrowserLaunchMode.External);
                 }
             }
 

@@ -28,7 +28,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
             // Close runs OnClose with its notifications on the main-thread scheduler, since
             // popping a popup touches the UI. While a close is in progress the command cannot
             // execute again, so repeated taps do not pop twice.
-            Close = ReactiveCommand.CreateFromTask(_ => OnClose(), scheduler: _schedulerProvider.MainThread);
+            Close = ReactiveCommand.CreateFromTask(_ => OnClose(), outputScheduler: _schedulerProvider.MainThread);
             // Failures in OnClose surface here instead of through Execute callers; without this
             // subscription they would go unreported.
             Close.ThrownExceptions.Subscribe(errorReporter.TrackError);

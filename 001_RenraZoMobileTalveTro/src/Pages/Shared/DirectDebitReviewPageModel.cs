@@ -6,7 +6,6 @@ using CommonServiceLocator;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using RenraZo.Mobile.TalveTro.Framework;
-using RenraZo.Mobile.TalveTro.Messages;
 using RenraZo.Mobile.TalveTro.Services.DirectDebit;
 using RenraZo.Mobile.TalveTro.Services.Configuration;
 using RenraZo.Xamarin.Infrastructure;
@@ -165,49 +164,49 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
             // The Command that should be executed upon page appearance
             PerformChecks = ReactiveCommand.CreateFromTask(
                 _ => OnPerformChecks(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
             PerformChecks.ThrownExceptions.Subscribe(PerformChecks_OnError);
 
             // The Command that should be executed only after a direct debit has been migrated and the tariff check passes
             Load = ReactiveCommand.CreateFromTask(
                 _ => OnLoad(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
             Load.ThrownExceptions.Subscribe(Load_OnError);
 
             // The Command that should be executed when "Ok" is selected in the Review Page
             OK = ReactiveCommand.CreateFromTask(
                 _ => OnOK(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
             OK.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             // The Command that should be executed when "Change payment amount" is clicked on the Fall Out Page
             ChangePayment = ReactiveCommand.CreateFromTask(
                 _ => OnChangePayment(),
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
             ChangePayment.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             //The Command that should be executed when the 'Cancel' button is selected in the review page
             Cancel = ReactiveCommand.CreateFromTask(
                 OnCancel,
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
             Cancel.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             //The Command that should be executed when the "Find out how DD Review Works" button is selected
             ShowInfo = ReactiveCommand.CreateFromTask(
                 OnShowInfo,
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
             ShowInfo.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             //The Command that should display the calculation view
             ShowCalculation = ReactiveCommand.CreateFromTask(
                 OnShowCalculation,
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
             ShowCalculation.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             //The Command that should show the Question Answer page for Direct Debit
             ShowQuestionAnswerPage = ReactiveCommand.CreateFromTask(
                 OnShowQuestionAnswerPage,
-                scheduler: _schedulerProvider.MainThread);
+                outputScheduler: _schedulerProvider.MainThread);
             ShowQuestionAnswerPage.ThrownExceptions.Subscribe(errorReporter.TrackError);
         }
 
@@ -333,7 +332,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
         private async Task OnShowQuestionAnswerPage()
         {
             _analyticsTracker.TrackEvent("DirectDebitReview_ShowQuestionAnswerTapped");
-            await _browser.OpenAsync(_appConfiguration.MovingToOvoUrl,BrowserLaunchMode.External);
+            await _browser.OpenAsync(_appConfiguration.MovingToVelvelioUrl,BrowserLaunchMode.External);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
         /// Callers that await this wait until AlertAsync's task finishes. It uses the same
         /// AndroidStyleId as the other app alerts.
         /// </summary>
-        public static async Task ShowInternetRequired(IStateAwareDialogs dialogs)
+        public static async Task ShowInternetRequired(this IStateAwareDialogs dialogs)
         {
             var alertConfig = new AlertConfig
             {

@@ -28,14 +28,12 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
         public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> Cancel { get; }
         public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SubmitAnotherMeterReading { get; }
 
-        [Reactive]
         public bool IsDualFuel
         {
             get => _isDualFuel;
             set => this.RaiseAndSetIfChanged(ref _isDualFuel, value);
         }
 
-        [Reactive]
         public RateTheAppViewModel RateTheAppViewModel
         {
             get => _rateTheAppViewModel;

@@ -160,11 +160,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.SiteSelection
             // migrated gives true.
             this.WhenAny(x => x.MigrationInProgressSites.Count, x => x.MigratedSites.Count, (x, y) => x.Value > 0 || y.Value > 0).ToPropertyEx(this, x => x.HasAnyMigratedSites, scheduler: _schedulerProvider.MainThread);
 
-            SiteSelected = ReactiveCommand.CreateFromTask<string>(OnSiteSelected, scheduler: _schedulerProvider.MainThread);
+            SiteSelected = ReactiveCommand.CreateFromTask<string>(OnSiteSelected, outputScheduler: _schedulerProvider.MainThread);
             SiteSelected.ThrownExceptions
                 .Subscribe(errorReporter.TrackError);
 
-            ViewLink = ReactiveCommand.CreateFromTask<string>(async (string url) => { await _browser.OpenAsync(url, BrowserLaunchMode.External); }, scheduler: _schedulerProvider.MainThread);
+            ViewLink = ReactiveCommand.CreateFromTask<string>(async (string url) => { await _browser.OpenAsync(url, BrowserLaunchMode.External); }, outputScheduler: _schedulerProvider.MainThread);
             ViewLink.ThrownExceptions
                 .Subscribe(errorReporter.TrackError);
 
@@ -173,11 +173,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.SiteSelection
             {
                 OnRefresh();
                 return;
-            }, scheduler: _schedulerProvider.ThreadPool);
+            }, outputScheduler: _schedulerProvider.ThreadPool);
             Refresh.ThrownExceptions
                 .Subscribe(errorReporter.TrackError);
 
-            Logout = ReactiveCommand.CreateFromTask(OnLogout, scheduler: _schedulerProvider.MainThread);
+            Logout = ReactiveCommand.CreateFromTask(OnLogout, outputScheduler: _schedulerProvider.MainThread);
             Logout.ThrownExceptions
                 .Subscribe(errorReporter.TrackError);
 

@@ -4,7 +4,7 @@ using System.Linq;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using RenraZo.Customer.Info.Nswag.Client.V4;
-using RenraZo.Mobile.TalveTro.Framework.Culture;
+using static RenraZo.Mobile.TalveTro.Framework.Culture;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Usage
 {

@@ -16,28 +16,24 @@ namespace RenraZo.Mobile.TalveTro.Pages.Usage
         private EnergyConsumptionViewModel EnergyConsumption;
         private ObservableCollection<EnergyUsageViewModel> usage;
 
-        [Reactive]
         public Guid CacheKey
         {
             get => cacheKey;
             set => this.RaiseAndSetIfChanged(ref cacheKey, value);
         }
 
-        [Reactive]
         public DateTimeOffset ReadingDate
         {
             get => readingDate;
             set => this.RaiseAndSetIfChanged(ref readingDate, value);
         }
 
-        [Reactive]
         public EnergyConsumptionViewModel Consumption
         {
             get => EnergyConsumption;
             set => this.RaiseAndSetIfChanged(ref EnergyConsumption, value);
         }
 
-        [Reactive]
         public ObservableCollection<EnergyUsageViewModel> Usage
         {
             get => usage;

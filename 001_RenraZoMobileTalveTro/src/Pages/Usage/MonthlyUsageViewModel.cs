@@ -5,7 +5,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Usage
     using System.Linq;
     using RenraZo.Customer.Info.Nswag.Client.V4;
     using RenraZo.Mobile.TalveTro.Framework;
-    using RenraZo.Mobile.TalveTro.Framework.Culture;
+    using static RenraZo.Mobile.TalveTro.Framework.Culture;
     using ReactiveUI;
     using ReactiveUI.Fody.Helpers;
 
@@ -21,35 +21,30 @@ namespace RenraZo.Mobile.TalveTro.Pages.Usage
         private EnergyConsumptionViewModel usage;
         private ObservableCollection<EnergyUsageViewModel> properties;
 
-        [Reactive]
         public Guid CacheKey
         {
             get => cacheKey;
             set => this.RaiseAndSetIfChanged(ref cacheKey, value);
         }
 
-        [Reactive]
         public int Year
         {
             get => year;
             set => this.RaiseAndSetIfChanged(ref year, value);
         }
 
-        [Reactive]
         public int Month
         {
             get => month;
             set => this.RaiseAndSetIfChanged(ref month, value);
         }
 
-        [Reactive]
         public EnergyConsumptionViewModel Consumption
         {
             get => usage;
             set => this.RaiseAndSetIfChanged(ref usage, value);
         }
 
-        [Reactive]
         public ObservableCollection<EnergyUsageViewModel> Usage
         {
             get => properties;

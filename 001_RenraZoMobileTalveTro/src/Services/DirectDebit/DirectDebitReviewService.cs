@@ -10,7 +10,6 @@ using DynamicData.Binding;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using RenraZo.Customer.Info.Nswag.Client.V4;
-using RenraZo.Mobile.TalveTro.Dto;
 using RenraZo.Mobile.TalveTro.Extensions;
 using RenraZo.Mobile.TalveTro.Pages.Shared;
 using RenraZo.Mobile.TalveTro.Pages.SiteSelection;

@@ -144,7 +144,7 @@ namespace RenraZo.Mobile.TalveTro.Services.MeterReading
             {
                 _errorReporter.TrackError(fnsEx);
             }
-            catch (Xamarin.Essentials.PermissionException pEx)
+            catch (global::Xamarin.Essentials.PermissionException pEx)
             {
                 _errorReporter.TrackError(pEx);
             }

@@ -7,8 +7,8 @@ namespace RenraZo.Mobile.TalveTro.Services.PushNotifications
         Task StartUpSmartNotifications();
         void InitialiseSmartNotifications();
         /// <summary>
-        /// Nullable, so callers may pass null as well as true or false.
+        /// Nullable and optional, so callers may pass null (or nothing) as well as true or false.
         /// </summary>
-        void CancelSmartNotifications(bool? keepInitialised);
+        void CancelSmartNotifications(bool? keepInitialised = null);
     }
 }

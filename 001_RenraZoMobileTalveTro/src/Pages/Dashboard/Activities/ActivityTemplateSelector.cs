@@ -17,7 +17,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard.Activities
         }
     }
 
-    class ActivityIconConverter : Xamarin.Forms.Xaml.IMarkupExtension, IValueConverter
+    class ActivityIconConverter : global::Xamarin.Forms.Xaml.IMarkupExtension, IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {

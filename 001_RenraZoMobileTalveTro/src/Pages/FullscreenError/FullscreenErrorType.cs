@@ -1,0 +1,11 @@
+namespace RenraZo.Mobile.TalveTro.Pages.FullscreenError
+{
+    public enum FullscreenErrorType
+    {
+        RetryAccountInfo,
+        CallAccountInfo,
+        Logout,
+        NoSites,
+        NoLinkedAccounts
+    }
+}

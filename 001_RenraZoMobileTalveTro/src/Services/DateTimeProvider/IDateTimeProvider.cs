@@ -1,0 +1,11 @@
+using System;
+
+namespace RenraZo.Mobile.TalveTro.Services.DateTimeProvider
+{
+    public interface IDateTimeProvider
+    {
+        DateTime DateTimeNow { get; }
+
+        DateTime UtcDateTimeNow { get; }
+    }
+}
