@@ -12,6 +12,7 @@ using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Services.CustomerAccounts;
 using RenraZo.Mobile.TalveTro.Services.MigrationStatus;
 using RenraZo.Mobile.TalveTro.Services.Analytics;
+using RenraZo.Mobile.TalveTro.Services.Authentication;
 using RenraZo.Mobile.TalveTro.Services.Http;
 using RenraZo.Xamarin.Infrastructure.Reactive;
 
@@ -19,7 +20,8 @@ namespace TalveTro.Tests.App
 {
     /// <summary>
     /// The app's container as the Android bootstrapper builds it, with the platform's own services
-    /// (navigation, popups, HTTP handlers, Firebase) replaced by the small fakes below.
+    /// (navigation, popups, HTTP handlers, Firebase, the unlock sensor, Forms set-up) replaced by the
+    /// small fakes below.
     /// </summary>
     public static class AppContainer
     {
@@ -31,6 +33,8 @@ namespace TalveTro.Tests.App
             builder.RegisterType<NoFirebase>().As<IFirebaseAnalyticsService>().SingleInstance();
             builder.RegisterType<RecordingView>().AsSelf().As<IView>().SingleInstance();
             builder.RegisterType<RecordingPopups>().AsSelf().As<IStateAwarePopups>().SingleInstance();
+            builder.RegisterType<PinOnlyPhone>().As<ILocalAuthenticationService>().SingleInstance();
+            builder.RegisterType<FormsReady>().As<IFormsInitializer>().SingleInstance();
             Bootstrapper.RegisterSplatAdapter(builder);
             var container = builder.Build();
             Bootstrapper.SetLocatorLifetime(container);
@@ -73,16 +77,37 @@ namespace TalveTro.Tests.App
         public void SetUserId(string userId) { }
     }
 
-    /// <summary>The pages pushed, in order.</summary>
+    /// <summary>A phone with no fingerprint or face sensor.</summary>
+    public class PinOnlyPhone : ILocalAuthenticationService
+    {
+        public LocalAuthenticationType GetLocalAuthType() => LocalAuthenticationType.Pin;
+
+        public Task<AuthenticationStatus> Authenticate() => Task.FromResult(AuthenticationStatus.Failed);
+    }
+
+    public class FormsReady : IFormsInitializer
+    {
+        public bool IsInitialized => true;
+
+        public Task PostInitialiseSetUp() => Task.CompletedTask;
+    }
+
+    /// <summary>The pages pushed, in order, and how many were popped.</summary>
     public class RecordingView : IView
     {
         public List<object> Pushed { get; } = new List<object>();
+
+        public int Pops { get; private set; }
 
         public IObservable<Unit> PushPage(object viewModel, string contract = null, bool resetStack = false, bool animated = true, bool sleepAfterPush = false) => Push(viewModel);
 
         public IObservable<Unit> PushModal(object viewModel, string contract = null, bool animated = true) => Push(viewModel);
 
-        public IObservable<Unit> PopPage(bool animated = true) => Observable.Return(Unit.Default);
+        public IObservable<Unit> PopPage(bool animated = true)
+        {
+            Pops++;
+            return Observable.Return(Unit.Default);
+        }
 
         public IObservable<Unit> PopModal(bool animated = true) => Observable.Return(Unit.Default);
 

@@ -79,7 +79,7 @@ namespace TalveTro.Tests.Server
         }
 
         /// <summary>The web sign-in: the form's answer redirects to the app's callback link.</summary>
-        private static async Task<string> SignIn(IdentityConfiguration configuration)
+        public static async Task<string> SignIn(IdentityConfiguration configuration)
         {
             using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
             {

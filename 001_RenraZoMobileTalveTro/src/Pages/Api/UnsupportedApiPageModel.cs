@@ -34,6 +34,21 @@ namespace RenraZo.Mobile.TalveTro.Pages.Api
         public ReactiveCommand<Unit, Unit> PrimaryCtaCommand { get; protected set; }
         public ReactiveCommand<Unit, Unit> LinkCtaCommand { get; protected set; }
 
+        public UnsupportedApiPageModel(IErrorReporter errorReporter, IAnalyticsTracker analyticsTracker, ISchedulerProvider schedulerProvider,
+            IAppContentCache appContentCache, global::Xamarin.Essentials.Interfaces.IBrowser browser)
+        {
+            _errorReporter = errorReporter;
+            _analyticsTracker = analyticsTracker;
+            _schedulerProvider = schedulerProvider;
+            _appContentCache = appContentCache;
+            _browser = browser;
+
+            PrimaryCtaCommand = ReactiveCommand.CreateFromTask(OnPrimaryCta, outputScheduler: schedulerProvider.MainThread);
+            PrimaryCtaCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
+            LinkCtaCommand = ReactiveCommand.CreateFromTask(OnLinkCta, outputScheduler: schedulerProvider.MainThread);
+            LinkCtaCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
+        }
+
         #region INavigationAware implementation
 
         public Task OnViewAppearing()

@@ -31,6 +31,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
         [Reactive] public string EnteredPin { get; set; }
 
         /// <summary>
+        /// Whether the user chose the fingerprint or face at first run.
+        /// </summary>
+        [Reactive] public bool ShowBiometrics { get; private set; }
+
+        /// <summary>
         /// Takes the PIN as entered; true when it is the stored one.
         /// </summary>
         public ReactiveCommand<string, bool> SubmitPin { get; }
@@ -65,7 +70,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
         private async Task OnUseBiometrics()
         {
             var choice = await _secureStore.Get(UserKeys.LocalAuthentication);
-            if (choice != nameof(LocalAuthenticationType.TouchId) && choice != nameof(LocalAuthenticationType.FaceId))
+            ShowBiometrics = choice == nameof(LocalAuthenticationType.TouchId) || choice == nameof(LocalAuthenticationType.FaceId);
+            if (!ShowBiometrics)
                 return;
 
             // Anything but a match leaves the PIN pad.

@@ -1,3 +1,4 @@
+using System;
 using System.Reactive;
 using System.Threading;
 using System.Threading.Tasks;
@@ -27,6 +28,22 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
         public bool IsCompleted { get; set; }
 
         public ReactiveCommand<Unit, Unit> LetsGo { get; }
+
+        public FirstRunCompletePageModel(IErrorReporter errorReporter, IAnalyticsTracker analyticsTracker, ISchedulerProvider schedulerProvider,
+            IFirstRunService firstRunService, RenraZo.Mobile.TalveTro.Services.Configuration.IAppConfiguration appConfiguration,
+            IStartupCoordinator startupCoordinator, IStateAwareDialogs dialogs)
+        {
+            _errorReporter = errorReporter;
+            _analyticsTracker = analyticsTracker;
+            _schedulerProvider = schedulerProvider;
+            _firstRunService = firstRunService;
+            _appConfiguration = appConfiguration;
+            _startupCoordinator = startupCoordinator;
+            _dialogs = dialogs;
+
+            LetsGo = ReactiveCommand.CreateFromTask(ExecuteLetsGo, outputScheduler: schedulerProvider.MainThread);
+            LetsGo.ThrownExceptions.Subscribe(errorReporter.TrackError);
+        }
 
         public Task OnViewAppearing()
         {

@@ -4,6 +4,7 @@ using RenraZo.Mobile.TalveTro.Services.Configuration;
 using RenraZo.Xamarin.Infrastructure;
 using RenraZo.Xamarin.Infrastructure.Reactive;
 using System.Reactive;
+using Xamarin.Forms.Xaml;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Login
 {
@@ -13,5 +14,14 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
     public class LogoutPageModel : ReactiveViewModel
     {
         public string Id => "LogoutPage";
+    }
+
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LogoutPage : BaseView
+    {
+        public LogoutPage()
+        {
+            InitializeComponent();
+        }
     }
 }

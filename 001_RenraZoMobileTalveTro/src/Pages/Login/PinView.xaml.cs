@@ -82,6 +82,18 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
         }
 
         /// <summary>
+        /// Empties the boxes, last first as backspacing would, for another try.
+        /// </summary>
+        public void Clear()
+        {
+            Entry4.Text = string.Empty;
+            Entry3.Text = string.Empty;
+            Entry2.Text = string.Empty;
+            Entry1.Text = string.Empty;
+            PinEntered = false;
+        }
+
+        /// <summary>
         /// The last box completes the PIN. Once it holds a digit, the keyboard is dismissed and
         /// PinEntered is raised.
         /// </summary>

@@ -1,6 +1,4 @@
 using Serilog;
-using TalveTro.Services.Models;
-using RenraZo.Mobile.TalveTro.Core;
 using RenraZo.Mobile.TalveTro.Framework;
 using Xamarin.Forms;
 

@@ -55,6 +55,32 @@ namespace RenraZo.Mobile.TalveTro.Pages.Migration
 
         public IMigrationContentCache MigrationContentCache => _migrationContentCache;
 
+        public GoodbyePageModel(IErrorReporter errorReporter, IAnalyticsTracker analyticsTracker, ISchedulerProvider schedulerProvider,
+            IView navigationService, IBrowser browser, IServiceStatusController serviceStatusController,
+            IMigrationContentCache migrationContentCache, IAccountsService accountsService, IMainPageNavigation mainPageNavigation,
+            IAppConfiguration appConfiguration, ISmartNotificationService smartNotificationService, IServiceLocator serviceLocator = null)
+        {
+            _errorReporter = errorReporter;
+            _analyticsTracker = analyticsTracker;
+            _schedulerProvider = schedulerProvider;
+            _navigationService = navigationService;
+            _browser = browser;
+            _serviceStatusController = serviceStatusController;
+            _migrationContentCache = migrationContentCache;
+            _accountsService = accountsService;
+            _mainPageNavigation = mainPageNavigation;
+            _appConfiguration = appConfiguration;
+            _smartNotificationService = smartNotificationService;
+            _serviceLocator = serviceLocator ?? ServiceLocator.Current;
+
+            NextStepCommand = ReactiveCommand.CreateFromTask(OnNextStep, outputScheduler: schedulerProvider.MainThread);
+            NextStepCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
+            LogoutCommand = ReactiveCommand.CreateFromTask(OnLogout, outputScheduler: schedulerProvider.MainThread);
+            LogoutCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
+            BackCommand = ReactiveCommand.CreateFromTask(OnBack, outputScheduler: schedulerProvider.MainThread);
+            BackCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
+        }
+
         public Task OnViewAppearing()
         {
             // The same HasActivated flag later picks the next-step destination, so view and press

@@ -1,7 +1,7 @@
 namespace RenraZo.Mobile.TalveTro.Pages.Migration
 {
-    using Xamarin.Forms;
-    using Xamarin.Forms.Xaml;
+    using global::Xamarin.Forms;
+    using global::Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InProgressPageTwo : Grid

@@ -84,9 +84,6 @@ namespace RenraZo.Mobile.TalveTro.Pages.Migration
 
         protected abstract Task OnPrimaryCta();
 
-        /// <summary>
-        /// Screens without a link keep this.
-        /// </summary>
-        protected virtual Task OnLinkCta() => Task.CompletedTask;
+        protected abstract Task OnLinkCta();
     }
 }

@@ -41,6 +41,24 @@ namespace RenraZo.Mobile.TalveTro.Pages.StaticMeterRead
         public ReactiveCommand<Unit, Unit> PrimaryCtaCommand { get; protected set; }
         public ReactiveCommand<Unit, Unit> LinkCtaCommand { get; protected set; }
 
+        public StaticMeterReadPageModel(IErrorReporter errorReporter, IAnalyticsTracker analyticsTracker, ISchedulerProvider schedulerProvider,
+            IAppContentCache appContentCache, global::Xamarin.Essentials.Interfaces.IBrowser browser, IServiceStatusController serviceStatusController)
+        {
+            _errorReporter = errorReporter;
+            _analyticsTracker = analyticsTracker;
+            _schedulerProvider = schedulerProvider;
+            _appContentCache = appContentCache;
+            _browser = browser;
+            _serviceStatusController = serviceStatusController;
+
+            ActionCommand = ReactiveCommand.CreateFromTask(OnAction, outputScheduler: schedulerProvider.MainThread);
+            ActionCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
+            PrimaryCtaCommand = ReactiveCommand.CreateFromTask(OnPrimaryCta, outputScheduler: schedulerProvider.MainThread);
+            PrimaryCtaCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
+            LinkCtaCommand = ReactiveCommand.CreateFromTask(OnLinkCta, outputScheduler: schedulerProvider.MainThread);
+            LinkCtaCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
+        }
+
         public Task OnViewAppearing()
         {
             _analyticsTracker.TrackEvent("StaticMeterRead_ViewPage");

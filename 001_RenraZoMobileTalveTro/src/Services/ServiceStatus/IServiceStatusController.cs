@@ -22,6 +22,10 @@ namespace RenraZo.Mobile.TalveTro.Services.ServiceStatus
         IInterrupted Interrupted { get; }
         IObservable<ServiceOutage> PlannedServiceOutageNotifications { get; }
         /// <summary>
+        /// The planned outage the popup last announced.
+        /// </summary>
+        ServiceOutage PlannedServiceOutage { get; }
+        /// <summary>
         /// The operation is passed as a delegate, so the implementation decides whether and when it
         /// runs.
         /// </summary>

@@ -42,6 +42,8 @@ namespace RenraZo.Mobile.TalveTro.Services.ServiceStatus
 
         public IObservable<ServiceOutage> PlannedServiceOutageNotifications => _plannedServiceOutageNotifications;
 
+        public ServiceOutage PlannedServiceOutage => _plannedServiceOutage;
+
         public ServiceStatusController(IErrorReporter errorReporter, IServiceStatusQuery serviceStatusQuery, IView navigationService,
             IStateAwarePopups stateAwarePopups, IFeatureToggles featureToggles, IServiceLocator serviceLocator = null)
         {

@@ -1,0 +1,14 @@
+using RenraZo.Mobile.TalveTro.Framework;
+using Xamarin.Forms.Xaml;
+
+namespace RenraZo.Mobile.TalveTro.Pages.Login
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ReauthenticatePage : BaseView
+    {
+        public ReauthenticatePage()
+        {
+            InitializeComponent();
+        }
+    }
+}
