@@ -23,6 +23,7 @@ using Google.Android.Material.Navigation;
 using ReactiveUI;
 using Rg.Plugins.Popup;
 using TalveTro.Droid.Common;
+using RenraZo.Mobile.TalveTro;
 using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Navigation;
 using RenraZo.Mobile.TalveTro.Pages.Dashboard;

@@ -9,6 +9,7 @@ namespace TalveTro.Droid
     [Activity(
         Label = "OptInActivity",
         Theme = "@style/AppTheme.FullScreenWithBackground",
+        LaunchMode = Android.Content.PM.LaunchMode.SingleTask,
         ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
     [IntentFilter(new[] { Intent.ActionView }, AutoVerify = true,
         Categories = new[] { Intent.CategoryBrowsable, Intent.CategoryDefault },

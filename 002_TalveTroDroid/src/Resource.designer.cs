@@ -21,23 +21,25 @@ namespace TalveTro.Droid {
 		}
 		
 		public partial class Id {
-			public const int action_bills = 2131034121;
-			public const int action_dashboard = 2131034118;
-			public const int action_more = 2131034122;
-			public const int action_payments = 2131034120;
-			public const int action_usage = 2131034119;
+			public const int action_bills = 2131034122;
+			public const int action_dashboard = 2131034119;
+			public const int action_more = 2131034123;
+			public const int action_payments = 2131034121;
+			public const int action_usage = 2131034120;
 			public const int bottom_navigation = 2131034114;
 			public const int content = 2131034113;
 			public const int coordinator = 2131034112;
-			public const int imageViewLogo = 2131034117;
-			public const int title = 2131034116;
-			public const int toolbar = 2131034115;
+			public const int imageViewLogo = 2131034118;
+			public const int progress_message = 2131034115;
+			public const int title = 2131034117;
+			public const int toolbar = 2131034116;
 		}
 		
 		public partial class Layout {
 			public const int activity_main = 2130837504;
-			public const int Tabbar = 2130837505;
-			public const int Toolbar = 2130837506;
+			public const int progress_dialog = 2130837505;
+			public const int Tabbar = 2130837506;
+			public const int Toolbar = 2130837507;
 		}
 		
 		public partial class Menu {

@@ -1,4 +1,4 @@
-// Stands in for AndroidX: AppCompat (activity, action bar, toolbar), Core (insets, permissions), CoordinatorLayout, Fragment and Biometric.
+// Stands in for AndroidX: AppCompat (activity, action bar, toolbar), Core (insets, permissions, the notification setting), CoordinatorLayout, Fragment and Biometric.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -604,6 +604,13 @@ namespace AndroidX.Core.Content
 
 namespace AndroidX.Core.App
 {
+    public class NotificationManagerCompat : Java.Lang.Object
+    {
+        public static NotificationManagerCompat From(Context context) => new NotificationManagerCompat();
+
+        public bool AreNotificationsEnabled() => DeviceOs.NotificationsEnabled;
+    }
+
     /// <summary>A permission request shows the system's prompt (another app in front); the answer reaches OnRequestPermissionsResult before OnResume.</summary>
     public class ActivityCompat
     {

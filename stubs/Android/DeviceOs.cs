@@ -44,6 +44,10 @@ namespace Android.App
         public static int StatusBarHeight { get; set; } = 72;
 
         public static bool BiometricsEnrolled { get; set; } = true;
+
+        /// <summary>The user lets the app post notifications (the app's notification setting).</summary>
+        public static bool NotificationsEnabled { get; set; } = true;
+
         public static ISet<string> GrantedPermissions { get; } = new HashSet<string>();
         internal static ISet<string> DeniedPermissions { get; } = new HashSet<string>();
 
@@ -88,6 +92,7 @@ namespace Android.App
             ExternalIntents.Clear();
             GrantedPermissions.Clear();
             DeniedPermissions.Clear();
+            NotificationsEnabled = true;
             ExternalApp = null;
             InBackground = false;
             Snackbar = null;

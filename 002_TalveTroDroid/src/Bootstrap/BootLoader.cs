@@ -3,7 +3,6 @@ using CommonServiceLocator;
 using RenraZo.Mobile.TalveTro.Extensions;
 using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Pages.Login;
-using RenraZo.Mobile.TalveTro.Pages.MainShell;
 using RenraZo.Xamarin.Infrastructure;
 using RenraZo.Xamarin.Infrastructure.Reactive;
 using RenraZo.Xamarin.Infrastructure.SecureStore;

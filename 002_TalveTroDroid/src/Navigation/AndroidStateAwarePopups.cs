@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using AndroidX.Fragment.App;
+using Plugin.CurrentActivity;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using RenraZo.Mobile.TalveTro.Framework;
@@ -41,6 +44,31 @@ namespace TalveTro.Droid.Navigation
             var fragmentType = typeof(PopupDialogFragment<>);
             var specificType = fragmentType.MakeGenericType(popupType);
             return Activator.CreateInstance(specificType) as DialogFragment;
+        }
+
+        /// <summary>
+        /// Shows the popup configured for the key over the current screen, on the main thread, and
+        /// closes it on the next resume unless its registration keeps it open.
+        /// </summary>
+        public Task PushAsync(string pageKey, bool animate = true)
+        {
+            return Observable.Start(() =>
+            {
+                lock (_popupsByKey)
+                {
+                    var registration = _popupsByKey[pageKey];
+                    var activity = CrossCurrentActivity.Current.Activity as FragmentActivity
+                        ?? throw new InvalidOperationException("No screen to show " + pageKey + " over.");
+                    var popup = CreatePopUp(registration.PopupType);
+                    popup.Show(activity.SupportFragmentManager, pageKey);
+                    popupStack.Push(popup);
+                    CurrentPopupRegistration = registration;
+                    StopTrackingLifecycle();
+                    _lifecycleSubscription = _applicationLifecycleObserver.LifecycleNotifications
+                        .SelectMany(OnLifecycleEvent)
+                        .Subscribe(_ => { }, _errorReporter.TrackError);
+                }
+            }, _schedulerProvider.MainThread).ToTask();
         }
 
         public override Task PopAsync()

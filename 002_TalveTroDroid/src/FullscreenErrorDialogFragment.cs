@@ -1,0 +1,9 @@
+using RenraZo.Mobile.TalveTro.Pages.FullscreenError;
+using TalveTro.Droid.NativeForms;
+
+namespace TalveTro.Droid
+{
+    public class FullscreenErrorDialogFragment : XamarinFormsDialogFragment<FullscreenErrorPage, FullscreenErrorPageModel>
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Android.App;
+using RenraZo.Mobile.TalveTro.Pages.Usage;
+using TalveTro.Droid.NativeForms;
+
+namespace TalveTro.Droid
+{
+    [Activity(
+        Label = "HalfHourlyUsageActivity",
+        Theme = "@style/AppTheme.Standard",
+        ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
+    public class HalfHourlyUsageActivity : XamarinFormsActivity<HalfHourlyUsagePage, HalfHourlyUsagePageModel>
+    {
+    }
+}

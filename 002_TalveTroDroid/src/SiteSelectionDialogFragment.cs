@@ -1,0 +1,9 @@
+using RenraZo.Mobile.TalveTro.Pages.SiteSelection;
+using TalveTro.Droid.NativeForms;
+
+namespace TalveTro.Droid
+{
+    public class SiteSelectionDialogFragment : XamarinFormsDialogFragment<SiteSelectionPage, SiteSelectionPageModel>
+    {
+    }
+}
