@@ -23,7 +23,8 @@ namespace TalveTro.Tests.App
     /// </summary>
     public static class AppContainer
     {
-        public static IContainer Build()
+        /// <param name="platform">Registers fakes of more of the platform's services.</param>
+        public static IContainer Build(Action<ContainerBuilder> platform = null)
         {
             var builder = new ContainerBuilder();
             Bootstrapper.Bootstrap(builder);
@@ -31,6 +32,7 @@ namespace TalveTro.Tests.App
             builder.RegisterType<NoFirebase>().As<IFirebaseAnalyticsService>().SingleInstance();
             builder.RegisterType<RecordingView>().AsSelf().As<IView>().SingleInstance();
             builder.RegisterType<RecordingPopups>().AsSelf().As<IStateAwarePopups>().SingleInstance();
+            platform?.Invoke(builder);
             Bootstrapper.RegisterSplatAdapter(builder);
             var container = builder.Build();
             Bootstrapper.SetLocatorLifetime(container);

@@ -5,7 +5,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.More
     using System.Reactive.Linq;
     using TalveTro.Framework;
     using ReactiveUI;
-    using Xamarin.Forms;
+    using global::Xamarin.Forms;
 
     #endregion Using
 

@@ -26,7 +26,7 @@ using Xamarin.Essentials.Interfaces;
 
 namespace RenraZo.Mobile.TalveTro.Pages.More
 {
-    public class MorePageModel : ReactiveObject, INavigationAware, IInterrupted
+    public class MorePageModel : ReactiveObject, INavigationAware, IInterrupted, IReactiveViewModel
     {
         private readonly IErrorReporter _errorReporter;
         private readonly IAnalyticsTracker _analyticsTracker;

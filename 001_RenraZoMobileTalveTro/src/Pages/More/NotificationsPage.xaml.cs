@@ -21,7 +21,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.More
             Thickness GetMargin() =>
                 Device.RuntimePlatform switch
                 {
-                    Device.iOS => new Thickness(0, Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<iOS>()).Top + 9, 0, 0),
+                    Device.iOS => new Thickness(0, global::Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<iOS>()).Top + 9, 0, 0),
                     Device.Android => new Thickness(0, 10, 0, 0),
                     _ => throw new PlatformNotSupportedException()
                 };

@@ -1,5 +1,4 @@
 using System.Linq;
-using Essential.Interfaces;
 using ReactiveUI;
 using Xamarin.Forms;
 using RenraZo.Mobile.TalveTro.Framework;

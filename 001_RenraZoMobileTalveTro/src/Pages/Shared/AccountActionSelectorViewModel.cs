@@ -57,25 +57,25 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
         public string AccountNo { get; set; }
 
         /// <summary>
-        /// Service must be GAS or ELEC before the view reads this. Any other value throws
+        /// Service must be Gas or Electricity before the view reads this. Any other value throws
         /// ArgumentOutOfRangeException.
         /// </summary>
         public string AccountTitleDisplay => 
             Service switch
             {
-                ServiceType.GAS => "Your gas account",
-                ServiceType.ELEC => "Your electricity account",
+                ServiceType.Gas => "Your gas account",
+                ServiceType.Electricity => "Your electricity account",
                 _ => throw new ArgumentOutOfRangeException()
             };
             
         /// <summary>
-        /// Follows the same rule as AccountTitleDisplay: any service other than GAS or ELEC throws.
+        /// Follows the same rule as AccountTitleDisplay: any service other than Gas or Electricity throws.
         /// </summary>
         public string Icon => 
             Service switch
             {
-                ServiceType.GAS => "gas_icon",
-                ServiceType.ELEC => "electricity_icon",
+                ServiceType.Gas => "gas_icon",
+                ServiceType.Electricity => "electricity_icon",
                 _ => throw new ArgumentOutOfRangeException()
             };
 

@@ -2,7 +2,6 @@ using CommonServiceLocator;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DirectDebitReviewCalculationPopupViewModel = RenraZo.Mobile.TalveTro.ViewModel.DirectDebitReviewCalculationPopupViewModel;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Shared
 {

@@ -3,8 +3,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
     using Autofac;
     using CommonServiceLocator;
     using Rg.Plugins.Popup.Pages;
-    using ViewModels.Shared;
-    using Xamarin.Forms.Xaml;
+    using global::Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RateTheAppPositivePopup : PopupPage
