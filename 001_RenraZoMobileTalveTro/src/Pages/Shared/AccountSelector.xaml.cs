@@ -19,7 +19,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
         {
             base.OnAppearing();
             // Lists the accounts of the site selected now.
-            _accountSelectorViewModel.OnViewAppearing();
+            _ = _accountSelectorViewModel.OnViewAppearing();
         }
     }
 }

@@ -62,10 +62,11 @@ public class AccountSelectorViewModel : ReactiveObject, INavigationAware
         {
             var account = Accounts.FirstOrDefault(a => a.AccountNo == accountNumber);
 
-            // Only an account found in the list whose status is MoveOficialDate opens reading
-            // entry. An unknown account number falls to the explanation branch, so the account is
-            // never dereferenced when it is null.
-            if (Accounts.FirstOrDefault(a => a.AccountNo == accountNumber) != null && account.Status == Customer.Info.Nswag.Client.V4.AccountStatus.MoveOficialDate)
+            // Only an account found in the list that is Active opens reading entry, as on the
+            // dashboard's account menu; one being moved gets the explanation. An unknown account
+            // number falls to the explanation branch, so the account is never dereferenced when
+            // it is null.
+            if (Accounts.FirstOrDefault(a => a.AccountNo == accountNumber) != null && account.Status == Customer.Info.Nswag.Client.V4.AccountStatus.Active)
             {
                 // Both branches pop this popup before showing what comes next, so the modal page
                 // or dialog is not stacked over the account list.

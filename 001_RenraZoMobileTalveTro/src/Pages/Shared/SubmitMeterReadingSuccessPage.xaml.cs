@@ -19,7 +19,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            _submitSuccessViewModel.OnViewAppearing();
+            _ = _submitSuccessViewModel.OnViewAppearing();
         }
     }
 }
