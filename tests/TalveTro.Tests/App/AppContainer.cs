@@ -25,7 +25,8 @@ namespace TalveTro.Tests.App
     /// </summary>
     public static class AppContainer
     {
-        public static IContainer Build()
+        /// <param name="platform">Registers fakes of more of the platform's services.</param>
+        public static IContainer Build(Action<ContainerBuilder> platform = null)
         {
             var builder = new ContainerBuilder();
             Bootstrapper.Bootstrap(builder);
@@ -35,6 +36,7 @@ namespace TalveTro.Tests.App
             builder.RegisterType<RecordingPopups>().AsSelf().As<IStateAwarePopups>().SingleInstance();
             builder.RegisterType<PinOnlyPhone>().As<ILocalAuthenticationService>().SingleInstance();
             builder.RegisterType<FormsReady>().As<IFormsInitializer>().SingleInstance();
+            platform?.Invoke(builder);
             Bootstrapper.RegisterSplatAdapter(builder);
             var container = builder.Build();
             Bootstrapper.SetLocatorLifetime(container);
