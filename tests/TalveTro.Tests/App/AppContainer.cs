@@ -12,6 +12,7 @@ using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Services.CustomerAccounts;
 using RenraZo.Mobile.TalveTro.Services.MigrationStatus;
 using RenraZo.Mobile.TalveTro.Services.Analytics;
+using RenraZo.Mobile.TalveTro.Services.AppSettings;
 using RenraZo.Mobile.TalveTro.Services.Http;
 using RenraZo.Xamarin.Infrastructure.Reactive;
 
@@ -19,7 +20,7 @@ namespace TalveTro.Tests.App
 {
     /// <summary>
     /// The app's container as the Android bootstrapper builds it, with the platform's own services
-    /// (navigation, popups, HTTP handlers, Firebase) replaced by the small fakes below.
+    /// (navigation, popups, HTTP handlers, Firebase, app settings) replaced by the small fakes below.
     /// </summary>
     public static class AppContainer
     {
@@ -31,6 +32,7 @@ namespace TalveTro.Tests.App
             builder.RegisterType<NoFirebase>().As<IFirebaseAnalyticsService>().SingleInstance();
             builder.RegisterType<RecordingView>().AsSelf().As<IView>().SingleInstance();
             builder.RegisterType<RecordingPopups>().AsSelf().As<IStateAwarePopups>().SingleInstance();
+            builder.RegisterType<NoAppSettings>().As<IAppSettingsHelper>().SingleInstance();
             Bootstrapper.RegisterSplatAdapter(builder);
             var container = builder.Build();
             Bootstrapper.SetLocatorLifetime(container);
@@ -71,6 +73,11 @@ namespace TalveTro.Tests.App
         public void LogEvent(string eventId, IDictionary<string, string> parameters) { }
 
         public void SetUserId(string userId) { }
+    }
+
+    public class NoAppSettings : IAppSettingsHelper
+    {
+        public void OpenAppSettings() { }
     }
 
     /// <summary>The pages pushed, in order.</summary>

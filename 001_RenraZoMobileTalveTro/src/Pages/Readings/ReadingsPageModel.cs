@@ -55,9 +55,15 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
         private readonly IAccountsService _accountsService;
         private readonly IApiErrorHandler _apiErrorHandler;
         private readonly IAlertsCache _alertsCache;
+        private readonly IView _navigationService;
+        private readonly IStateAwarePopups _stateAwarePopups;
         private readonly ObservableCollectionExtended<AlertViewModel> _notifications = new ObservableCollectionExtended<AlertViewModel>();
 
         public ObservableCollectionExtended<MeterReadingGroupViewModel> MeterReadings { get; } = new ObservableCollectionExtended<MeterReadingGroupViewModel>();
+        public ObservableCollectionExtended<AlertViewModel> Notifications => _notifications;
+        public string HeaderCtaIcon => "readings_icon";
+        public string HeaderCtaText => "Submit a meter reading";
+        public bool HeaderCtaEnabled => true;
 
         [Reactive] public bool LoadedHistory { get; set; }
         [Reactive] public bool IsInError { get; set; }
@@ -70,10 +76,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
 
         public ReactiveCommand<Unit, ICollection<AccountMeters>> Load { get; }
         public ReactiveCommand<Unit, ICollection<AccountMeters>> Refresh { get; }
+        public ReactiveCommand<Unit, Unit> HeaderCta { get; }
 
         public ReadingsPageModel(IErrorReporter errorReporter, IAnalyticsTracker analyticsTracker, ISchedulerProvider schedulerProvider,
             IMeterDetailsQuery meterDetailsQuery, IAccountsService accountsService, IAlertsCache alertsCache, ICacheController cacheController,
-            IApiErrorHandler apiErrorHandler)
+            IApiErrorHandler apiErrorHandler, IView navigationService, IStateAwarePopups stateAwarePopups)
         {
             _errorReporter = errorReporter;
             _analyticsTracker = analyticsTracker;
@@ -82,6 +89,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
             _accountsService = accountsService;
             _apiErrorHandler = apiErrorHandler;
             _alertsCache = alertsCache;
+            _navigationService = navigationService;
+            _stateAwarePopups = stateAwarePopups;
 
             var canLoad = this.WhenAnyValue(x => x._meterDetailsQuery.IsBusy).Select(x => !x);
             Load = ReactiveCommand.CreateFromObservable(() =>
@@ -92,6 +101,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
                 _meterDetailsQuery.RefreshMeterDetails(_accountsService.Accounts, false, GetCacheKey()), canLoad, _schedulerProvider.MainThread);
             Refresh.Subscribe(OnReadings);
             Refresh.ThrownExceptions.Subscribe(OnError);
+            HeaderCta = ReactiveCommand.CreateFromTask(SubmitMeterReadingAsync, outputScheduler: _schedulerProvider.MainThread);
+            HeaderCta.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             alertsCache.Alerts.Connect()
                 .Filter(a => a.AlertType == AlertType.MeterReminder)
@@ -130,6 +141,25 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
 
         public Task OnViewDisappearing() => Task.CompletedTask;
 
+        /// <summary>
+        /// As the dashboard's reminder does: the one account the reminders name goes straight to
+        /// the reading page, otherwise the user picks one first.
+        /// </summary>
+        private async Task SubmitMeterReadingAsync()
+        {
+            _analyticsTracker.TrackEvent("Readings_Alert_SubmitReadingClicked");
+            var accounts = _notifications.SelectMany(n => n.Accounts ?? Enumerable.Empty<string>()).Distinct().ToList();
+            if (accounts.Count != 1)
+            {
+                await _stateAwarePopups.PushAsync("AccountSelectorPopUp", true);
+                return;
+            }
+
+            var pageModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<SubmitMeterReadingPageModel>();
+            pageModel.AccountNo = accounts[0];
+            await _navigationService.PushModal(pageModel);
+        }
+
         private void Clear()
         {
             MeterReadings.Clear();
@@ -142,7 +172,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
             var groups = accounts
                 .SelectMany(a => (a.Readings ?? new List<MeterReadingHistory>()).Select(r => new MeterReadingViewModel
                 {
-                    Title = $"{(a.ServiceType ?? ServiceType.Unknown).GetDisplayName()} {r.Description}".Trim(),
+                    Title = ReadingTitle(a.ServiceType, r.Description),
                     Date = r.ReadingDate,
                     IsEstimated = r.IsEstimated,
                     MeterReading1 = r.Reading.ToString("0")
@@ -159,6 +189,13 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
             }
             LoadedHistory = true;
             IsInError = false;
+        }
+
+        // A register named after its fuel (the gas meter's "Gas") is not named twice.
+        private static string ReadingTitle(ServiceType? serviceType, string register)
+        {
+            var service = (serviceType ?? ServiceType.Unknown).GetDisplayName();
+            return register == service ? service : $"{service} {register}".Trim();
         }
 
         private void OnError(Exception e)

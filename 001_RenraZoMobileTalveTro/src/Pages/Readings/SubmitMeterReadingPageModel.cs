@@ -229,9 +229,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
             set
             {
                 // Setting the account number always refilters the registers, even when the value
-                // is unchanged, because the filter call sits outside RaiseAndSetIfChanged.
+                // is unchanged, because the filter call sits outside RaiseAndSetIfChanged. The
+                // filter hands out a new register list, which the page's carousel then shows.
                 this.RaiseAndSetIfChanged(ref _accountNo, value);
                 _registersService.FilterByAccountNo(_accountNo);
+                this.RaisePropertyChanged(nameof(Registers));
             }
         }
 

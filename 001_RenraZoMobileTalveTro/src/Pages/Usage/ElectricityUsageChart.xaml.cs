@@ -1,7 +1,5 @@
 using ReactiveUI;
 using RenraZo.Customer.Info.Nswag.Client;
-using RenraZo.Mobile.TalveTro.Helpers.Services;
-using RenraZo.Mobile.TalveTro.ViewModels.Usage;
 using Syncfusion.SfChart.XForms;
 using Syncfusion.XForms.Buttons;
 using System.CodeDom.Compiler;

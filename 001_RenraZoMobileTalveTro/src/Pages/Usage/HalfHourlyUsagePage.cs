@@ -14,7 +14,6 @@ using View = Xamarin.Forms.View;
 using ScrollView = Xamarin.Forms.ScrollView;
 using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Crashes;
-using RenraZo.Mobile.TalveTro.Helpers;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Usage
 {

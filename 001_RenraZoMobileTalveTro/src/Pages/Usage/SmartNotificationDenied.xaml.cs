@@ -2,7 +2,6 @@ using Autofac;
 using CommonServiceLocator;
 using ReactiveUI;
 using Rg.Plugins.Popup.Animations;
-using RenraZo.Mobile.TalveTro.Interfaces;
 using Xamarin.Forms.Xaml;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Usage

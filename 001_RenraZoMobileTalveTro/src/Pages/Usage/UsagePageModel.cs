@@ -208,7 +208,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Usage
                 try
                 {
                     var smartAccounts = _accountsService?.SelectedSite?.Accounts?.Where(a => a.Smart == SmartStatus.Smart).ToArray();
-                    var isPowerAccount = smartAccounts.Any(a => a.Service == ServiceType.Power);
+                    var isPowerAccount = smartAccounts.Any(a => a.Service == ServiceType.Electricity);
                     var isGasAccount = smartAccounts.Any(a => a.Service == ServiceType.Gas);
                     IsDualFuel = isPowerAccount && isGasAccount;
 
@@ -355,7 +355,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Usage
             {
                 // With no selected site, this becomes an empty array, so IsDualFuel is false.
                 var smartAccounts = _accountsService?.SelectedSite?.Accounts.Where(a => a.Smart == SmartStatus.Smart).ToArray() ?? Array.Empty<AccountViewModel>();
-                var isPowerAccount = smartAccounts.Any(a => a.Service == ServiceType.Power);
+                var isPowerAccount = smartAccounts.Any(a => a.Service == ServiceType.Electricity);
                 var isGasAccount = smartAccounts.Any(a => a.Service == ServiceType.Gas);
                 IsDualFuel = isPowerAccount && isGasAccount;
 

@@ -25,6 +25,9 @@ namespace RenraZo.Mobile.TalveTro.Pages.UsageReadings
 
         protected override void OnAppearing ()
         {
+            // The segments and title follow the selected site, which may have changed since the
+            // tab was last shown; the page model's appearing then picks the segment.
+            (BindingContext as IUsageReadingsPageLoader)?.SetupPage();
             base.OnAppearing ();
 
             if (BindingContext is UsageReadingsPageModel model)

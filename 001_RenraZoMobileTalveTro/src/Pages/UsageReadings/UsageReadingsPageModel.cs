@@ -19,7 +19,7 @@ using RenraZo.Customer.Info.Nswag.Client.V4;
 
 namespace RenraZo.Mobile.TalveTro.Pages.UsageReadings
 {
-    public class UsageReadingsPageModel : ReactiveObject, INavigationAware, IUsageReadingsPageLoader
+    public class UsageReadingsPageModel : ReactiveObject, INavigationAware, IUsageReadingsPageLoader, IReactiveViewModel
     {
         #region Fields
 
