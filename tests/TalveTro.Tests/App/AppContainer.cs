@@ -13,6 +13,7 @@ using RenraZo.Mobile.TalveTro.Services.CustomerAccounts;
 using RenraZo.Mobile.TalveTro.Services.MigrationStatus;
 using RenraZo.Mobile.TalveTro.Services.Analytics;
 using RenraZo.Mobile.TalveTro.Services.Authentication;
+using RenraZo.Mobile.TalveTro.Services.AppSettings;
 using RenraZo.Mobile.TalveTro.Services.Http;
 using RenraZo.Xamarin.Infrastructure.Reactive;
 
@@ -20,8 +21,8 @@ namespace TalveTro.Tests.App
 {
     /// <summary>
     /// The app's container as the Android bootstrapper builds it, with the platform's own services
-    /// (navigation, popups, HTTP handlers, Firebase, the unlock sensor, Forms set-up) replaced by the
-    /// small fakes below.
+    /// (navigation, popups, HTTP handlers, Firebase, the unlock sensor, Forms set-up, app settings)
+    /// replaced by the small fakes below.
     /// </summary>
     public static class AppContainer
     {
@@ -36,6 +37,7 @@ namespace TalveTro.Tests.App
             builder.RegisterType<RecordingPopups>().AsSelf().As<IStateAwarePopups>().SingleInstance();
             builder.RegisterType<PinOnlyPhone>().As<ILocalAuthenticationService>().SingleInstance();
             builder.RegisterType<FormsReady>().As<IFormsInitializer>().SingleInstance();
+            builder.RegisterType<NoAppSettings>().As<IAppSettingsHelper>().SingleInstance();
             platform?.Invoke(builder);
             Bootstrapper.RegisterSplatAdapter(builder);
             var container = builder.Build();
@@ -77,6 +79,11 @@ namespace TalveTro.Tests.App
         public void LogEvent(string eventId, IDictionary<string, string> parameters) { }
 
         public void SetUserId(string userId) { }
+    }
+
+    public class NoAppSettings : IAppSettingsHelper
+    {
+        public void OpenAppSettings() { }
     }
 
     /// <summary>A phone with no fingerprint or face sensor.</summary>
