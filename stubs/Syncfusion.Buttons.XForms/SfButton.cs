@@ -14,7 +14,7 @@ namespace Syncfusion.XForms.Buttons
             BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(SfButton));
 
         public static readonly BindableProperty CornerRadiusProperty =
-            BindableProperty.Create(nameof(CornerRadius), typeof(CornerRadius), typeof(SfButton), default(CornerRadius));
+            BindableProperty.Create(nameof(CornerRadius), typeof(Thickness), typeof(SfButton), default(Thickness));
 
         public static readonly BindableProperty EnableRippleEffectProperty =
             BindableProperty.Create(nameof(EnableRippleEffect), typeof(bool), typeof(SfButton), true);
@@ -31,9 +31,9 @@ namespace Syncfusion.XForms.Buttons
             set => SetValue(CommandParameterProperty, value);
         }
 
-        public CornerRadius CornerRadius
+        public Thickness CornerRadius
         {
-            get => (CornerRadius)GetValue(CornerRadiusProperty);
+            get => (Thickness)GetValue(CornerRadiusProperty);
             set => SetValue(CornerRadiusProperty, value);
         }
 

@@ -14,6 +14,7 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using RenraZo.Customer.Info.Nswag.Client.V4;
 using RenraZo.Mobile.TalveTro.Framework;
+using RenraZo.Mobile.TalveTro.Pages.More;
 using RenraZo.Mobile.TalveTro.Pages.Shared;
 using RenraZo.Mobile.TalveTro.Pages.SiteSelection;
 using RenraZo.Mobile.TalveTro.Services.Caches;
@@ -70,6 +71,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         public ReactiveCommand<string, Unit> DirectDebit { get; }
         public ReactiveCommand<Unit, Unit> ViewMissingAccount { get; }
         public ReactiveCommand<Unit, Unit> DismissMissingAccount { get; }
+        public ReactiveCommand<Unit, Unit> GoToTalveTro { get; }
+        public ReactiveCommand<Unit, Unit> CloseMissingAccount { get; }
         public ReactiveCommand<Unit, Unit> ViewBalanceInfo { get; }
         public ReactiveCommand<Unit, Unit> CloseBalanceInfo { get; }
 
@@ -105,6 +108,10 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             ViewMissingAccount.ThrownExceptions.Subscribe(errorReporter.TrackError);
             DismissMissingAccount = ReactiveCommand.Create(OnDismissMissingAccount, outputScheduler: _schedulerProvider.MainThread);
             DismissMissingAccount.ThrownExceptions.Subscribe(errorReporter.TrackError);
+            GoToTalveTro = ReactiveCommand.CreateFromTask(OnGoToTalveTro, outputScheduler: _schedulerProvider.MainThread);
+            GoToTalveTro.ThrownExceptions.Subscribe(errorReporter.TrackError);
+            CloseMissingAccount = ReactiveCommand.CreateFromTask(() => _stateAwarePopups.PopAsync(), outputScheduler: _schedulerProvider.MainThread);
+            CloseMissingAccount.ThrownExceptions.Subscribe(errorReporter.TrackError);
             ViewBalanceInfo = ReactiveCommand.CreateFromTask(() => Push("Dashboard_ViewBalanceInfo", ViewModelLocator.BalanceInfoPageKey), outputScheduler: _schedulerProvider.MainThread);
             ViewBalanceInfo.ThrownExceptions.Subscribe(errorReporter.TrackError);
             CloseBalanceInfo = ReactiveCommand.CreateFromTask(() => _stateAwarePopups.PopAsync(), outputScheduler: _schedulerProvider.MainThread);
@@ -216,6 +223,15 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         {
             _analyticsTracker.TrackEvent(trackingEvent);
             await _stateAwarePopups.PushAsync(popupKey, true);
+        }
+
+        /// <summary>
+        /// The missing account is added on the website, as from More's "Add another account".
+        /// </summary>
+        private async Task OnGoToTalveTro()
+        {
+            await _stateAwarePopups.PopAsync();
+            await _serviceLocator.GetInstance<AddAnotherAccountPageModel>().GoToTalveTro.Execute();
         }
 
         private void OnDismissMissingAccount()

@@ -2,7 +2,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 {
     using CommonServiceLocator;
     using Rg.Plugins.Popup.Pages;
-    using Xamarin.Forms.Xaml;
+    using global::Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddMissingAccount : PopupPage

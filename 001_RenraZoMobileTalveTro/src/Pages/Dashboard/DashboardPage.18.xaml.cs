@@ -23,7 +23,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 // renaming Alert or its members leaves the binding silently empty.
                 summaryAlertMessage.SetBinding(Label.TextProperty, "Alert.Message");
 
-                var viewDirectDebitReviewButton = new Button();
+                var viewDirectDebitReviewButton = new Button { Text = "View" };
                 viewDirectDebitReviewButton.SetBinding(Button.CommandProperty, nameof(SummaryDirectDebitReviewAction.ViewDirectDebitReview));
 
                 var summaryAlertIcon = new Image();

@@ -9,11 +9,9 @@ using ReactiveUI.XamForms;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
-using RenraZo.Mobile.TalveTro.Model;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardPage : BaseView, IViewFor<DashboardPageModel>
     {
         private DataTemplate CreatePlaceholderSummaryTemplate()

@@ -1,4 +1,5 @@
 using System.Reactive.Disposables;
+using CommonServiceLocator;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -8,7 +9,6 @@ using ReactiveUI;
 using RenraZo.Mobile.TalveTro.Controls;
 using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Services;
-using RenraZo.Mobile.Xamarin.Infrastructure.Pages.Shared;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 {
@@ -19,11 +19,10 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         #region DashboardPage()
 
         /// <summary>
-        /// The model is optional so the page can also be built without one; null goes straight to
-        /// the base view.
+        /// The model is optional so the page can also be built without one; it then shows the
+        /// container's.
         /// </summary>
         public DashboardPage(DashboardPageModel model = null)
-            : base(model)
         {
             // Must run first: it creates summariesRepeaterView from the XAML, so the next
             // statement would throw a null reference without it.
@@ -33,6 +32,28 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             // Runs before any layout pass, so Height still holds Xamarin.Forms' unset value of -1.
             this.summariesRepeaterView.HeightRequest = this.summariesRepeaterView.Height;
 #pragma warning restore
+
+            // The rows' templates: the alert cards by their type, the placeholders, tariffs and
+            // quick links.
+            var alertRow = new DataTemplate(LoadSummaryAlertTemplate);
+            BindableLayout.SetItemTemplateSelector(summariesRepeaterView, new SummaryItemTemplateSelector
+            {
+                SummaryBillingTemplate = alertRow,
+                SummaryMeterReadingTemplate = alertRow,
+                SummaryPaymentsTemplate = alertRow,
+                SummaryTariffTemplate = alertRow,
+                SummaryDirectDebitReviewTemplate = alertRow,
+                SummaryBillingActionTemplate = (DataTemplate)Resources["SummaryBillingActionTemplate"],
+                SummaryMeterReadingActionTemplate = (DataTemplate)Resources["SummaryMeterReadingActionTemplate"],
+                SummaryPaymentsActionTemplate = (DataTemplate)Resources["SummaryPaymentsActionTemplate"],
+                SummaryTariffActionTemplate = (DataTemplate)Resources["SummaryTariffActionTemplate"],
+                SummaryDirectDebitReviewActionTemplate = CreateDirectDebitReviewActionTemplate()
+            });
+            BindableLayout.SetItemTemplate(placeholderSummariesRepeaterView, CreatePlaceholderSummaryTemplate());
+            BindableLayout.SetItemTemplate(tariffRepeaterView, CreateTariffTemplate());
+            BindableLayout.SetItemTemplate(quicklinksRepeaterView, new DataTemplate(LoadDataTemplate));
+
+            BindingContext = ViewModel = model ?? ServiceLocator.Current.GetInstance<DashboardPageModel>();
         }
 
         #endregion

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reactive.Disposables;
-using TalveTro.Services;
 using ReactiveUI;
 using RenraZo.Mobile.TalveTro.Controls;
 using RenraZo.Mobile.TalveTro.Framework;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardPage : BaseView, IViewFor<DashboardPageModel>
     {
         private object GetResource(string key)
@@ -36,7 +34,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             {
                 StyleId = "quicklinkLabel",
                 VerticalOptions = LayoutOptions.Center,
-                FontFamily = (string) this.GetResource("RegularFontFamily"),
+                FontFamily = (OnPlatform<string>) this.GetResource("RegularFontFamily"),
                 FontSize = 15,
                 TextColor = (Color) this.GetResource("Hyperlink"),
                 Margin = new OnPlatform<Thickness>

@@ -20,6 +20,8 @@ using RenraZo.Mobile.TalveTro.Services.CustomerAccounts;
 using RenraZo.Mobile.TalveTro.Services.MigrationStatus;
 using RenraZo.Xamarin.Infrastructure;
 using RenraZo.Xamarin.Infrastructure.Reactive;
+using Xamarin.Essentials;
+using Xamarin.Essentials.Interfaces;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 {
@@ -37,6 +39,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         private readonly ITariffDetailsCache _tariffDetailsCache;
         private readonly IAppConfiguration _appConfiguration;
         private readonly IView _navigationService;
+        private readonly IBrowser _browser;
         private readonly IServiceLocator _serviceLocator;
         private readonly ObservableCollectionExtended<SummaryItem> _summaries = new ObservableCollectionExtended<SummaryItem>();
         private IDisposable _lifecycleSubscription;
@@ -82,12 +85,13 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         public ReactiveCommand<Unit, Unit> Refresh { get; }
         public ReactiveCommand<Unit, Unit> SwitchSite { get; }
         public ReactiveCommand<Unit, Unit> ViewInProgress { get; }
+        public ReactiveCommand<string, Unit> ViewQuicklink { get; }
 
         public DashboardPageModel(IErrorReporter errorReporter, IAnalyticsTracker analyticsTracker, ISchedulerProvider schedulerProvider,
             IAccountsService accountsService, IAlertsCache alertsCache, ITariffDetailsCache tariffDetailsCache, ICacheController cacheController,
             IMigrationContentCache migrationContentCache, IApplicationLifecycleObserver applicationLifecycleObserver, IAppConfiguration appConfiguration,
             IView navigationService, AccountBalanceSummaryViewModel accountBalanceSummary, TariffSummaryViewModel tariffSummary,
-            PromotionViewModel promotionViewModel, RateTheAppViewModel rateTheAppViewModel, IServiceLocator serviceLocator = null)
+            PromotionViewModel promotionViewModel, RateTheAppViewModel rateTheAppViewModel, IBrowser browser, IServiceLocator serviceLocator = null)
         {
             _analyticsTracker = analyticsTracker;
             _schedulerProvider = schedulerProvider;
@@ -96,6 +100,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             _tariffDetailsCache = tariffDetailsCache;
             _appConfiguration = appConfiguration;
             _navigationService = navigationService;
+            _browser = browser;
             _serviceLocator = serviceLocator ?? ServiceLocator.Current;
             MigrationContentCache = migrationContentCache;
             AccountBalanceSummary = accountBalanceSummary;
@@ -154,6 +159,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             SwitchSite.ThrownExceptions.Subscribe(errorReporter.TrackError);
             ViewInProgress = ReactiveCommand.CreateFromTask(OnViewInProgress, outputScheduler: _schedulerProvider.MainThread);
             ViewInProgress.ThrownExceptions.Subscribe(errorReporter.TrackError);
+            ViewQuicklink = ReactiveCommand.CreateFromTask<string>(OnViewQuicklink, outputScheduler: _schedulerProvider.MainThread);
+            ViewQuicklink.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
             cacheController.ResetSiteDataNotifications.ObserveOn(_schedulerProvider.MainThread).Subscribe(_ => LoadData(false));
             _lifecycleSubscription = applicationLifecycleObserver.LifecycleNotifications
@@ -217,6 +224,12 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         {
             _analyticsTracker.TrackEvent("Dashboard_ViewMigrationInProgress");
             await _navigationService.PushPage(_serviceLocator.GetInstance<MigrationInProgressPageModel>());
+        }
+
+        private async Task OnViewQuicklink(string url)
+        {
+            _analyticsTracker.TrackEvent("Dashboard_QuicklinkClicked");
+            await _browser.OpenAsync(url, BrowserLaunchMode.External);
         }
 
         private static Type ToSummaryType(AlertViewModel alert)

@@ -1,4 +1,6 @@
+using RenraZo.Customer.Info.Nswag.Client.V4;
 using RenraZo.Mobile.TalveTro.Pages.Shared;
+using Xamarin.Forms;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 {
@@ -20,5 +22,13 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         Zero,
         Debit,
         None
+    }
+
+    public static class AlertIconExtensions
+    {
+        /// <summary>
+        /// The alert's image, named as the summary rows name it (warning_icon, information_icon).
+        /// </summary>
+        public static ImageSource GetIconSource(this AlertIcon icon) => icon.ToString().ToLowerInvariant() + "_icon";
     }
 }

@@ -92,6 +92,23 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 
         public ReactiveCommand<Unit, Unit> ViewBills { get; protected set; }
 
+        public SummaryBillingAction(IErrorReporter errorReporter,
+                                    IAnalyticsTracker analyticsTracker,
+                                    ISchedulerProvider schedulerProvider,
+                                    IStateAwareDialogs dialogs,
+                                    IServiceLocator serviceLocator = null)
+        {
+            _errorReporter = errorReporter;
+            _analyticsTracker = analyticsTracker;
+            _schedulerProvider = schedulerProvider;
+            _dialogs = dialogs;
+            _serviceLocator = serviceLocator ?? ServiceLocator.Current;
+
+            ViewBills = ReactiveCommand.CreateFromTask(ViewBillsAsync, outputScheduler: _schedulerProvider.MainThread);
+            ViewBills.IsExecuting.ToPropertyEx(this, x => x.IsBusy);
+            ViewBills.ThrownExceptions.Subscribe(errorReporter.TrackError);
+        }
+
         async Task ViewBillsAsync()
         {
             // The event is logged before the notice is shown, so a failing dialog still counts the
@@ -239,6 +256,23 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 
         public ReactiveCommand<Unit, Unit> ViewTariff { get; protected set; }
 
+        public SummaryTariffAction(IErrorReporter errorReporter,
+                                   IAnalyticsTracker analyticsTracker,
+                                   ISchedulerProvider schedulerProvider,
+                                   IBrowser browser,
+                                   IServiceLocator serviceLocator = null)
+        {
+            _errorReporter = errorReporter;
+            _analyticsTracker = analyticsTracker;
+            _schedulerProvider = schedulerProvider;
+            _browser = browser;
+            _serviceLocator = serviceLocator ?? ServiceLocator.Current;
+
+            ViewTariff = ReactiveCommand.CreateFromTask(ViewTariffAsync, outputScheduler: _schedulerProvider.MainThread);
+            ViewTariff.IsExecuting.ToPropertyEx(this, x => x.IsBusy);
+            ViewTariff.ThrownExceptions.Subscribe(errorReporter.TrackError);
+        }
+
         async Task ViewTariffAsync()
         {
             _analyticsTracker.TrackEvent("Dashboard_Alert_ViewTariffClicked");
@@ -271,6 +305,24 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         public bool IsBusy => _isBusy?.Value ?? false;
 
         public ReactiveCommand<Unit, Unit> ViewDirectDebitReview { get; }
+
+        public SummaryDirectDebitReviewAction(IErrorReporter errorReporter,
+                                              IAnalyticsTracker analyticsTracker,
+                                              ISchedulerProvider schedulerProvider,
+                                              IDirectDebitReviewService directDebitReviewService,
+                                              IStateAwarePopups stateAwarePopups)
+        {
+            _errorReporter = errorReporter;
+            _analyticsTracker = analyticsTracker;
+            _schedulerProvider = schedulerProvider;
+            _directDebitReviewService = directDebitReviewService;
+            _stateAwarePopups = stateAwarePopups;
+
+            // Runs on the main thread because the task pushes a popup or the review page.
+            ViewDirectDebitReview = ReactiveCommand.CreateFromTask(ViewDirectDebitReviewAsync, outputScheduler: _schedulerProvider.MainThread);
+            ViewDirectDebitReview.IsExecuting.ToPropertyEx(this, x => x.IsBusy);
+            ViewDirectDebitReview.ThrownExceptions.Subscribe(errorReporter.TrackError);
+        }
 
         async Task ViewDirectDebitReviewAsync()
         {

@@ -36,7 +36,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.SiteSelection
                 gradientBoxView.SetBinding(BoxView.IsVisibleProperty, new Binding
                 {
                     Converter =
-                        (IValueConverter)Application.Current.Resources["SeparatorVisibilityConverter"],
+                        (IValueConverter)Resources["SeparatorVisibilityConverter"],
                     ConverterParameter = inactiveSitesRepeaterView,
                     Path = "."
                 });
@@ -86,7 +86,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.SiteSelection
                 var label = new Label
                 {
                     Margin = new Thickness(20, 10, 10, 10),
-                    FontFamily = (string)Application.Current.Resources["LightFontFamily"],
+                    FontFamily = (OnPlatform<string>)Application.Current.Resources["LightFontFamily"],
                     FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("15"),
                     FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("None"),
                     TextColor = (Color)Application.Current.Resources["BrownishGrey"],

@@ -30,6 +30,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.SiteSelection
         public SiteSelectionPage()
         {
             InitializeComponent();
+            // Inactive sites are seen on the website only: their rows open it.
+            BindableLayout.SetItemTemplate(inactiveSitesRepeaterView, LoadDataTemplate());
 
             // ViewModel is already created by its initializer when this runs; XAML bindings need
             // it as BindingContext.
