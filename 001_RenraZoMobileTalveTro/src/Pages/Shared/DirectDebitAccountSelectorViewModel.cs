@@ -117,7 +117,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
     /// <summary>
     /// One row in the selector, pairing an account with its payment method.
     /// </summary>
-    public class DirectDebitAccountViewModel : ReactiveObject
+    public class DirectDebitAccountViewModel
     {
         public static string DDB = "DirectDebitBudget";
         public static string QC = "QuarterlyCredit";
