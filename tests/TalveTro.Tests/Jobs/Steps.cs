@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using TalveTro.Device;
+using TalveTro.StandIn.Server;
+using Xunit;
+
+namespace TalveTro.Tests.Jobs
+{
+    /// <summary>The steps many jobs start with, done as a user does them on the device host.</summary>
+    public static class Steps
+    {
+        public const string Email = "alex.morgan@example.com";
+        public const string Password = "Meter-2024";
+        public const string Pin = "2468";
+        public const string HomeSite = "12 Orchard Lane, Hollowbrook, HB3 7QT";
+
+        public static string Run(this DeviceHost phone, params string[] commands)
+        {
+            var screen = "";
+            foreach (var command in commands)
+                screen = phone.Run(command);
+            return screen;
+        }
+
+        public static string TypePin(this DeviceHost phone, string pin) =>
+            phone.Run($"type Entry1 {pin[0]}", $"type Entry2 {pin[1]}", $"type Entry3 {pin[2]}", $"type Entry4 {pin[3]}");
+
+        /// <summary>A new user's first run, from Welcome to the main screen.</summary>
+        public static string FirstRun(this DeviceHost phone)
+        {
+            phone.Run("tap Log in", "tap Accept and continue", $"signin {Email} {Password}");
+            phone.TypePin(Pin);
+            phone.TypePin(Pin);
+            return phone.Run("tap Let's go");
+        }
+
+        /// <summary>A new user's first run, then the home site chosen: the dashboard of that site.</summary>
+        public static async Task<DeviceHost> StartAtDashboardAsync(DeviceOptions options = null)
+        {
+            var phone = await DeviceHost.StartAsync(options);
+            phone.FirstRun();
+            var screen = phone.Screen();
+            if (screen.Contains("page SiteSelectionPage"))
+                screen = phone.Run("tap " + HomeSite);
+            Assert.Contains("page DashboardPage", screen);
+            return phone;
+        }
+
+        /// <summary>A returning user: a first run on one start, then a new start of the app on the same phone.</summary>
+        public static async Task<DeviceHost> StartReturningAsync(DeviceOptions options = null)
+        {
+            options ??= new DeviceOptions();
+            options.HomeFolder ??= Path.Combine(Path.GetTempPath(), "talvetro-tests", Guid.NewGuid().ToString("N"));
+            // The back end keeps the tokens of the first start, so both starts use one server, which
+            // stays up until the test process ends.
+            options.Server ??= await StandInServer.StartAsync(options.DataFile ?? Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+            await (await StartAtDashboardAsync(options)).DisposeAsync();
+            return await DeviceHost.StartAsync(options);
+        }
+    }
+}
