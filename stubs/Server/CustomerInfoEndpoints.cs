@@ -32,7 +32,8 @@ namespace TalveTro.StandIn.Server
                 return await next(context);
             });
 
-            api.MapGet("/sites", (HttpContext http) => Answer(state, http, false, (user, _) => user.Sites));
+            api.MapGet("/sites", (HttpContext http) => Answer(state, http, false, (user, _) =>
+                user.SitesError is int status ? ServerState.Json(new { error = "sites are not available" }, status) : user.Sites));
 
             api.MapGet("/alerts", (HttpContext http) => Answer(state, http, true, (user, accounts) =>
                 user.Alerts.Where(a => a.Accounts != null && a.Accounts.Any(accounts.Contains)).ToList()));

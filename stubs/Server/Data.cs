@@ -93,6 +93,8 @@ namespace TalveTro.StandIn.Server
         public List<Site> Sites { get; set; } = new List<Site>();
         public List<AccountData> Accounts { get; set; } = new List<AccountData>();
         public List<Alert> Alerts { get; set; } = new List<Alert>();
+        // A status code the sites call answers instead of the sites, while set.
+        public int? SitesError { get; set; }
 
         [JsonIgnore] public int FailedPasswordAttempts { get; set; }
         [JsonIgnore] public DateTimeOffset PasswordConfirmedUntil { get; set; }

@@ -34,7 +34,7 @@ namespace TalveTro.StandIn.Server
 
             await app.StartAsync();
             var baseUrl = new Uri(app.Urls.First()).GetLeftPart(UriPartial.Authority) + "/";
-            return new RunningServer(app, baseUrl, data.Client);
+            return new RunningServer(app, baseUrl, state);
         }
     }
 
@@ -50,11 +50,15 @@ namespace TalveTro.StandIn.Server
 
         public string BaseUrl { get; }
         public IDictionary<string, string> Settings { get; }
+        // The data the server answers from; a change (under State.Sync) shows in later answers.
+        public ServerState State { get; }
 
-        internal RunningServer(WebApplication app, string baseUrl, ClientData client)
+        internal RunningServer(WebApplication app, string baseUrl, ServerState state)
         {
             _app = app;
             BaseUrl = baseUrl;
+            State = state;
+            var client = state.Data.Client;
             Settings = new Dictionary<string, string>
             {
                 ["CustomerInfoBaseUrl"] = baseUrl + "customer-info/",

@@ -10,6 +10,7 @@ using DynamicData.Binding;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using RenraZo.Customer.Info.Nswag.Client.V4;
+using RenraZo.Mobile.TalveTro.Extensions;
 using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Pages.Migration;
 using RenraZo.Mobile.TalveTro.Pages.Shared;
@@ -162,7 +163,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             ViewQuicklink = ReactiveCommand.CreateFromTask<string>(OnViewQuicklink, outputScheduler: _schedulerProvider.MainThread);
             ViewQuicklink.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
-            cacheController.ResetSiteDataNotifications.ObserveOn(_schedulerProvider.MainThread).Subscribe(_ => LoadData(false));
+            cacheController.ResetSiteDataNotifications.ObserveOn(_schedulerProvider.MainThread).SubscribeAsync(ShowSite, errorReporter.TrackError);
             _lifecycleSubscription = applicationLifecycleObserver.LifecycleNotifications
                 .Where(e => e == LifecycleEvent.Resumed)
                 .ObserveOn(_schedulerProvider.MainThread)
@@ -193,16 +194,21 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 return;
             }
 
-            if (site.MigrationStatus == AppMigrationStatus.Succeeded)
-            {
-                await _navigationService.PushPage(_serviceLocator.GetInstance<GoodbyePageModel>(), null, true, true);
-                return;
-            }
-
-            LoadData(false);
+            await ShowSite();
         }
 
         public Task OnViewDisappearing() => Task.CompletedTask;
+
+        /// <summary>
+        /// A site whose accounts have moved has only the goodbye page; any other site's data is loaded.
+        /// </summary>
+        private async Task ShowSite()
+        {
+            if (_accountsService.SelectedSite?.MigrationStatus == AppMigrationStatus.Succeeded)
+                await _navigationService.PushPage(_serviceLocator.GetInstance<GoodbyePageModel>(), null, true, true);
+            else
+                LoadData(false);
+        }
 
         private void LoadData(bool refresh)
         {

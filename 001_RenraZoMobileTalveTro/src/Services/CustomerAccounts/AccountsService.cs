@@ -190,7 +190,8 @@ namespace RenraZo.Mobile.TalveTro.Services.CustomerAccounts
                 CacheExtensions.UpdateCache(CustomerMigratedSitesCache, current.Where(s => s.MigrationStatus == AppMigrationStatus.Succeeded).ToList(), KeyOf);
 
                 SelectSite(siteViewModels);
-                _loadingNotifications.OnNext(new SitesLoaded());
+                // With no sites there is nothing to go on to: only the error page shows.
+                _loadingNotifications.OnNext(new SitesLoaded { IsErrored = siteViewModels.Count == 0 });
 
                 if (siteViewModels.Count == 0)
                     ShowFullscreenError(FullscreenErrorType.NoSites);
