@@ -102,6 +102,7 @@ namespace TalveTro.Tests.Jobs
             var screen = phone.Run("tap Log in", "tap Accept and continue");
             Assert.Contains("page ServiceOutagePage", screen);
             Assert.Contains("Sorry, you can't manage your energy right now", screen);
+            Assert.Contains("We're working hard to fix things.", screen);
             Assert.DoesNotContain("handed to browser", screen);
             Assert.Contains("page ServiceOutagePage", phone.Run("tap Refresh the app"));
 
@@ -117,7 +118,7 @@ namespace TalveTro.Tests.Jobs
             await using var phone = await DeviceHost.StartAsync();
             Change(phone, d => d.ServiceStatus.Add(LogOnOutage("Planned", -1)));
             var planned = phone.Run("tap Log in", "tap Accept and continue");
-            Assert.Contains("page ServiceOutagePage", planned);
+            Assert.Contains("We’re making the app better for you. Work is going on between", planned);
 
             Change(phone, d =>
             {
@@ -143,6 +144,7 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("Time to update", screen);
 
             Assert.Contains("handed to browser: https://energy-supplier.example/app", phone.Run("tap Update the app"));
+            Assert.Contains("handed to browser: https://my.energy-supplier.example/", phone.Run("back", "tap Go to your online account"));
         }
     }
 }
