@@ -85,6 +85,10 @@ namespace TalveTro.Device
             var host = new DeviceHost(server, options.Server == null, tempHome);
             DeviceOs.Launch();
             host.Settle();
+            // The launcher hands over from the thread pool, which Settle doesn't see: on a busy machine, wait for it.
+            var start = Stopwatch.StartNew();
+            while (DeviceOs.TopActivity?.GetType().GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true && start.Elapsed < Limit)
+                host.Settle();
             return host;
         }
 
