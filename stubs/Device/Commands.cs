@@ -14,7 +14,7 @@ namespace TalveTro.Device
     public sealed partial class DeviceHost
     {
         public const string Help = "commands: tap <text> | type <field> <text> | toggle <switch> | tab <name> | back | answer <button> | "
-            + "signin <email> <password> | open <link> | home | launch | offline | online | screen | quit";
+            + "pull | signin <email> <password> | open <link> | home | launch | offline | online | screen | quit";
 
         private void Execute(string command)
         {
@@ -31,6 +31,10 @@ namespace TalveTro.Device
                     return;
                 case "tab":
                     Act(Find(Targets(t => t.Kind == TargetKind.Tab), rest, "tab"));
+                    return;
+                case "pull":
+                    var pulls = Targets(t => t.Kind == TargetKind.Pull);
+                    Act(rest.Length > 0 ? Find(pulls, rest, "view to pull down") : pulls.FirstOrDefault(t => t.Enabled) ?? throw Fail("nothing here refreshes on a pull"));
                     return;
                 case "answer":
                     var open = Targets(t => t.Kind == TargetKind.Tap && t.Layer > 0);

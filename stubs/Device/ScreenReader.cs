@@ -21,7 +21,7 @@ using AView = Android.Views.View;
 
 namespace TalveTro.Device
 {
-    internal enum TargetKind { Tap, Tab, Field, Switch }
+    internal enum TargetKind { Tap, Tab, Field, Switch, Pull }
 
     internal sealed class Target
     {
@@ -239,6 +239,14 @@ namespace TalveTro.Device
                     break;
                 case SfSegmentedControl segments:
                     Segments(segments);
+                    break;
+                case RefreshView refresh:
+                    Add(TargetKind.Pull, refresh, new[] { Name(refresh) }, refresh.IsEnabled, () =>
+                    {
+                        ((IElementController)refresh).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
+                        return true;
+                    });
+                    Children(refresh);
                     break;
                 case ActivityIndicator busy:
                     if (busy.IsRunning)
@@ -537,7 +545,8 @@ namespace TalveTro.Device
             if (intent.Action == "android.intent.action.DIAL" || data?.StartsWith("tel:") == true)
                 return "dialler: " + data;
             if (intent.Type == "application/pdf" || data?.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) == true)
-                return "PDF viewer: " + data;
+                return "PDF viewer: " + (new Uri(data) is { IsFile: true } file && new FileInfo(file.LocalPath) is { Exists: true } pdf
+                    ? pdf.Name + " (" + pdf.Length + " bytes)" : data);
             if (data?.StartsWith("market:") == true || data?.Contains("play.google.com/store") == true)
                 return "store: " + data;
             if (intent.Action == "android.content.pm.action.REQUEST_PERMISSIONS")

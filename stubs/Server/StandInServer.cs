@@ -34,7 +34,7 @@ namespace TalveTro.StandIn.Server
 
             await app.StartAsync();
             var baseUrl = new Uri(app.Urls.First()).GetLeftPart(UriPartial.Authority) + "/";
-            return new RunningServer(app, baseUrl, data.Client);
+            return new RunningServer(app, baseUrl, data.Client, state);
         }
     }
 
@@ -51,9 +51,13 @@ namespace TalveTro.StandIn.Server
         public string BaseUrl { get; }
         public IDictionary<string, string> Settings { get; }
 
-        internal RunningServer(WebApplication app, string baseUrl, ClientData client)
+        /// <summary>The data the server answers from; a test may change it between the app's requests.</summary>
+        public ServerState State { get; }
+
+        internal RunningServer(WebApplication app, string baseUrl, ClientData client, ServerState state)
         {
             _app = app;
+            State = state;
             BaseUrl = baseUrl;
             Settings = new Dictionary<string, string>
             {

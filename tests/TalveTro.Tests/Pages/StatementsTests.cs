@@ -45,7 +45,7 @@ namespace TalveTro.Tests.Pages
             Assert.Equal(years.Distinct(), years);
             Assert.All(page.StatementHistories, group => Assert.All(group.Statements, bill =>
                 Assert.Equal(group.StatementDate, DateTime.ParseExact(bill.StatementDate, "dd MMM yyyy", GarrilixCulture).Year.ToString())));
-            Assert.Equal(11, page.StatementHistories.Sum(g => g.Statements.Count));
+            Assert.Equal(12, page.StatementHistories.Sum(g => g.Statements.Count));
         }
     }
 }
