@@ -102,20 +102,22 @@ namespace TalveTro.Tests.Jobs
         }
 
         [Fact]
-        public async Task WithTheServerDownABillNeitherOpensNorRefreshes()
+        public async Task FailedDownloadAndRefreshAreReported()
         {
-            var server = await StandInServer.StartAsync(SignedInServices.SampleData);
+            var data = JObject.Parse(File.ReadAllText(SignedInServices.SampleData));
+            ((JObject)data["users"][0]["accounts"].First(a => (string)a["accountNo"] == "820000123457")["documents"]).Remove("BL-820000123457-20261110");
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, data.ToString());
+            var server = await StandInServer.StartAsync(file);
             await using var phone = await StartAtHomeAsync(new DeviceOptions { Server = server });
             phone.Run("tab Bills");
-            await server.DisposeAsync();
 
             var screen = phone.Run("tap Electricity Bill");
-            Assert.Contains("Error downloading bill, please try later", screen);
-            Assert.DoesNotContain("PDF viewer", screen);
+            Assert.True(screen.Contains("Error downloading bill, please try later") && !screen.Contains("PDF viewer"), screen);
 
+            await server.DisposeAsync();
             screen = phone.Run("pull");
-            Assert.Contains("We couldn't refresh your statement history", screen);
-            Assert.Contains("Electricity Bill", screen);
+            Assert.True(screen.Contains("We couldn't refresh your statement history") && screen.Contains("Electricity Bill"), screen);
         }
     }
 }
