@@ -615,12 +615,12 @@ namespace AndroidX.Core.App
     public class ActivityCompat
     {
         public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) =>
-            DeviceOs.DeniedPermissions.Contains(permission) && !DeviceOs.GrantedPermissions.Contains(permission);
+            DeviceOs.DeniedPermissions.Contains(permission) && !DeviceOs.GrantedPermissions.Contains(permission) && !DeviceOs.BlockedPermissions.Contains(permission);
 
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) => DeviceOs.Post(() =>
         {
             Permission[] Results() => permissions.Select(p => DeviceOs.GrantedPermissions.Contains(p) ? Permission.Granted : Permission.Denied).ToArray();
-            var asked = permissions.Where(p => !DeviceOs.GrantedPermissions.Contains(p)).ToList();
+            var asked = permissions.Where(p => !DeviceOs.GrantedPermissions.Contains(p) && !DeviceOs.BlockedPermissions.Contains(p)).ToList();
             if (asked.Count == 0)
             {
                 activity.OnRequestPermissionsResult(requestCode, permissions, Results());
@@ -629,10 +629,10 @@ namespace AndroidX.Core.App
 
             DeviceOs.OpenExternalApp(new Intent("android.content.pm.action.REQUEST_PERMISSIONS"), activity, -1, true);
             var names = string.Join(", ", asked.Select(p => p.Substring(p.LastIndexOf('.') + 1)));
-            DeviceOs.ShowDialog(new DeviceDialog(null, "Allow the app to use " + names + "?", null, new[] { "Allow", "Deny" }, true, null,
-                button => Answer(button == "Allow"), () => Answer(false)));
+            DeviceOs.ShowDialog(new DeviceDialog(null, "Allow the app to use " + names + "?", null, new[] { "Allow", "Deny", "Deny, don't ask again" }, true, null,
+                button => Answer(button == "Allow", button != "Deny"), () => Answer(false, false)));
 
-            void Answer(bool allow)
+            void Answer(bool allow, bool never)
             {
                 foreach (var permission in asked)
                 {
@@ -640,6 +640,8 @@ namespace AndroidX.Core.App
                         DeviceOs.GrantedPermissions.Add(permission);
                     else
                         DeviceOs.DeniedPermissions.Add(permission);
+                    if (!allow && never)
+                        DeviceOs.BlockedPermissions.Add(permission);
                 }
 
                 DeviceOs.CloseExternalApp(Result.Ok, a => a.OnRequestPermissionsResult(requestCode, permissions, Results()));

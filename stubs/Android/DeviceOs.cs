@@ -50,6 +50,8 @@ namespace Android.App
 
         public static ISet<string> GrantedPermissions { get; } = new HashSet<string>();
         internal static ISet<string> DeniedPermissions { get; } = new HashSet<string>();
+        /// <summary>Refused with "don't ask again": requests answer Denied without a prompt.</summary>
+        internal static ISet<string> BlockedPermissions { get; } = new HashSet<string>();
 
         /// <summary>True after Home or MoveTaskToBack, until Launch or a delivered intent brings the app back.</summary>
         public static bool InBackground { get; private set; }
@@ -92,6 +94,7 @@ namespace Android.App
             ExternalIntents.Clear();
             GrantedPermissions.Clear();
             DeniedPermissions.Clear();
+            BlockedPermissions.Clear();
             NotificationsEnabled = true;
             ExternalApp = null;
             InBackground = false;

@@ -63,11 +63,15 @@ namespace Plugin.Permissions
 
         public void OnRequestPermissionsResult(int requestCode, string[] permissions, AndroidPermission[] grantResults)
         {
+            // A refusal the app may not ask about again (no rationale to show) is Disabled.
+            var answers = permissions.Select((p, i) => grantResults[i] == AndroidPermission.Granted ? PermissionStatus.Granted
+                : AndroidX.Core.App.ActivityCompat.ShouldShowRequestPermissionRationale(null, p) ? PermissionStatus.Denied : PermissionStatus.Disabled).ToList();
             for (var i = 0; i < permissions.Length; i++)
                 if (Enum.TryParse<Permission>(permissions[i].Substring(permissions[i].LastIndexOf('.') + 1), true, out var permission))
-                    DevicePermissions.Instance.Answers[permission] = grantResults[i] == AndroidPermission.Granted ? PermissionStatus.Granted : PermissionStatus.Denied;
+                    DevicePermissions.Instance.Answers[permission] = answers[i];
             if (_pending.TryRemove(requestCode, out var request))
-                request.TrySetResult(grantResults.All(g => g == AndroidPermission.Granted) ? PermissionStatus.Granted : PermissionStatus.Denied);
+                request.TrySetResult(answers.All(a => a == PermissionStatus.Granted) ? PermissionStatus.Granted
+                    : answers.Contains(PermissionStatus.Disabled) ? PermissionStatus.Disabled : PermissionStatus.Denied);
         }
     }
 }

@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using TalveTro.Device;
+using Xunit;
+
+namespace TalveTro.Tests.Jobs
+{
+    public class ReadingsTests
+    {
+        private const string ElectricityAccount = "820000123457";
+
+        /// <summary>The sample data with a change to Alex Morgan's data, in a file of its own.</summary>
+        private static DeviceOptions Data(Action<JsonNode> change)
+        {
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json")));
+            change(data["users"][0]);
+            var file = Path.Combine(Path.GetTempPath(), "talvetro-readings-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, data.ToJsonString());
+            return new DeviceOptions { DataFile = file };
+        }
+
+        /// <summary>The screen once it shows the text: some pushes finish after the host has settled.</summary>
+        private static string Until(DeviceHost phone, string screen, params string[] texts)
+        {
+            for (var i = 0; i < 20 && !texts.Any(screen.Contains); i++)
+                screen = phone.Run("screen");
+            return screen;
+        }
+
+        /// <summary>Waits for the button, taps it, and waits for the screen to show the text.</summary>
+        private static string Tap(DeviceHost phone, string button, string text)
+        {
+            Until(phone, phone.Screen(), button);
+            return Until(phone, phone.Run("tap " + button), text);
+        }
+
+        /// <summary>A first run, then the home site chosen once the list shows it: its dashboard with the alerts.</summary>
+        private static async Task<DeviceHost> AtHomeSiteAsync(DeviceOptions options = null)
+        {
+            var phone = await DeviceHost.StartAsync(options);
+            // A later start in the same test process may find the site chosen already.
+            if (Until(phone, phone.FirstRun(), "Select an account", "Balance information").Contains("Select an account"))
+                Tap(phone, Steps.HomeSite, "Balance information");
+            // The alerts may miss the site chosen this early; the dashboard's refresh loads them.
+            Tap(phone, "ic_refresh_dashboard", "<Submit>");
+            return phone;
+        }
+
+        private static JsonNode Account(JsonNode user, string accountNo) =>
+            user["sites"][0]["accounts"].AsArray().First(a => (string)a["accountNo"] == accountNo);
+
+        private static DeviceOptions BothAccountsInTheAlert(string electricityStatus) => Data(user =>
+        {
+            user["alerts"][0]["accounts"].AsArray().Add(ElectricityAccount);
+            Account(user, ElectricityAccount)["smartStatus"] = "Projected";
+            Account(user, ElectricityAccount)["accountStatus"] = electricityStatus;
+        });
+
+        [Fact]
+        public async Task SubmitAMeterReadingFromTheAlert()
+        {
+            await using var phone = await AtHomeSiteAsync();
+
+            var screen = Tap(phone, "Submit", "Meter serial no");
+            Assert.Contains("Meter serial no: G4A1234567", screen);
+            Assert.Contains("<Submit reading> [disabled]", screen);
+
+            screen = phone.Run("offline", "type 4052 4100", "tap Submit reading");
+            Assert.Contains("alert: Network Error", screen);
+            while (screen.Contains("alert: Network Error"))
+                screen = phone.Run("answer Ok");
+
+            screen = phone.Run("online", "type 4052 4000", "tap Submit reading");
+            Assert.Contains("This reading doesn’t look right.", screen);
+
+            screen = Until(phone, phone.Run("type 4052 4100", "tap Submit reading"), "Meter reading submitted");
+            Assert.Contains("Thanks, we've got your meter reading.", screen);
+
+            screen = Until(phone, phone.Run("tap Close", "tab Usage", "tap Gas Readings"), "4100");
+            Assert.Contains(DateTime.UtcNow.ToString("dd MMMM yyyy"), screen);
+            Assert.Contains("4100", screen);
+        }
+
+        [Fact]
+        public async Task ChooseTheAccountAndSubmitAnother()
+        {
+            await using var phone = await AtHomeSiteAsync(BothAccountsInTheAlert("Active"));
+
+            var screen = Tap(phone, "Submit", "page AccountSelector");
+            Assert.Contains("page AccountSelector", screen);
+            screen = Tap(phone, "Gas", "Meter serial no");
+            Assert.Contains("Enter your gas meter reading:", screen);
+
+            Until(phone, phone.Run("type 4052 4100", "tap Submit reading"), "Submit another reading");
+            screen = Tap(phone, "Submit another reading", "page AccountSelector");
+            Assert.Contains("page AccountSelector", screen);
+            screen = Tap(phone, "Electricity", "Meter serial no");
+            Assert.Contains("Enter your electricity meter reading:", screen);
+        }
+
+        [Fact]
+        public async Task AnAccountBeingMovedCannotTakeAReading()
+        {
+            await using var phone = await AtHomeSiteAsync(BothAccountsInTheAlert("MoveOficialDate"));
+
+            Tap(phone, "Submit", "page AccountSelector");
+            var screen = Tap(phone, "Electricity", "You can't submit");
+
+            Assert.Contains("You can't submit your meter reading at this time", screen);
+            Assert.DoesNotContain("page SubmitMeterReadingPage", screen);
+        }
+
+        [Fact]
+        public async Task TorchAsksForTheCamera()
+        {
+            await using var phone = await AtHomeSiteAsync();
+
+            Tap(phone, "Submit", "Meter serial no");
+            var screen = phone.Run("toggle Torch");
+            Assert.Contains("Allow the app to use CAMERA?", screen);
+            screen = phone.Run("answer Deny");
+            Assert.Contains("(off) Torch", screen);
+
+            screen = phone.Run("toggle Torch", "answer Deny, don't ask again");
+            Assert.Contains("Permission required", screen);
+            Assert.Contains("(off) Torch", screen);
+            screen = phone.Run("answer Open Settings");
+            Assert.Contains("APPLICATION_DETAILS_SETTINGS", screen);
+        }
+
+        [Fact]
+        public async Task ReadingHistoryOnTheUsageTab()
+        {
+            await using var phone = await AtHomeSiteAsync();
+
+            var screen = Until(phone, phone.Run("tab Usage", "tap Gas Readings"), "4052");
+
+            Assert.Contains("*Gas Readings*", screen);
+            Assert.Contains("01 November 2026", screen);
+            Assert.Contains("4052", screen);
+            Assert.Contains("(e)", screen);
+            Assert.Contains("Meter serial no", Tap(phone, "Submit a meter reading", "Meter serial no"));
+        }
+    }
+}
