@@ -79,10 +79,10 @@ namespace TalveTro.Device
             var resources = app.GetType(AppAssembly + ".Resource");
             if (resources != null)
                 LayoutRegistry.Register(resources, Path.Combine(AppContext.BaseDirectory, "Resources"));
-            RxApp.MainThreadScheduler = new SynchronizationContextScheduler(DeviceOs.MainThreadContext);
             // The app's Splat resolver makes ReactiveUI register its platform again, which off a phone
-            // sets the thread pool as the main thread: set the phone's main thread back after it.
-            _mainThreadHook ??= Splat.Locator.RegisterResolverCallbackChanged(() => RxApp.MainThreadScheduler = new SynchronizationContextScheduler(DeviceOs.MainThreadContext));
+            // sets the thread pool as the main thread: set the phone's main thread again after it.
+            _mainThreadHook ??= Splat.Locator.RegisterResolverCallbackChanged(SetMainThread);
+            SetMainThread();
             Phone.Opening -= HandOver;
             Phone.Opening += HandOver;
 
@@ -91,6 +91,8 @@ namespace TalveTro.Device
             host.Settle();
             return host;
         }
+
+        private static void SetMainThread() => RxApp.MainThreadScheduler = new SynchronizationContextScheduler(DeviceOs.MainThreadContext);
 
         /// <summary>Runs one command (see Help) and returns the screen after the app has settled; a command that finds nothing to act on throws InvalidOperationException.</summary>
         public string Run(string command)
