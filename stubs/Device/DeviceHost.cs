@@ -37,6 +37,7 @@ namespace TalveTro.Device
         private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
         private static readonly TimeSpan QuietAfterNewPage = TimeSpan.FromMilliseconds(900);
         private static readonly TimeSpan Limit = TimeSpan.FromSeconds(15);
+        private static IDisposable _mainThreadHook;
 
         private readonly bool _ownsServer;
         private readonly string _tempHome;
@@ -78,7 +79,10 @@ namespace TalveTro.Device
             var resources = app.GetType(AppAssembly + ".Resource");
             if (resources != null)
                 LayoutRegistry.Register(resources, Path.Combine(AppContext.BaseDirectory, "Resources"));
-            RxApp.MainThreadScheduler = new SynchronizationContextScheduler(DeviceOs.MainThreadContext);
+            // The app's Splat resolver makes ReactiveUI register its platform again, which off a phone
+            // sets the thread pool as the main thread: set the phone's main thread again after it.
+            _mainThreadHook ??= Splat.Locator.RegisterResolverCallbackChanged(SetMainThread);
+            SetMainThread();
             Phone.Opening -= HandOver;
             Phone.Opening += HandOver;
 
@@ -91,6 +95,8 @@ namespace TalveTro.Device
                 host.Settle();
             return host;
         }
+
+        private static void SetMainThread() => RxApp.MainThreadScheduler = new SynchronizationContextScheduler(DeviceOs.MainThreadContext);
 
         /// <summary>Runs one command (see Help) and returns the screen after the app has settled; a command that finds nothing to act on throws InvalidOperationException.</summary>
         public string Run(string command)
