@@ -199,7 +199,7 @@ namespace TalveTro.StandIn.Server
         private static List<EnergyUsage> Usage(UsageProfile profile, Granularity granularity, DateTime from, DateTime to)
         {
             var start = Max(from, profile.StartDate.UtcDateTime.Date);
-            var end = Min(to, DateTime.UtcNow.Date);
+            var end = Min(Min(to, DateTime.UtcNow.Date), profile.EndDate?.UtcDateTime.Date ?? DateTime.MaxValue);
             var periods = new SortedDictionary<DateTime, EnergyUsage>();
             for (var slot = start.Date.AddMinutes(start.Minute / 30 * 30 + start.Hour * 60); slot < end; slot = slot.AddMinutes(30))
             {

@@ -131,6 +131,8 @@ namespace TalveTro.StandIn.Server
     public class UsageProfile
     {
         public DateTimeOffset StartDate { get; set; }
+        // The day the meter stopped sending readings, if it has.
+        public DateTimeOffset? EndDate { get; set; }
         public double AnnualKwh { get; set; }
         public double UnitRate { get; set; }
         public double StandingCharge { get; set; }

@@ -379,9 +379,9 @@ namespace RenraZo.Mobile.TalveTro.Pages.Usage
             // UpdateThisMonthsEnergyCost reads with LastOrDefault.
             EnergyUsage.Add(_usageCache.Usage.Items.OrderBy(r => r.Year).ThenBy(r => r.Month));
 
-            // Only smart-eligible accounts of the selected site decide which chart is offered;
+            // Only the smart accounts of the selected site decide which chart is offered;
             // with no site or no such accounts, SelectedChart keeps its previous value.
-            IEnumerable<AccountViewModel> smartAccounts = _accountsService?.SelectedSite?.Accounts.Where(a => a.Smart == SmartStatus.SmartEligible) ?? new List<AccountViewModel>();
+            IEnumerable<AccountViewModel> smartAccounts = _accountsService?.SelectedSite?.Accounts.Where(a => a.Smart == SmartStatus.Smart) ?? new List<AccountViewModel>();
             bool hasGas = smartAccounts.Any(a => a.Service == ServiceType.Gas);
             bool hasElectricity = smartAccounts.Any(a => a.Service == ServiceType.Electricity);
 

@@ -1,0 +1,161 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using TalveTro.Device;
+using Xunit;
+
+namespace TalveTro.Tests.Jobs
+{
+    /// <summary>J20 smart usage, J21 drilling into it, J22b smart-usage reminders.</summary>
+    public class UsageTests
+    {
+        private static readonly CultureInfo English = new CultureInfo("en-GB");
+        private static readonly DateTime LastMonth = DateTime.Today.AddMonths(-1);
+
+        /// <summary>The sample data changed: the home site's gas account is smart too, read monthly.</summary>
+        private static readonly Action<JObject> DualFuel = data =>
+        {
+            data["users"][0]["sites"][0]["accounts"][0]["smartStatus"] = "Smart";
+            data["users"][0]["accounts"][0]["usage"] = JObject.Parse("{ 'startDate': '2025-01-15', 'annualKwh': 11500, 'unitRate': 6.29, 'standingCharge': 29.11 }");
+        };
+
+        private static async Task<DeviceHost> StartAsync(Action<JObject> change = null)
+        {
+            if (change == null)
+                return await Steps.StartAtDashboardAsync();
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json")));
+            change(data);
+            var file = Path.Combine(Path.GetTempPath(), "talvetro-usage-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(file, data.ToString());
+            return await Steps.StartAtDashboardAsync(new DeviceOptions { DataFile = file });
+        }
+
+        [Fact]
+        public async Task SmartUsageShowsMonthsByYearWithTheChart()
+        {
+            await using var phone = await StartAsync();
+
+            var screen = phone.Run("tab Usage");
+
+            Assert.Contains("page UsageReadingsPage: Usage", screen);
+            Assert.Contains("segments: *Electricity Usage* | Gas Readings", screen);
+            Assert.Contains("chart Electricity: ", screen);
+            Assert.Contains("Energy used so far this month", screen);
+            Assert.Contains(DateTime.Today.Year + "\nTotal £", screen);
+            Assert.Contains(DateTime.Today.AddYears(-1).Year + "\nTotal £", screen);
+            Assert.Contains("<" + LastMonth.ToString("MMMM", English) + " £", screen);
+        }
+
+        [Fact]
+        public async Task FuelSegmentsPickTheChart()
+        {
+            await using var phone = await StartAsync(DualFuel);
+
+            var both = phone.Run("tab Usage", "tap Yes, remind me");
+            var gas = phone.Run("tap Gas");
+
+            Assert.Contains("segments: *Both* | Gas | Electricity", both);
+            Assert.Contains("chart Electricity usage: ", both);
+            Assert.Contains("chart Gas usage: ", both);
+            Assert.Contains("segments: Both | *Gas* | Electricity", gas);
+            Assert.Contains("chart Gas: ", gas);
+            Assert.DoesNotContain("chart Electricity", gas);
+        }
+
+        [Fact]
+        public async Task NoUsageShowsTheEmptyView()
+        {
+            await using var phone = await StartAsync(data => ((JObject)data["users"][0]["accounts"][1]).Remove("usage"));
+
+            var screen = phone.Run("tab Usage");
+
+            Assert.Contains("We don’t have any usage data to show yet", screen);
+            Assert.DoesNotContain("SmartNotificationInfo", screen);
+        }
+
+        [Fact]
+        public async Task SmartOutageShowsTheBannerAndRefreshChecksAgain()
+        {
+            await using var phone = await StartAsync(data => data["serviceStatus"][0]["alertEndDate"] = "2099-01-01T00:00:00Z");
+
+            var screen = phone.Run("tab Usage");
+            var again = phone.Run("tap Refresh the app");
+
+            Assert.Contains("Sorry, smart usage is currently unavailable", screen);
+            Assert.DoesNotContain("chart Electricity", screen);
+            Assert.Contains("<Refresh the app>", again);
+        }
+
+        [Fact]
+        public async Task DrillIntoFullScreenDaysAndHalfHours()
+        {
+            await using var phone = await StartAsync(DualFuel);
+            phone.Run("tab Usage", "tap Yes, remind me");
+
+            var chart = phone.Run("tap View Full Screen");
+            phone.Run("back");
+            var days = phone.Run("tap " + LastMonth.ToString("MMMM", English));
+            var halfHours = phone.Run("tap " + new DateTime(LastMonth.Year, LastMonth.Month, 10).ToString("dd MMM", English));
+
+            Assert.Contains("page UsageChartPage", chart);
+            Assert.Contains("chart Electricity usage: ", chart);
+            Assert.Contains("page DailyUsagePage", days);
+            Assert.Contains("\n- ", days);
+            Assert.Contains("page HalfHourlyUsagePage", halfHours);
+            Assert.Contains("\n- ", halfHours);
+        }
+
+        [Fact]
+        public async Task MonthThatCannotBeDrilledIntoIsIgnored()
+        {
+            await using var phone = await StartAsync();
+            phone.Run("tab Usage", "tap Yes, remind me");
+
+            var screen = phone.Run("tap " + LastMonth.ToString("MMMM", English));
+
+            Assert.Contains("page UsageReadingsPage", screen);
+            Assert.DoesNotContain("DailyUsagePage", screen);
+        }
+
+        [Fact]
+        public async Task GapInUsageExplainsWhyWithALink()
+        {
+            await using var phone = await StartAsync(data => data["users"][0]["accounts"][1]["usage"]["endDate"] = DateTime.Today.AddMonths(-4).ToString("yyyy-MM-dd"));
+
+            var usage = phone.Run("tab Usage");
+            var popup = phone.Run("tap Why is this?");
+            var link = phone.Run("tap See if there’s a solution");
+
+            Assert.Contains("There’s a gap in your energy usage.", usage);
+            Assert.Contains("This could happen if:", popup);
+            Assert.Contains("handed to browser: https://energy-supplier.example/smart-meters/smart-meter-problems-and-solutions", link);
+        }
+
+        [Fact]
+        public async Task RemindMeTurnsSmartRemindersOn()
+        {
+            await using var phone = await StartAsync();
+
+            var asked = phone.Run("tab Usage");
+            var notifications = phone.Run("tap Yes, remind me", "tab More", "tap Notifications");
+
+            Assert.Contains("page SmartNotificationInfo", asked);
+            Assert.Contains("(on) Reminders for smart energy use", notifications);
+        }
+
+        [Fact]
+        public async Task WaitForMyBillShowsTheCancelPopup()
+        {
+            await using var phone = await StartAsync();
+            phone.Run("tab Usage");
+
+            var cancel = phone.Run("tap wait for my bill");
+            var notifications = phone.Run("tap Close", "tab More", "tap Notifications");
+
+            Assert.Contains("You can change your mind anytime by selecting “Notifications” in the More menu.", cancel);
+            Assert.Contains("(off) Reminders for smart energy use", notifications);
+        }
+    }
+}
