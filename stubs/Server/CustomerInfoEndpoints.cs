@@ -178,6 +178,8 @@ namespace TalveTro.StandIn.Server
                 granularity = g;
             }
 
+            if (granularity != null && accounts.Any(a => user.FindAccount(a)?.Usage?.Unavailable == true))
+                return ServerState.Json(new { error = "smart usage is unavailable" }, 503);
             string meter = query["meterSerialNumber"];
             return accounts.Select(user.FindAccount).Select(a =>
             {

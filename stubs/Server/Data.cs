@@ -133,6 +133,8 @@ namespace TalveTro.StandIn.Server
         public DateTimeOffset StartDate { get; set; }
         // The day the meter stopped sending readings, if it has.
         public DateTimeOffset? EndDate { get; set; }
+        // The smart-data service cannot answer for this meter just now.
+        public bool Unavailable { get; set; }
         public double AnnualKwh { get; set; }
         public double UnitRate { get; set; }
         public double StandingCharge { get; set; }

@@ -76,6 +76,17 @@ namespace TalveTro.Tests.Jobs
         }
 
         [Fact]
+        public async Task UsageThatCannotBeFetchedShowsTheErrorView()
+        {
+            await using var phone = await StartAsync(data => data["users"][0]["accounts"][1]["usage"]["unavailable"] = true);
+
+            var screen = phone.Run("tab Usage");
+
+            Assert.Contains("Sorry, your usage history is unavailable at the moment", screen);
+            Assert.Contains("Error updating energy usage", screen);
+        }
+
+        [Fact]
         public async Task SmartOutageShowsTheBannerAndRefreshChecksAgain()
         {
             await using var phone = await StartAsync(data => data["serviceStatus"][0]["alertEndDate"] = "2099-01-01T00:00:00Z");
