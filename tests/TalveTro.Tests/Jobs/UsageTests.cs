@@ -14,13 +14,6 @@ namespace TalveTro.Tests.Jobs
         private static readonly CultureInfo English = new CultureInfo("en-GB");
         private static readonly DateTime LastMonth = DateTime.Today.AddMonths(-1);
 
-        /// <summary>The sample data changed: the home site's gas account is smart too, read monthly.</summary>
-        private static readonly Action<JObject> DualFuel = data =>
-        {
-            data["users"][0]["sites"][0]["accounts"][0]["smartStatus"] = "Smart";
-            data["users"][0]["accounts"][0]["usage"] = JObject.Parse("{ 'startDate': '2025-01-15', 'annualKwh': 11500, 'unitRate': 6.29, 'standingCharge': 29.11 }");
-        };
-
         private static async Task<DeviceHost> StartAsync(Action<JObject> change = null)
         {
             if (change == null)
@@ -30,6 +23,17 @@ namespace TalveTro.Tests.Jobs
             var file = Path.Combine(Path.GetTempPath(), "talvetro-usage-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(file, data.ToString());
             return await Steps.StartAtDashboardAsync(new DeviceOptions { DataFile = file });
+        }
+
+        /// <summary>The sample customer whose one site has smart gas (read monthly) and smart electricity (half-hourly).</summary>
+        private static async Task<DeviceHost> StartDualFuelAsync()
+        {
+            var phone = await DeviceHost.StartAsync();
+            phone.Run("tap Log in", "tap Accept and continue", "signin jamie.reed@example.com Smart-Home5");
+            phone.TypePin(Steps.Pin);
+            phone.TypePin(Steps.Pin);
+            Assert.Contains("page DashboardPage", phone.Run("tap Let's go"));
+            return phone;
         }
 
         [Fact]
@@ -51,7 +55,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task FuelSegmentsPickTheChart()
         {
-            await using var phone = await StartAsync(DualFuel);
+            await using var phone = await StartDualFuelAsync();
 
             var both = phone.Run("tab Usage", "tap Yes, remind me");
             var gas = phone.Run("tap Gas");
@@ -102,7 +106,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task DrillIntoFullScreenDaysAndHalfHours()
         {
-            await using var phone = await StartAsync(DualFuel);
+            await using var phone = await StartDualFuelAsync();
             phone.Run("tab Usage", "tap Yes, remind me");
 
             var chart = phone.Run("tap View Full Screen");
@@ -111,7 +115,7 @@ namespace TalveTro.Tests.Jobs
             var halfHours = phone.Run("tap " + new DateTime(LastMonth.Year, LastMonth.Month, 10).ToString("dd MMM", English));
 
             Assert.Contains("page UsageChartPage", chart);
-            Assert.Contains("chart Electricity usage: ", chart);
+            Assert.Contains("chart Gas usage: ", chart);
             Assert.Contains("page DailyUsagePage", days);
             Assert.Contains("\n- ", days);
             Assert.Contains("page HalfHourlyUsagePage", halfHours);
