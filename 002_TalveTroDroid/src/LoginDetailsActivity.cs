@@ -10,5 +10,12 @@ namespace TalveTro.Droid
         ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
     public class LoginDetailsActivity : XamarinFormsActivity<LoginDetailsPage, LoginDetailsPageModel>
     {
+        protected override void OnResume()
+        {
+            base.OnResume();
+
+            // Loaded on every return, so a changed email and the success message show.
+            ViewModel.LoadUserDetails();
+        }
     }
 }

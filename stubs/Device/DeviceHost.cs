@@ -37,6 +37,7 @@ namespace TalveTro.Device
         private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
         private static readonly TimeSpan QuietAfterNewPage = TimeSpan.FromMilliseconds(900);
         private static readonly TimeSpan Limit = TimeSpan.FromSeconds(15);
+        private static IDisposable _mainThreadHook;
 
         private readonly bool _ownsServer;
         private readonly string _tempHome;
@@ -79,6 +80,9 @@ namespace TalveTro.Device
             if (resources != null)
                 LayoutRegistry.Register(resources, Path.Combine(AppContext.BaseDirectory, "Resources"));
             RxApp.MainThreadScheduler = new SynchronizationContextScheduler(DeviceOs.MainThreadContext);
+            // The app's Splat resolver makes ReactiveUI register its platform again, which off a phone
+            // sets the thread pool as the main thread: set the phone's main thread back after it.
+            _mainThreadHook ??= Splat.Locator.RegisterResolverCallbackChanged(() => RxApp.MainThreadScheduler = new SynchronizationContextScheduler(DeviceOs.MainThreadContext));
             Phone.Opening -= HandOver;
             Phone.Opening += HandOver;
 
