@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Reactive;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using Autofac.Extras.CommonServiceLocator;
 using CommonServiceLocator;
+using ReactiveUI;
 using RenraZo.Mobile.TalveTro.Bootstrap;
 using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Services.CustomerAccounts;
@@ -46,6 +48,8 @@ namespace TalveTro.Tests.App
             ServiceLocator.SetLocatorProvider(() => locator);
             RenraZo.Mobile.TalveTro.App.Container = container;
             Bootstrapper.PostContainerBuild();
+            // A device host started earlier in this process may have set the phone's main thread.
+            RxApp.MainThreadScheduler = CurrentThreadScheduler.Instance;
             return container;
         }
 

@@ -102,7 +102,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task ChangedPasswordIsTheOneToSignInWith()
         {
-            var server = await StandInServer.StartAsync(Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+            await using var server = await StandInServer.StartAsync(Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
             await using (var phone = await StartAtMoreAsync(new DeviceOptions { Server = server }))
             {
                 LoginDetails(phone);
