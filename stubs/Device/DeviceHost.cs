@@ -115,6 +115,10 @@ namespace TalveTro.Device
 
         public async ValueTask DisposeAsync()
         {
+            // Nothing runs the phone's main thread any more: ReactiveUI's main thread is the caller's again.
+            _mainThreadHook?.Dispose();
+            _mainThreadHook = null;
+            RxApp.MainThreadScheduler = CurrentThreadScheduler.Instance;
             Phone.Opening -= HandOver;
             if (_ownsServer)
                 await Server.DisposeAsync();
