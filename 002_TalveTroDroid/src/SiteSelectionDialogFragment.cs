@@ -1,3 +1,5 @@
+using Android.OS;
+using Android.Views;
 using RenraZo.Mobile.TalveTro.Pages.SiteSelection;
 using TalveTro.Droid.NativeForms;
 
@@ -5,5 +7,10 @@ namespace TalveTro.Droid
 {
     public class SiteSelectionDialogFragment : XamarinFormsDialogFragment<SiteSelectionPage, SiteSelectionPageModel>
     {
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            ViewModel.CloseTarget = Dismiss;
+            return base.OnCreateView(inflater, container, savedInstanceState);
+        }
     }
 }
