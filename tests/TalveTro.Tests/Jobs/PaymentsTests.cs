@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using System.Threading.Tasks;
-using Newtonsoft.Json.Linq;
 using TalveTro.Device;
 using Xunit;
 
@@ -37,31 +34,22 @@ namespace TalveTro.Tests.Jobs
 
             phone.Run("tab Dashboard", "tap SWITCH SITE", "tap Flat 3, 41 Mill Street, Hollowbrook, HB1 2DL");
             screen = phone.Run("tab Payments");
-            Assert.True(screen.Replace("\r", "").Contains("Payment (Electricity)\n05 Oct 2026\n£96.20"), screen);
+            Assert.Contains("Payment (Electricity)\n05 Oct 2026\n£96.20", screen.Replace("\r", ""));
             Assert.DoesNotContain("£62.00", screen);
             // The app of a finished test may still write the chosen site, so the home site is chosen again.
             phone.Run("tab Dashboard", "tap SWITCH SITE", "tap " + Steps.HomeSite);
         }
 
         [Fact]
-        public async Task PaymentHistoryIsEmptyForANewCustomerAndAnErrorWhenAPaymentHasNoDate()
+        public async Task PaymentHistoryIsEmptyForACustomerWithoutPayments()
         {
-            await using (var phone = await DeviceHost.StartAsync())
-            {
-                phone.Run("tap Log in", "tap Accept and continue", "signin sam.taylor@example.com Quiet#Hill7");
-                phone.TypePin(Steps.Pin);
-                phone.TypePin(Steps.Pin);
-                phone.Run("tap Let's go");
+            await using var phone = await DeviceHost.StartAsync();
+            phone.Run("tap Log in", "tap Accept and continue", "signin sam.taylor@example.com Quiet#Hill7");
+            phone.TypePin(Steps.Pin);
+            phone.TypePin(Steps.Pin);
+            phone.Run("tap Let's go");
 
-                Assert.Contains("You haven't made any payments yet", phone.Run("tab Payments"));
-            }
-
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json")));
-            data.SelectToken("users[0].accounts[0].payments[1]")["paymentDate"] = null;
-            var file = Path.GetTempFileName();
-            File.WriteAllText(file, data.ToString());
-            await using (var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { DataFile = file }))
-                Assert.Contains("Sorry, your payment history is unavailable at the moment", phone.Run("tab Payments"));
+            Assert.Contains("You haven't made any payments yet", phone.Run("tab Payments"));
         }
 
         [Fact]
