@@ -69,6 +69,11 @@ namespace TalveTro.Device
             lock (Acr.UserDialogs.UserDialogs.Open)
                 Acr.UserDialogs.UserDialogs.Open.Clear();
             Rg.Plugins.Popup.Services.PopupNavigation.SetInstance(new Rg.Plugins.Popup.Services.PopupNavigationImpl());
+            // A new app process: the Android head's statics (MainActivity's tab pages and their view models) start empty.
+            foreach (var field in app.GetTypes().Where(t => !t.ContainsGenericParameters)
+                         .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                         .Where(f => !f.IsLiteral && !f.IsInitOnly))
+                field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             Plugin.Permissions.DevicePermissions.Instance.Answers.Clear();
             Plugin.Permissions.DevicePermissions.Instance.Ask = Plugin.Permissions.PermissionsImplementation.Current.RequestAsync;
             HttpWatch.Start();
