@@ -28,7 +28,7 @@ namespace TalveTro.Tests.Jobs
             await using var phone = await Steps.StartAtDashboardAsync();
 
             var screen = phone.Run("tab Payments");
-            Assert.True(screen.IndexOf("November 2026") < screen.IndexOf("January 2026"));
+            Assert.True(screen.IndexOf("November 2026") < screen.IndexOf("January 2026"), screen);
             Assert.Contains("Direct Debit (Electricity)\n01 Nov 2026\n£62.00", screen.Replace("\r", ""));
             Assert.DoesNotContain("December 2025", screen);
 
