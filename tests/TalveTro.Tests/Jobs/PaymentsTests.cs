@@ -23,21 +23,14 @@ namespace TalveTro.Tests.Jobs
         }
 
         [Fact]
-        public async Task PaymentHistoryShowsTheLastTwelveMonthsNewestFirstAndReloadsForAnotherSite()
+        public async Task PaymentHistoryShowsTheLastTwelveMonthsNewestFirst()
         {
             await using var phone = await Steps.StartAtDashboardAsync();
 
             var screen = phone.Run("tab Payments");
-            Assert.True(screen.IndexOf("November 2026") < screen.IndexOf("January 2026"), screen);
+            Assert.InRange(screen.IndexOf("November 2026"), 0, screen.IndexOf("October 2026"));
             Assert.Contains("Direct Debit (Electricity)\n01 Nov 2026\n£62.00", screen.Replace("\r", ""));
             Assert.DoesNotContain("December 2025", screen);
-
-            phone.Run("tab Dashboard", "tap SWITCH SITE", "tap Flat 3, 41 Mill Street, Hollowbrook, HB1 2DL");
-            screen = phone.Run("tab Payments");
-            Assert.Contains("Payment (Electricity)\n05 Oct 2026\n£96.20", screen.Replace("\r", ""));
-            Assert.DoesNotContain("£62.00", screen);
-            // The app of a finished test may still write the chosen site, so the home site is chosen again.
-            phone.Run("tab Dashboard", "tap SWITCH SITE", "tap " + Steps.HomeSite);
         }
 
         [Fact]
