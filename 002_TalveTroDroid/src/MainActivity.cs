@@ -81,9 +81,6 @@ namespace TalveTro.Droid
         private static (ContentPage, Fragment) _morePage;
         private static (ContentPage, Fragment) _usageReadingsPage;
 
-        // The process the static pages were built in; a launch in a new process builds them again.
-        private static Android.App.Application _pagesApplication;
-
         private Fragment _activeFragment;
         private IStateAwareDialogs _dialogs;
         private LazyViewFinder _viewFinder;
@@ -236,15 +233,13 @@ namespace TalveTro.Droid
             rateTheAppViewModel.SetVisibleState();
 
             // Fragments are created once per activity. If that fails, most likely because the
-            // static pages do not yet exist or were built in an earlier process, Forms is
-            // initialised with this activity and its saved bundle, the pages are built, and
-            // creation is tried again; a second failure is not caught.
+            // static pages do not yet exist, Forms is initialised with this activity and its saved
+            // bundle, the pages are built, and creation is tried again; a second failure is not
+            // caught.
             if (!fragmentsCreated)
             {
                 try
                 {
-                    if (_pagesApplication != Application)
-                        throw new InvalidOperationException("the pages belong to an earlier process");
                     CreateFragments();
                 }
                 catch
@@ -257,7 +252,6 @@ namespace TalveTro.Droid
                     }
 
                     CreateContentPages();
-                    _pagesApplication = Application;
                     CreateFragments();
                 }
             }

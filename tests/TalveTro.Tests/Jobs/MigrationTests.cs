@@ -61,7 +61,7 @@ namespace TalveTro.Tests.Jobs
 
             screen = phone.Run("back", "tap Find out more", "screen");
             Assert.Contains("page SiteSelectionPage", screen);
-            Assert.Contains("page LogoutPage", phone.Run("tap " + MovedSite, "tap Log out of this app"));
+            Assert.Contains("page WelcomePage", phone.Run("tap " + MovedSite, "tap Log out of this app"));
         }
 
         [Fact]
@@ -90,7 +90,7 @@ namespace TalveTro.Tests.Jobs
             var screen = phone.FirstRun();
             Assert.Contains("We’re sorry...", screen);
 
-            Assert.Contains("page LogoutPage", phone.Run("tap Log out"));
+            Assert.Contains("page WelcomePage", phone.Run("tap Log out"));
         }
 
         [Fact]

@@ -29,10 +29,11 @@ namespace TalveTro.Tests.Jobs
         /// <summary>A new user's first run, from Welcome to the main screen.</summary>
         public static string FirstRun(this DeviceHost phone)
         {
-            phone.Run("tap Log in", "tap Accept and continue", $"signin {Email} {Password}");
-            phone.TypePin(Pin);
-            phone.TypePin(Pin);
-            return phone.Run("tap Let's go");
+            phone.SignIn();
+            phone.Until(() => phone.TypePin(Pin), "page ConfirmPinPage");
+            phone.Until(() => phone.TypePin(Pin), "page FirstRunCompletePage");
+            phone.Until("tap Let's go", "activity: MainActivity");
+            return phone.Run("screen");
         }
 
         /// <summary>A new user's first run, then the home site chosen: the dashboard of that site.</summary>

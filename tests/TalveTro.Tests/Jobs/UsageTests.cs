@@ -84,7 +84,7 @@ namespace TalveTro.Tests.Jobs
         {
             await using var phone = await StartAsync(data => data["users"][0]["accounts"][1]["usage"]["unavailable"] = true);
 
-            var screen = phone.Run("tab Usage");
+            var screen = phone.Until("tab Usage", "Sorry, your usage history is unavailable at the moment");
 
             Assert.Contains("Sorry, your usage history is unavailable at the moment", screen);
             Assert.Contains("Error updating energy usage", screen);
