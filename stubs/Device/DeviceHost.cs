@@ -86,8 +86,11 @@ namespace TalveTro.Device
                 LayoutRegistry.Register(resources, Path.Combine(AppContext.BaseDirectory, "Resources"));
             // The app's Splat resolver makes ReactiveUI register its platform again, which off a phone
             // sets the thread pool as the main thread: set the phone's main thread again after it.
-            _mainThreadHook ??= Splat.Locator.RegisterResolverCallbackChanged(SetMainThread);
+            // On a phone the app is not in a test runner, where ReactiveUI keeps the main thread per thread.
+            Splat.ModeDetector.OverrideModeDetector(Splat.ModeDetection.Mode.Run);
+            // ReactiveUI starts first, so that its own callback comes before this one.
             SetMainThread();
+            _mainThreadHook ??= Splat.Locator.RegisterResolverCallbackChanged(SetMainThread);
             Phone.Opening -= HandOver;
             Phone.Opening += HandOver;
 
@@ -124,6 +127,7 @@ namespace TalveTro.Device
             _mainThreadHook?.Dispose();
             _mainThreadHook = null;
             RxApp.MainThreadScheduler = CurrentThreadScheduler.Instance;
+            Splat.ModeDetector.OverrideModeDetector(new Splat.DefaultModeDetector());
             Phone.Opening -= HandOver;
             if (_ownsServer)
                 await Server.DisposeAsync();
