@@ -212,7 +212,10 @@ namespace RenraZo.Mobile.TalveTro.Pages.Usage
                     var isGasAccount = smartAccounts.Any(a => a.Service == ServiceType.Gas);
                     IsDualFuel = isPowerAccount && isGasAccount;
 
-                    IsInError = false;
+                    // The RefreshView starts a refresh whenever IsBusy turns true; one that the busy
+                    // cache refuses leaves the outcome of the load in flight shown.
+                    if (!_usageCache.IsBusy)
+                        IsInError = false;
                     // InvokeCommand executes the cache command only while it can execute.
                     Observable.Return(_accountsService.SmartAccounts).InvokeCommand(_usageCache.Refresh);
                 }

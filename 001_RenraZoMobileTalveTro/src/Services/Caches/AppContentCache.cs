@@ -77,11 +77,9 @@ namespace RenraZo.Mobile.TalveTro.Services.Caches
                 }
             };
 
-            _schedulerProvider.MainThread.Schedule(() =>
-            {
-                Content = appContent;
-                _appContentNotifications.OnNext(new AppContentAvailable());
-            });
+            // Set at once: a page that reads it on appearing finds it as soon as it has come.
+            Content = appContent;
+            _schedulerProvider.MainThread.Schedule(() => _appContentNotifications.OnNext(new AppContentAvailable()));
         }
 
         private static MigrationCTA ToCta(Cta cta) => cta == null ? null : new MigrationCTA
