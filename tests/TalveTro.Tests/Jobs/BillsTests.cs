@@ -23,26 +23,15 @@ namespace TalveTro.Tests.Jobs
             return file;
         }
 
-        /// <summary>A first run with the home site chosen; on a busy machine the main screen may come a little after "Let's go".</summary>
-        private static async Task<DeviceHost> StartAtHomeAsync(DeviceOptions options = null)
-        {
-            var phone = await DeviceHost.StartAsync(options);
-            var screen = phone.FirstRun();
-            for (var i = 0; i < 10 && !screen.Contains("tabs: "); i++)
-                screen = phone.Run("screen");
-            if (screen.Contains("page SiteSelectionPage"))
-                phone.Run("tap " + Steps.HomeSite);
-            return phone;
-        }
-
         [Fact]
         public async Task BillHistoryShowsByYear()
         {
-            await using var phone = await StartAtHomeAsync();
+            await using var phone = await Steps.StartAtDashboardAsync();
 
             var screen = phone.Run("tab Bills");
 
             Assert.Contains("page StatementsPage", screen);
+            Assert.Contains("Your annual summary is ready to view.", screen);
             Assert.Contains("2026\nGas Bill\n10 Nov 2026\nElectricity Bill\n10 Nov 2026", screen);
             Assert.Contains("Annual Summary (Gas)\n30 Jun 2026", screen);
             Assert.Contains("2025\nElectricity Bill\n10 Nov 2025", phone.Run("pull"));
@@ -51,7 +40,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task NoBillsShowTheEmptyView()
         {
-            await using var phone = await StartAtHomeAsync(new DeviceOptions { DataFile = DataWithoutBills() });
+            await using var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { DataFile = DataWithoutBills() });
 
             var screen = phone.Run("tab Bills");
 
@@ -64,7 +53,7 @@ namespace TalveTro.Tests.Jobs
         {
             var outage = SignedInServices.SampleDataWith("serviceStatus", $@"[{{ ""serviceName"": ""PLogNoBill"", ""alertType"": ""Unplanned"",
                 ""alertStartDate"": ""{DateTime.UtcNow.AddHours(-1):O}"", ""alertEndDate"": ""{DateTime.UtcNow.AddHours(2):O}"" }}]");
-            await using var phone = await StartAtHomeAsync(new DeviceOptions { DataFile = outage });
+            await using var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { DataFile = outage });
 
             var screen = phone.Run("tab Bills");
             Assert.Contains("Sorry, bill history is currently unavailable", screen);
@@ -82,7 +71,7 @@ namespace TalveTro.Tests.Jobs
         public async Task BillHistoryTheServerCannotGiveShowsTheErrorView()
         {
             var server = await StandInServer.StartAsync(SignedInServices.SampleData);
-            await using var phone = await StartAtHomeAsync(new DeviceOptions { Server = server });
+            await using var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { Server = server });
             await server.DisposeAsync();
 
             var screen = phone.Run("tab Bills");
@@ -93,7 +82,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task OpeningABillHandsItsPdfToTheViewer()
         {
-            await using var phone = await StartAtHomeAsync();
+            await using var phone = await Steps.StartAtDashboardAsync();
             phone.Run("tab Bills");
 
             var screen = phone.Run("tap Electricity Bill");
@@ -109,7 +98,7 @@ namespace TalveTro.Tests.Jobs
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(file, data.ToString());
             var server = await StandInServer.StartAsync(file);
-            await using var phone = await StartAtHomeAsync(new DeviceOptions { Server = server });
+            await using var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { Server = server });
             phone.Run("tab Bills");
 
             var screen = phone.Run("tap Electricity Bill");

@@ -1,5 +1,9 @@
+using System;
 using System.Threading.Tasks;
+using RenraZo.Customer.Info.Nswag.Client.V4;
 using TalveTro.Device;
+using TalveTro.StandIn.Server;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -11,10 +15,9 @@ namespace TalveTro.Tests.Jobs
         {
             await using var phone = await Steps.StartAtDashboardAsync();
 
-            var screen = phone.Run("tap ic_refresh_dashboard", "tab Payments");
-            Assert.Contains("Your electricity account is £18.40 in debit.", screen);
+            phone.Until("tab Payments", "Your electricity account is £18.40 in debit.");
 
-            screen = phone.Run("tap Make a payment");
+            var screen = phone.Run("tap Make a payment");
             Assert.Contains("handed to browser: https://my.energy-supplier.example/bills-and-payments/make-payment/payment-account?utm_campaign", screen);
 
             screen = phone.Run("back", "offline", "tap Make a payment");
@@ -23,7 +26,7 @@ namespace TalveTro.Tests.Jobs
         }
 
         [Fact]
-        public async Task PaymentHistoryShowsTheLastTwelveMonthsNewestFirst()
+        public async Task PaymentHistoryShowsTheLastTwelveMonthsNewestFirstAndReloadsOnPullAndSiteSwitch()
         {
             await using var phone = await Steps.StartAtDashboardAsync();
 
@@ -31,6 +34,29 @@ namespace TalveTro.Tests.Jobs
             Assert.InRange(screen.IndexOf("November 2026"), 0, screen.IndexOf("October 2026"));
             Assert.Contains("Direct Debit (Electricity)\n01 Nov 2026\n£62.00", screen.Replace("\r", ""));
             Assert.DoesNotContain("December 2025", screen);
+
+            lock (phone.Server.State.Sync)
+                phone.Server.State.Data.Users[0].FindAccount("810000123456").Payments.Add(
+                    new PaymentHistory { PaymentAmount = 30, PaymentDate = DateTimeOffset.UtcNow, PaymentMethod = PaymentMethod.Card, PaymentMedium = "Debit card" });
+            Assert.DoesNotContain("£30.00", phone.Run("tab Dashboard", "tab Payments"));
+            Assert.Contains("£30.00", phone.Until("pull", "£30.00"));
+
+            phone.Run("tab Dashboard", "tap SWITCH SITE", "tap Flat 3, 41 Mill Street, Hollowbrook, HB1 2DL");
+            screen = phone.Until("tab Payments", "£96.20");
+            Assert.Contains("Payment (Electricity)\n05 Oct 2026", screen.Replace("\r", ""));
+            Assert.DoesNotContain("Direct Debit (Gas)", screen);
+        }
+
+        [Fact]
+        public async Task PaymentHistoryTheServerCannotGiveShowsTheErrorView()
+        {
+            var server = await StandInServer.StartAsync(SignedInServices.SampleData);
+            await using var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { Server = server });
+            await server.DisposeAsync();
+
+            var screen = phone.Until("tab Payments", "Sorry, your payment history is unavailable");
+            Assert.Contains("Sorry, your payment history is unavailable at the moment", screen);
+            Assert.DoesNotContain("Direct Debit (Gas)", screen);
         }
 
         [Fact]
@@ -50,19 +76,64 @@ namespace TalveTro.Tests.Jobs
         }
 
         [Fact]
-        public async Task ReviewDirectDebitChoosesAnAccountThenShowsTheRecommendedAmount()
+        public async Task ReviewDirectDebitChoosesAnAccountThenShowsTheRecommendedAmountAndItsPopups()
         {
             await using var phone = await Steps.StartAtDashboardAsync();
+            phone.Until("tab Payments", "Set up / Review Direct Debit");
 
-            var screen = phone.Run("tap ic_refresh_dashboard", "tab Payments", "tap Set up / Review Direct Debit");
-            Assert.Contains("Direct Debit options", screen);
+            Assert.Contains("Direct Debit options", phone.Run("tap Set up / Review Direct Debit"));
 
-            screen = phone.Run("tap Electricity Review Direct Debit");
+            var screen = phone.Run("tap Electricity Review Direct Debit");
             Assert.Contains("page DirectDebitReviewPage", screen);
             Assert.Contains("£66.53 a month", screen);
 
+            Assert.Contains("How could the time of year affect my payment amount?", phone.Run("tap Find out how the Direct Debit review works"));
+            Assert.DoesNotContain("How could the time of year", phone.Run("tap Close"));
+            Assert.Contains("we suggest paying £66.53 a month.", phone.Run("tap How is this calculated?"));
+            phone.Run("tap Close");
+
             screen = phone.Run("tap Change payment amount");
-            Assert.Contains("handed to browser:", screen);
+            Assert.Contains("handed to browser: https://my.energy-supplier.example/your-products/direct-debit/review-amount", screen);
+        }
+
+        [Fact]
+        public async Task AccountsThatCannotBeReviewedShowTheirFalloutCards()
+        {
+            await using var phone = await Steps.StartAtDashboardAsync();
+            phone.Until("tab Payments", "Set up / Review Direct Debit");
+            lock (phone.Server.State.Sync)
+            {
+                var alex = phone.Server.State.Data.Users[0];
+                alex.FindAccount("810000123456").BillingException = true;
+                alex.FindAccount("820000123457").Meters[0].Registers.Add(new MeterRegister { RegisterId = "3", NumberOfDigits = 5 });
+            }
+
+            var screen = phone.Run("tap Set up / Review Direct Debit", "tap Gas Review Direct Debit");
+            Assert.Contains("We're currently unable to calculate your usage", screen);
+            Assert.DoesNotContain("because of your tariff type", screen);
+
+            screen = phone.Run("tap Cancel", "tap Set up / Review Direct Debit", "tap Electricity Review Direct Debit");
+            Assert.Contains("You can't review your Direct Debit because of your tariff type.", screen);
+            Assert.Contains("0306 999 0123", screen);
+        }
+
+        [Fact]
+        public async Task OtherPaymentMethodsOpenTheSetUpPageAndAMovingSiteShowsTheMove()
+        {
+            await using var server = await StandInServer.StartAsync(SignedInServices.SampleData);
+            var alex = server.State.Data.Users[0];
+            alex.FindAccount("810000123456").PaymentSetup.PaymentMethod = "QuarterlyCredit";
+            alex.FindAccount("820000123457").MigrationStatus = "inProgress";
+            await using var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { Server = server });
+            phone.Until("tab Payments", "Set up / Review Direct Debit");
+
+            var screen = phone.Run("tap Set up / Review Direct Debit", "tap Gas Set up Direct Debit");
+            Assert.Contains("handed to browser: https://my.energy-supplier.example/your-products/direct-debit/eligibility", screen);
+
+            screen = phone.Run("back", "tap Set up / Review Direct Debit", "tap Electricity Review Direct Debit");
+            Assert.Contains("While we set up your account, you won't be able to", screen);
+            Assert.DoesNotContain("£66.53 a month", screen);
+            Assert.Contains("handed to browser: https://energy-supplier.example/help/moving-supplier", phone.Run("tap question and answer page."));
         }
     }
 }
