@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using TalveTro.Device;
+using TalveTro.StandIn.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -143,6 +144,24 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("4052", screen);
             Assert.Contains("(e)", screen);
             Assert.Contains("Meter serial no", Tap(phone, "Submit a meter reading", "Meter serial no"));
+        }
+
+        [Fact]
+        public async Task MeterSubmissionsDownShowTheGuidanceUntilTheyAreBack()
+        {
+            await using var phone = await AtHomeSiteAsync();
+            lock (phone.Server.State.Sync)
+                phone.Server.State.Data.ServiceStatus.Add(new ServiceStatusData
+                    { ServiceName = "NoMeterSubmission", AlertType = "Unplanned", AlertStartDate = DateTimeOffset.UtcNow.AddHours(-1) });
+
+            var screen = Tap(phone, "Submit", "page StaticMeterReadPage");
+            Assert.Contains("We can't take meter readings in the app at the moment.", screen);
+            Assert.Contains("page StaticMeterReadPage", phone.Run("tap Try again"));
+
+            lock (phone.Server.State.Sync)
+                phone.Server.State.Data.ServiceStatus.Clear();
+            screen = Tap(phone, "Try again", "Meter serial no");
+            Assert.Contains("Meter serial no: G4A1234567", screen);
         }
     }
 }

@@ -20,6 +20,7 @@ using RenraZo.Mobile.TalveTro.Services.Commands;
 using RenraZo.Mobile.TalveTro.Services.CustomerAccounts;
 using RenraZo.Mobile.TalveTro.Services.FeatureToggles;
 using RenraZo.Mobile.TalveTro.Services.MeterReading;
+using RenraZo.Mobile.TalveTro.Services.ServiceStatus;
 using RenraZo.Xamarin.Infrastructure;
 using RenraZo.Xamarin.Infrastructure.Reactive;
 using RenraZo.Xamarin.Infrastructure.Utils;
@@ -27,7 +28,7 @@ using ReactiveViewModel = RenraZo.Xamarin.Infrastructure.Reactive.ReactiveViewMo
 
 namespace RenraZo.Mobile.TalveTro.Pages.Readings
 {
-    public class SubmitMeterReadingPageModel : ReactiveViewModel, INavigationAware, IViewModel
+    public class SubmitMeterReadingPageModel : ReactiveViewModel, INavigationAware, IViewModel, IInterrupted
     {
         private readonly IErrorReporter _errorReporter;
         private readonly IAnalyticsTracker _analyticsTracker;
@@ -44,6 +45,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
         private readonly IStateAwarePopups _stateAwarePopups;
         private readonly IMeterReadingService _meterReadingService;
         private readonly IRegistersService _registersService;
+        private readonly IServiceStatusController _serviceStatusController;
         private string _accountNo;
         private int _position;
 
@@ -62,7 +64,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
             SubmitSuccessViewModel submitSuccessViewModel,
             IFeatureToggles featureToggles,
             IStateAwarePopups stateAwarePopups,
-            IRegistersService registersService)
+            IRegistersService registersService,
+            IServiceStatusController serviceStatusController)
         {
             _errorReporter = errorReporter;
             _analyticsTracker = analyticsTracker;
@@ -79,6 +82,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
             _stateAwarePopups = stateAwarePopups;
             _meterReadingService = meterReadingService;
             _registersService = registersService;
+            _serviceStatusController = serviceStatusController;
 
             NeedHelp = ReactiveCommand.CreateFromTask(NeedHelpAsync, null, _schedulerProvider.MainThread);
             NeedHelp.ThrownExceptions.Subscribe(errorReporter.TrackError);
@@ -207,10 +211,20 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
 
         public string Id => ViewModelLocator.SubmitMeterReadingPageKey;
 
-        public Task OnViewAppearing()
+        public async Task OnViewAppearing()
         {
             _analyticsTracker.TrackEvent("Reading_ViewPage");
-            return Task.CompletedTask;
+            await _serviceStatusController.PerformMeterSubmissionCheck(this);
+        }
+
+        /// <summary>
+        /// Meter submissions are back: the guidance closes and this page opens again.
+        /// </summary>
+        public async Task<Unit> OnServiceAvailable()
+        {
+            await _navigationService.PopPage();
+            await _navigationService.PushModal(this);
+            return Unit.Default;
         }
 
         private void SetDefaults()

@@ -30,6 +30,7 @@ namespace RenraZo.Mobile.TalveTro.Services.ServiceStatus
         /// runs.
         /// </summary>
         Task PerformMobileLogonCheck(Func<Task> operation, IInterrupted interrupted);
+        Task PerformMeterSubmissionCheck(IInterrupted interrupted);
         Task<Unit> ShowPlannedServiceOutagePopup(ServiceOutage plannedServiceOutage);
         Task<Unit> AcknowledgeServiceOutage();
         void SignalForthcomingOutage(ServiceOutage serviceOutage);

@@ -8,6 +8,7 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Pages.ServiceStatus;
+using RenraZo.Mobile.TalveTro.Pages.StaticMeterRead;
 using RenraZo.Mobile.TalveTro.Services.FeatureToggles;
 using RenraZo.Mobile.TalveTro.Services.Queries;
 using RenraZo.Xamarin.Infrastructure;
@@ -92,6 +93,21 @@ namespace RenraZo.Mobile.TalveTro.Services.ServiceStatus
 
             SignalForthcomingOutage(status);
             await operation();
+        }
+
+        /// <summary>
+        /// While meter submissions are down, the static meter-read guidance takes the place of the
+        /// modal page that needs them; its "check service" resumes through the IInterrupted.
+        /// </summary>
+        public async Task PerformMeterSubmissionCheck(IInterrupted interrupted)
+        {
+            var status = await GetBackEndServiceStatus();
+            if (!status.IsActive)
+                return;
+
+            Interrupted = interrupted;
+            await _navigationService.PopModal();
+            await _navigationService.PushPage(_serviceLocator.GetInstance<StaticMeterReadPageModel>());
         }
 
         public void ShowServiceOutage(ServiceOutage serviceOutage, IInterrupted interrupted)
