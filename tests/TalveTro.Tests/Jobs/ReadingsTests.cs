@@ -23,30 +23,11 @@ namespace TalveTro.Tests.Jobs
             return new DeviceOptions { DataFile = file };
         }
 
-        /// <summary>The screen once it shows the text: some pushes finish after the host has settled.</summary>
-        private static string Until(DeviceHost phone, string screen, params string[] texts)
-        {
-            for (var i = 0; i < 20 && !texts.Any(screen.Contains); i++)
-                screen = phone.Run("screen");
-            return screen;
-        }
-
-        /// <summary>Waits for the button, taps it, and waits for the screen to show the text.</summary>
-        private static string Tap(DeviceHost phone, string button, string text)
-        {
-            Until(phone, phone.Screen(), button);
-            return Until(phone, phone.Run("tap " + button), text);
-        }
-
-        /// <summary>A first run, then the home site chosen once the list shows it: its dashboard with the alerts.</summary>
+        /// <summary>A first run, then the home site chosen: its dashboard once the alerts show.</summary>
         private static async Task<DeviceHost> AtHomeSiteAsync(DeviceOptions options = null)
         {
-            var phone = await DeviceHost.StartAsync(options);
-            // A later start in the same test process may find the site chosen already.
-            if (Until(phone, phone.FirstRun(), "Select an account", "Balance information").Contains("Select an account"))
-                Tap(phone, Steps.HomeSite, "Balance information");
-            // The alerts may miss the site chosen this early; the dashboard's refresh loads them.
-            Tap(phone, "ic_refresh_dashboard", "<Submit>");
+            var phone = await Steps.StartAtDashboardAsync(options);
+            phone.Until("screen", "<Submit>");
             return phone;
         }
 
@@ -65,7 +46,7 @@ namespace TalveTro.Tests.Jobs
         {
             await using var phone = await AtHomeSiteAsync();
 
-            var screen = Tap(phone, "Submit", "Meter serial no");
+            var screen = phone.Until("tap Submit", "Meter serial no");
             Assert.Contains("Meter serial no: G4A1234567", screen);
             Assert.Contains("<Submit reading> [disabled]", screen);
 
@@ -77,10 +58,10 @@ namespace TalveTro.Tests.Jobs
             screen = phone.Run("online", "type 4052 4000", "tap Submit reading");
             Assert.Contains("This reading doesn’t look right.", screen);
 
-            screen = Until(phone, phone.Run("type 4052 4100", "tap Submit reading"), "Meter reading submitted");
+            screen = phone.Until(() => phone.Run("type 4052 4100", "tap Submit reading"), "Meter reading submitted");
             Assert.Contains("Thanks, we've got your meter reading.", screen);
 
-            screen = Until(phone, phone.Run("tap Close", "tab Usage", "tap Gas Readings"), "4100");
+            screen = phone.Until(() => phone.Run("tap Close", "tab Usage", "tap Gas Readings"), "4100");
             Assert.Contains(DateTime.UtcNow.ToString("dd MMMM yyyy"), screen);
             Assert.Contains("4100", screen);
         }
@@ -90,15 +71,15 @@ namespace TalveTro.Tests.Jobs
         {
             await using var phone = await AtHomeSiteAsync(BothAccountsInTheAlert("Active"));
 
-            var screen = Tap(phone, "Submit", "page AccountSelector");
+            var screen = phone.Until("tap Submit", "page AccountSelector");
             Assert.Contains("page AccountSelector", screen);
-            screen = Tap(phone, "Gas", "Meter serial no");
+            screen = phone.Until("tap Gas", "Meter serial no");
             Assert.Contains("Enter your gas meter reading:", screen);
 
-            Until(phone, phone.Run("type 4052 4100", "tap Submit reading"), "Submit another reading");
-            screen = Tap(phone, "Submit another reading", "page AccountSelector");
+            phone.Until(() => phone.Run("type 4052 4100", "tap Submit reading"), "Submit another reading");
+            screen = phone.Until("tap Submit another reading", "page AccountSelector");
             Assert.Contains("page AccountSelector", screen);
-            screen = Tap(phone, "Electricity", "Meter serial no");
+            screen = phone.Until("tap Electricity", "Meter serial no");
             Assert.Contains("Enter your electricity meter reading:", screen);
         }
 
@@ -107,8 +88,8 @@ namespace TalveTro.Tests.Jobs
         {
             await using var phone = await AtHomeSiteAsync(BothAccountsInTheAlert("MoveOficialDate"));
 
-            Tap(phone, "Submit", "page AccountSelector");
-            var screen = Tap(phone, "Electricity", "You can't submit");
+            phone.Until("tap Submit", "page AccountSelector");
+            var screen = phone.Until("tap Electricity", "You can't submit");
 
             Assert.Contains("You can't submit your meter reading at this time", screen);
             Assert.DoesNotContain("page SubmitMeterReadingPage", screen);
@@ -119,7 +100,7 @@ namespace TalveTro.Tests.Jobs
         {
             await using var phone = await AtHomeSiteAsync();
 
-            Tap(phone, "Submit", "Meter serial no");
+            phone.Until("tap Submit", "Meter serial no");
             var screen = phone.Run("toggle Torch");
             Assert.Contains("Allow the app to use CAMERA?", screen);
             screen = phone.Run("answer Deny");
@@ -137,13 +118,13 @@ namespace TalveTro.Tests.Jobs
         {
             await using var phone = await AtHomeSiteAsync();
 
-            var screen = Until(phone, phone.Run("tab Usage", "tap Gas Readings"), "4052");
+            var screen = phone.Until(() => phone.Run("tab Usage", "tap Gas Readings"), "4052");
 
             Assert.Contains("*Gas Readings*", screen);
             Assert.Contains("01 November 2026", screen);
             Assert.Contains("4052", screen);
             Assert.Contains("(e)", screen);
-            Assert.Contains("Meter serial no", Tap(phone, "Submit a meter reading", "Meter serial no"));
+            Assert.Contains("Meter serial no", phone.Until("tap Submit a meter reading", "Meter serial no"));
         }
 
         [Fact]
@@ -154,13 +135,13 @@ namespace TalveTro.Tests.Jobs
                 phone.Server.State.Data.ServiceStatus.Add(new ServiceStatusData
                     { ServiceName = "NoMeterSubmission", AlertType = "Unplanned", AlertStartDate = DateTimeOffset.UtcNow.AddHours(-1) });
 
-            var screen = Tap(phone, "Submit", "page StaticMeterReadPage");
+            var screen = phone.Until("tap Submit", "page StaticMeterReadPage");
             Assert.Contains("We can't take meter readings in the app at the moment.", screen);
             Assert.Contains("page StaticMeterReadPage", phone.Run("tap Try again"));
 
             lock (phone.Server.State.Sync)
                 phone.Server.State.Data.ServiceStatus.Clear();
-            screen = Tap(phone, "Try again", "Meter serial no");
+            screen = phone.Until("tap Try again", "Meter serial no");
             Assert.Contains("Meter serial no: G4A1234567", screen);
         }
     }
