@@ -17,7 +17,7 @@ namespace RenraZo.Customer.Info.Nswag.Client.V4
         Power = Electricity
     }
 
-    public enum AlertType { MeterReminder, Billing, Payment, BalanceReminder, StatementsAlert, DirectDebitAmount }
+    public enum AlertType { MeterReminder, Billing, Payment, BalanceReminder, StatementsAlert, DirectDebitAmount, Tariff }
 
     public enum AlertIcon { Information, Warning }
 

@@ -94,7 +94,8 @@ namespace TalveTro.StandIn.Server
             });
 
             api.MapGet("/tariff-details", (HttpContext http) => Answer(state, http, true, (user, accounts) =>
-                accounts.Select(user.FindAccount).Where(a => a.Tariff != null)
+                user.TariffsError is int status ? (object)ServerState.Json(new { error = "tariffs are not available" }, status)
+                : accounts.Select(user.FindAccount).Where(a => a.Tariff != null)
                     .Select(a => Stamp(user, a, a.Tariff, (x, no, type) => { x.AccountNo = no; x.ServiceType = type; })).ToList()));
 
             api.MapPost("/meter-readings", async (HttpContext http) =>

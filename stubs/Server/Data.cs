@@ -95,6 +95,8 @@ namespace TalveTro.StandIn.Server
         public List<Alert> Alerts { get; set; } = new List<Alert>();
         // A status code the sites call answers instead of the sites, while set.
         public int? SitesError { get; set; }
+        // A status code the tariff-details call answers instead of the tariffs, while set.
+        public int? TariffsError { get; set; }
 
         [JsonIgnore] public int FailedPasswordAttempts { get; set; }
         [JsonIgnore] public DateTimeOffset PasswordConfirmedUntil { get; set; }

@@ -29,7 +29,7 @@ namespace TalveTro.Tests.App
 
             await alerts.Refresh.Execute();
             await available;
-            Assert.Equal(6, alerts.Alerts.Count);
+            Assert.Equal(7, alerts.Alerts.Count);
 
             var dropped = AppContainer.Next(alerts.Alerts.CountChanged.Where(count => count == 0));
             accounts.SiteSelected("S-100587");

@@ -1,6 +1,9 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
+using RenraZo.Customer.Info.Nswag.Client.V4;
 using TalveTro.Device;
+using TalveTro.StandIn.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -10,28 +13,20 @@ namespace TalveTro.Tests.Jobs
         private const string Gas = "810000123456";
         private const string Electricity = "820000123457";
 
-        /// <summary>The screen once it shows the text, looked at again while the app is still busy.</summary>
-        private static string Until(DeviceHost phone, params string[] texts)
-        {
-            var screen = phone.Screen();
-            for (var i = 0; i < 20 && !texts.Any(screen.Contains); i++)
-                screen = phone.Run("screen");
-            return screen;
-        }
-
         private static async Task<DeviceHost> AtHomeSiteAsync()
         {
             var phone = await DeviceHost.StartAsync();
-            Until(phone, "<Log in>");
             phone.FirstRun();
-            // The site list opens unless the app already shows a site; another site is switched from.
-            var screen = Until(phone, "page SiteSelectionPage", "\nHB", "\nEF");
-            if (!screen.Contains("page SiteSelectionPage") && !screen.Contains("\nHB3 7QT"))
-                screen = phone.Run("tap SWITCH SITE");
-            if (screen.Contains("page SiteSelectionPage"))
-                phone.Run("tap " + Steps.HomeSite);
-            Until(phone, Gas);
+            // Several sites and none chosen: the site list opens.
+            phone.Until(phone.Screen, "page SiteSelectionPage");
+            phone.Until("tap " + Steps.HomeSite, Gas);
             return phone;
+        }
+
+        private static void Change(DeviceHost phone, Action<UserData> change)
+        {
+            lock (phone.Server.State.Sync)
+                change(phone.Server.State.Data.Users.First(u => u.Email == Steps.Email));
         }
 
         [Fact]
@@ -81,13 +76,63 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("INACTIVE ACCOUNTS", list);
 
             phone.Run("tap Flat 3, 41 Mill Street, Hollowbrook, HB1 2DL");
-            var moving = Until(phone, "Your account is moving");
+            var moving = phone.Until(phone.Screen, "Your account is moving");
             Assert.Contains("Flat 3, 41 Mill Street", moving);
             Assert.DoesNotContain(Gas, moving);
 
             phone.Run("tap SWITCH SITE", "tap " + Steps.HomeSite);
-            Assert.Contains("£42.17 | Credit | " + Gas, Until(phone, Gas));
+            Assert.Contains("£42.17 | Credit | " + Gas, phone.Until(phone.Screen, Gas));
         }
 
+        [Fact]
+        public async Task TariffSummaryOpensItsDetailsAndShowsTheErrorWhenTariffsFail()
+        {
+            await using var phone = await AtHomeSiteAsync();
+
+            var details = phone.Until("tap Tariff name", "page TariffDetailsPage");
+            Assert.Contains("YOUR GAS TARIFF", details);
+            Assert.Contains("Monthly Direct Debit", details);
+
+            phone.Run("back");
+            Change(phone, u => u.TariffsError = 500);
+            var screen = phone.Until("pull", "Tariff details aren't available right now");
+            Assert.DoesNotContain("Tariff name", screen);
+            phone.Run("tap " + Gas);
+            Assert.Contains("There’s nothing you need to do", phone.Until("tap View tariff details", "page TariffDetailsPage"));
+        }
+
+        [Fact]
+        public async Task AlertCardsShowAndSubmitOpensTheReadingPage()
+        {
+            await using var phone = await AtHomeSiteAsync();
+
+            var screen = phone.Until(phone.Screen, "<Renew now>");
+            Assert.Contains("It's time to send us a gas meter reading.\n<Submit>", screen);
+            Assert.Contains("Your latest electricity bill is ready to view.\n<View>", screen);
+            Assert.Contains("Your next gas Direct Debit of £45.00 will be taken on the 1st of the month.", screen);
+            Assert.Contains("We've reviewed your electricity Direct Debit and suggest a new amount.\n<View>", screen);
+            Assert.Contains("Enter your gas meter reading", phone.Until("tap Submit", "page SubmitMeterReadingPage"));
+
+            phone.Run("back");
+            Assert.Contains("-- alert: Feature Unavailable", phone.Run("tap View"));
+        }
+
+        [Fact]
+        public async Task RenewNowOpensTheBrowserAndAReadingAlertForSeveralAccountsOpensTheChooser()
+        {
+            await using var phone = await AtHomeSiteAsync();
+
+            Assert.Contains("handed to browser: https://products.energy-provider.example/change-tariff/", phone.Until("tap Renew now", "handed to browser"));
+
+            phone.Run("back");
+            Change(phone, u =>
+            {
+                var reminder = u.Alerts.First(a => a.AlertType == AlertType.MeterReminder);
+                reminder.Accounts = new[] { Gas, Electricity };
+                reminder.Message = "It's time to send us your meter readings.";
+            });
+            phone.Until("pull", "It's time to send us your meter readings.");
+            Assert.Contains("Choose an account", phone.Until("tap Submit", "page AccountSelector"));
+        }
     }
 }

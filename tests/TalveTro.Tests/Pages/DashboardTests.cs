@@ -31,7 +31,7 @@ namespace TalveTro.Tests.Pages
             Assert.Equal(new[]
             {
                 typeof(SummaryMeterReadingAction), typeof(SummaryBillingAction), typeof(SummaryPayments),
-                typeof(SummaryPaymentsAction), typeof(SummaryBillingAction), typeof(SummaryDirectDebitReviewAction)
+                typeof(SummaryPaymentsAction), typeof(SummaryBillingAction), typeof(SummaryDirectDebitReviewAction), typeof(SummaryTariffAction)
             }, dashboard.Summaries.Select(s => s.GetType()));
         }
 

@@ -253,6 +253,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                     return withAction ? typeof(SummaryPaymentsAction) : typeof(SummaryPayments);
                 case AlertType.DirectDebitAmount:
                     return withAction ? typeof(SummaryDirectDebitReviewAction) : typeof(SummaryDirectDebitReview);
+                case AlertType.Tariff:
+                    return withAction ? typeof(SummaryTariffAction) : typeof(SummaryTariff);
                 default:
                     return null;
             }
