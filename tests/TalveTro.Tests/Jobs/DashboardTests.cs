@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using RenraZo.Customer.Info.Nswag.Client.V4;
+using RenraZo.Mobile.TalveTro.Services.Configuration;
 using TalveTro.Device;
 using TalveTro.StandIn.Server;
 using Xunit;
@@ -133,6 +134,46 @@ namespace TalveTro.Tests.Jobs
             });
             phone.Until("pull", "It's time to send us your meter readings.");
             Assert.Contains("Choose an account", phone.Until("tap Submit", "page AccountSelector"));
+        }
+
+        [Fact]
+        public async Task QuicklinkOpensItsPageInTheBrowser()
+        {
+            await using var phone = await AtHomeSiteAsync();
+
+            Assert.Contains("handed to browser: https://energy-supplier.example/help/contact-us", phone.Run("tap Contact us"));
+        }
+
+        [Fact]
+        public async Task MissingAccountPromptOpensItsPopupAndGoesOnceDismissed()
+        {
+            await using var phone = await DeviceHost.StartAsync();
+            phone.Until("tap Log in", "page OptInPage");
+            phone.Run("tap Accept and continue");
+            phone.Until("signin sam.taylor@example.com Quiet#Hill7", "page EnterPinPage");
+            phone.Until(() => phone.TypePin(Steps.Pin), "page ConfirmPinPage");
+            phone.Until(() => phone.TypePin(Steps.Pin), "page FirstRunCompletePage");
+            phone.Until("tap Let's go", "page SiteSelectionPage");
+            const string prompt = "Can’t see your electricity account?";
+            phone.Until("tap 5 Beacon Court, Westmere, WM4 8RS", prompt);
+
+            Assert.Contains("page AddMissingAccount", phone.Run("tap " + prompt));
+            Assert.Contains("handed to browser: https://account.example/your-products/add-product", phone.Run("tap Go to my.energy-account.example"));
+            phone.Run("back");
+            Assert.DoesNotContain(prompt, phone.Run("tap IconClose"));
+        }
+
+        [Fact]
+        public async Task RateTheAppPromptShowsOnTheThirdDayOfUse()
+        {
+            await using var phone = await DeviceHost.StartAsync();
+            // The app was opened on two earlier days, the last one yesterday.
+            new AppConfiguration { RateTheAppCount = 2, RateTheAppDate = DateTime.Now.AddDays(-1) };
+            phone.FirstRun();
+            phone.Until(phone.Screen, "page SiteSelectionPage");
+
+            Assert.Contains("Enjoying the app?", phone.Until("tap " + Steps.HomeSite, "Enjoying the app?"));
+            Assert.Contains("page RateTheAppPositivePopup", phone.Run("tap Yes"));
         }
     }
 }
