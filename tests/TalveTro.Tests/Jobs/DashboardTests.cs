@@ -115,7 +115,7 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("Enter your gas meter reading", phone.Until("tap Submit", "page SubmitMeterReadingPage"));
 
             phone.Run("back");
-            Assert.Contains("-- alert: Feature Unavailable", phone.Run("tap View"));
+            Assert.Contains("-- alert: Feature Unavailable", phone.Until("tap View", "-- alert"));
         }
 
         [Fact]
@@ -141,7 +141,7 @@ namespace TalveTro.Tests.Jobs
         {
             await using var phone = await AtHomeSiteAsync();
 
-            Assert.Contains("handed to browser: https://energy-supplier.example/help/contact-us", phone.Run("tap Contact us"));
+            Assert.Contains("handed to browser: https://energy-supplier.example/help/contact-us", phone.Until("tap Contact us", "handed to browser"));
         }
 
         [Fact]
@@ -157,8 +157,8 @@ namespace TalveTro.Tests.Jobs
             const string prompt = "Can’t see your electricity account?";
             phone.Until("tap 5 Beacon Court, Westmere, WM4 8RS", prompt);
 
-            Assert.Contains("page AddMissingAccount", phone.Run("tap " + prompt));
-            Assert.Contains("handed to browser: https://account.example/your-products/add-product", phone.Run("tap Go to my.energy-account.example"));
+            Assert.Contains("page AddMissingAccount", phone.Until("tap " + prompt, "page AddMissingAccount"));
+            Assert.Contains("handed to browser: https://account.example/your-products/add-product", phone.Until("tap Go to my.energy-account.example", "handed to browser"));
             phone.Run("back");
             Assert.DoesNotContain(prompt, phone.Run("tap IconClose"));
         }
@@ -173,7 +173,7 @@ namespace TalveTro.Tests.Jobs
             phone.Until(phone.Screen, "page SiteSelectionPage");
 
             Assert.Contains("Enjoying the app?", phone.Until("tap " + Steps.HomeSite, "Enjoying the app?"));
-            Assert.Contains("page RateTheAppPositivePopup", phone.Run("tap Yes"));
+            Assert.Contains("page RateTheAppPositivePopup", phone.Until("tap Yes", "page RateTheAppPositivePopup"));
         }
     }
 }
