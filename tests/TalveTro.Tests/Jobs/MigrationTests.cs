@@ -139,7 +139,7 @@ namespace TalveTro.Tests.Jobs
             await using var phone = await DeviceHost.StartAsync();
             Change(phone, d => d.CustomerInfoVersions.Clear());
 
-            var screen = phone.FirstRun();
+            var screen = phone.Until(() => phone.FirstRun(), "Time to update");
             Assert.Contains("page UnsupportedApiPage", screen);
             Assert.Contains("Time to update", screen);
 

@@ -47,6 +47,9 @@ namespace RenraZo.Mobile.TalveTro.Pages.Api
             PrimaryCtaCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
             LinkCtaCommand = ReactiveCommand.CreateFromTask(OnLinkCta, outputScheduler: schedulerProvider.MainThread);
             LinkCtaCommand.ThrownExceptions.Subscribe(errorReporter.TrackError);
+
+            // Content that comes after the page has appeared fills it then.
+            appContentCache.AppContentNotifications.Subscribe(_ => Model = _appContentCache.Content?.UnsupportedApi);
         }
 
         #region INavigationAware implementation

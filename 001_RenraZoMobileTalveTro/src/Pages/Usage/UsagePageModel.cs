@@ -212,9 +212,9 @@ namespace RenraZo.Mobile.TalveTro.Pages.Usage
                     var isGasAccount = smartAccounts.Any(a => a.Service == ServiceType.Gas);
                     IsDualFuel = isPowerAccount && isGasAccount;
 
-                    // The RefreshView starts a refresh whenever IsBusy turns true; one that the busy
-                    // cache refuses leaves the outcome of the load in flight shown.
-                    if (!_usageCache.IsBusy)
+                    // The RefreshView starts a refresh whenever IsBusy turns true; one that the cache
+                    // refuses leaves the outcome of the load in flight shown.
+                    if (((System.Windows.Input.ICommand)_usageCache.Refresh).CanExecute(null))
                         IsInError = false;
                     // InvokeCommand executes the cache command only while it can execute.
                     Observable.Return(_accountsService.SmartAccounts).InvokeCommand(_usageCache.Refresh);

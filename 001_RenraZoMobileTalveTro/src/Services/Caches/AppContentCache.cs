@@ -77,9 +77,11 @@ namespace RenraZo.Mobile.TalveTro.Services.Caches
                 }
             };
 
-            // Set at once: a page that reads it on appearing finds it as soon as it has come.
-            Content = appContent;
-            _schedulerProvider.MainThread.Schedule(() => _appContentNotifications.OnNext(new AppContentAvailable()));
+            _schedulerProvider.MainThread.Schedule(() =>
+            {
+                Content = appContent;
+                _appContentNotifications.OnNext(new AppContentAvailable());
+            });
         }
 
         private static MigrationCTA ToCta(Cta cta) => cta == null ? null : new MigrationCTA
