@@ -10,7 +10,7 @@ namespace TalveTro.Tests.Jobs
         public async Task APopupOpenWhenTheAppGoesToTheBackgroundIsClosedWhenItComesBack()
         {
             await using var phone = await DeviceHost.StartAsync();
-            phone.FirstRunWaiting();
+            phone.FirstRun();
             phone.Until("tab More", "page MorePage");
             Assert.Contains("Using the app just got easier", phone.Until("tap What’s new?", "page PromotionNotificationPopup"));
 
@@ -23,7 +23,7 @@ namespace TalveTro.Tests.Jobs
         public async Task AnAlertOpenWhenTheAppGoesToTheBackgroundIsCancelledWhenItComesBack()
         {
             await using var phone = await DeviceHost.StartAsync();
-            phone.FirstRunWaiting();
+            phone.FirstRun();
             phone.Until("tab More", "page MorePage");
             Assert.Contains("-- confirm", phone.Until("tap Log out", "-- confirm"));
 

@@ -18,26 +18,17 @@ namespace TalveTro.Tests.Jobs
     {
         private const string NewPassword = "Fresh-2025";
 
-        /// <summary>Runs the command, then looks again until the text shows (a busy machine can be slow to settle).</summary>
-        private static string Wait(DeviceHost phone, string text, string command = "screen")
-        {
-            var screen = phone.Run(command);
-            for (var i = 0; i < 40 && !screen.Contains(text); i++)
-                screen = phone.Run("screen");
-            return screen;
-        }
-
         private static async Task<DeviceHost> StartAtMoreAsync(DeviceOptions options = null)
         {
             var phone = await DeviceHost.StartAsync(options);
-            Wait(phone, "<Log in>");
+            phone.Until("screen", "<Log in>");
             phone.FirstRun();
-            Wait(phone, "tabs:");
+            phone.Until("screen", "tabs:");
             Assert.Contains("page MorePage", phone.Run("tab More"));
             return phone;
         }
 
-        private static string LoginDetails(DeviceHost phone) => Wait(phone, "●", "tap Login details");
+        private static string LoginDetails(DeviceHost phone) => phone.Until("tap Login details", "●");
 
         [Fact]
         public async Task LoginDetailsShowTheEmailAndAMaskedPassword()
@@ -58,7 +49,7 @@ namespace TalveTro.Tests.Jobs
             await using var phone = await StartAtMoreAsync(new DeviceOptions { Server = server });
             await server.DisposeAsync();
 
-            var screen = Wait(phone, "Sorry", "tap Login details");
+            var screen = phone.Until("tap Login details", "Sorry");
 
             Assert.Contains("Sorry, you can’t view your login details right now", screen);
             Assert.DoesNotContain("● ●", screen);
@@ -72,7 +63,7 @@ namespace TalveTro.Tests.Jobs
 
             phone.Run("tap Email address", "type New email address alex.new@example.com", "type Confirm new email address alex.new@example.com",
                 "tap OK, next", "type Password " + Steps.Password);
-            var screen = Wait(phone, "snackbar", "tap Submit");
+            var screen = phone.Until("tap Submit", "snackbar");
 
             Assert.Contains("page LoginDetailsPage", screen);
             Assert.Contains("alex.new@example.com", screen.Replace("\u200B", ""));
@@ -114,11 +105,11 @@ namespace TalveTro.Tests.Jobs
                 Assert.Contains("error: The passwords don’t match", screen);
                 Assert.Contains("<Submit> [disabled]", screen);
                 phone.Run("type Confirm password " + NewPassword);
-                Assert.Contains("Successfully updated password", Wait(phone, "snackbar", "tap Submit"));
+                Assert.Contains("Successfully updated password", phone.Until("tap Submit", "snackbar"));
             }
 
             await using var other = await DeviceHost.StartAsync(new DeviceOptions { Server = server });
-            Wait(other, "<Log in>");
+            other.Until("screen", "<Log in>");
             other.Run("tap Log in", "tap Accept and continue");
             Assert.Contains("Incorrect email or password", other.Run($"signin {Steps.Email} {Steps.Password}"));
             Assert.Contains("page EnterPinPage", other.Run($"signin {Steps.Email} {NewPassword}"));
@@ -225,7 +216,7 @@ namespace TalveTro.Tests.Jobs
             Phone.HomeFolder = home;
             new AppConfiguration { RateTheAppCount = 2, RateTheAppDate = DateTime.Now.AddDays(-1) };
             var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { HomeFolder = home });
-            Assert.Contains("Enjoying the app?", Wait(phone, "Enjoying the app?", "tab Usage"));
+            Assert.Contains("Enjoying the app?", phone.Until("tab Usage", "Enjoying the app?"));
             return phone;
         }
 

@@ -113,7 +113,7 @@ namespace TalveTro.Tests.Jobs
         {
             var options = await ReturningOptions(biometrics: false);
             await using (var first = await DeviceHost.StartAsync(options))
-                first.FirstRunWaiting();
+                first.FirstRun();
             // A new server knows none of the tokens: the 401 can't be renewed.
             options.Server = null;
             await using var phone = await DeviceHost.StartAsync(options);
@@ -145,7 +145,7 @@ namespace TalveTro.Tests.Jobs
             var options = await ReturningOptions(biometrics: false);
             await using (var phone = await DeviceHost.StartAsync(options))
             {
-                phone.FirstRunWaiting();
+                phone.FirstRun();
                 phone.Until("tab More", "page MorePage");
                 Assert.Contains("Are you sure you want to log out?", phone.Until("tap Log out", "-- confirm"));
                 Assert.DoesNotContain("-- confirm", phone.Run("answer Cancel"));
@@ -204,17 +204,6 @@ namespace TalveTro.Tests.Jobs
             phone.Until("tap Log in", "page OptInPage");
             phone.Run("tap Accept and continue");
             phone.Until($"signin {Steps.Email} {Steps.Password}", "page EnterPinPage");
-        }
-
-        public static string FirstRunWaiting(this DeviceHost phone)
-        {
-            phone.SignIn();
-            phone.Until(() => phone.TypePin(Steps.Pin), "page ConfirmPinPage");
-            phone.Until(() => phone.TypePin(Steps.Pin), "page FirstRunCompletePage");
-            // The tab pages live in MainActivity's static fields, which a new start in this test
-            // process (a new process on a phone) would otherwise find built on an earlier start's container.
-            TalveTro.Droid.MainActivity.CreateContentPages();
-            return phone.Until("tap Let's go", "page DashboardPage");
         }
     }
 }
