@@ -148,12 +148,7 @@ namespace TalveTro.Tests.Jobs
         public async Task MissingAccountPromptOpensItsPopupAndGoesOnceDismissed()
         {
             await using var phone = await DeviceHost.StartAsync();
-            phone.Until("tap Log in", "page OptInPage");
-            phone.Run("tap Accept and continue");
-            phone.Until("signin sam.taylor@example.com Quiet#Hill7", "page EnterPinPage");
-            phone.Until(() => phone.TypePin(Steps.Pin), "page ConfirmPinPage");
-            phone.Until(() => phone.TypePin(Steps.Pin), "page FirstRunCompletePage");
-            phone.Until("tap Let's go", "page SiteSelectionPage");
+            phone.FirstRun("sam.taylor@example.com", "Quiet#Hill7");
             const string prompt = "Can’t see your electricity account?";
             phone.Until("tap 5 Beacon Court, Westmere, WM4 8RS", prompt);
 

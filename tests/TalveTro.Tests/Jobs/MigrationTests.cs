@@ -49,12 +49,9 @@ namespace TalveTro.Tests.Jobs
         {
             const string MovedSite = "22 Harbour View, Westmere, WM2 5JT";
             await using var phone = await DeviceHost.StartAsync();
-            phone.Run("tap Log in", "tap Accept and continue", "signin sam.taylor@example.com Quiet#Hill7");
-            phone.TypePin(Steps.Pin);
-            phone.TypePin(Steps.Pin);
-            phone.Run("tap Let's go", "screen");
+            phone.FirstRun("sam.taylor@example.com", "Quiet#Hill7");
 
-            var screen = phone.Run("tap " + MovedSite);
+            var screen = phone.Until("tap " + MovedSite, "page GoodbyePage");
             Assert.Contains("page GoodbyePage", screen);
             Assert.Contains("Your account has moved", screen);
             Assert.Contains("handed to browser: https://my.newsupplier.example/request-access", phone.Run("tap Get the new app"));

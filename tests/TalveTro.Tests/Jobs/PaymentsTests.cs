@@ -63,14 +63,9 @@ namespace TalveTro.Tests.Jobs
         public async Task PaymentHistoryIsEmptyForACustomerWithoutPayments()
         {
             await using var phone = await DeviceHost.StartAsync();
-            phone.Until("tap Log in", "page OptInPage");
-            phone.Run("tap Accept and continue");
-            phone.Until("signin sam.taylor@example.com Quiet#Hill7", "page EnterPinPage");
-            phone.Until(() => phone.TypePin(Steps.Pin), "page ConfirmPinPage");
-            phone.Until(() => phone.TypePin(Steps.Pin), "page FirstRunCompletePage");
+            phone.FirstRun("sam.taylor@example.com", "Quiet#Hill7");
             // Sam has a second site, which has moved supplier: the site list asks which one.
-            phone.Until("tap Let's go", "page SiteSelectionPage");
-            phone.Run("tap 5 Beacon Court, Westmere, WM4 8RS");
+            phone.Until("tap 5 Beacon Court, Westmere, WM4 8RS", "page DashboardPage");
 
             Assert.Contains("You haven't made any payments yet", phone.Until("tab Payments", "You haven't made any payments yet"));
         }

@@ -199,11 +199,11 @@ namespace TalveTro.Tests.Jobs
             return screen;
         }
 
-        public static void SignIn(this DeviceHost phone)
+        public static void SignIn(this DeviceHost phone, string email = Steps.Email, string password = Steps.Password)
         {
             phone.Until("tap Log in", "page OptInPage");
             phone.Run("tap Accept and continue");
-            phone.Until($"signin {Steps.Email} {Steps.Password}", "page EnterPinPage");
+            phone.Until($"signin {email} {password}", "page EnterPinPage");
         }
     }
 }

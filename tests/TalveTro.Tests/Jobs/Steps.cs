@@ -27,9 +27,9 @@ namespace TalveTro.Tests.Jobs
             phone.Run($"type Entry1 {pin[0]}", $"type Entry2 {pin[1]}", $"type Entry3 {pin[2]}", $"type Entry4 {pin[3]}");
 
         /// <summary>A new user's first run, from Welcome to the main screen.</summary>
-        public static string FirstRun(this DeviceHost phone)
+        public static string FirstRun(this DeviceHost phone, string email = Email, string password = Password)
         {
-            phone.SignIn();
+            phone.SignIn(email, password);
             phone.Until(() => phone.TypePin(Pin), "page ConfirmPinPage");
             phone.Until(() => phone.TypePin(Pin), "page FirstRunCompletePage");
             phone.Until("tap Let's go", "activity: MainActivity");

@@ -29,10 +29,7 @@ namespace TalveTro.Tests.Jobs
         private static async Task<DeviceHost> StartDualFuelAsync()
         {
             var phone = await DeviceHost.StartAsync();
-            phone.Run("tap Log in", "tap Accept and continue", "signin jamie.reed@example.com Smart-Home5");
-            phone.TypePin(Steps.Pin);
-            phone.TypePin(Steps.Pin);
-            Assert.Contains("page DashboardPage", phone.Run("tap Let's go"));
+            Assert.Contains("page DashboardPage", phone.Until(() => phone.FirstRun("jamie.reed@example.com", "Smart-Home5"), "page DashboardPage"));
             return phone;
         }
 
