@@ -138,10 +138,13 @@ namespace TalveTro.Tests.App
     {
         public List<string> Shown { get; } = new List<string>();
 
+        /// <summary>What a push waits for while its popup opens.</summary>
+        public Task Opening { get; set; } = Task.CompletedTask;
+
         public Task PushAsync(string pageKey, bool animate = true)
         {
             Shown.Add(pageKey);
-            return Task.CompletedTask;
+            return Opening;
         }
 
         public Task PopAsync()

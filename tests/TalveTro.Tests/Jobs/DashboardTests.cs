@@ -37,20 +37,28 @@ namespace TalveTro.Tests.Jobs
 
             var screen = phone.Run("tap ic_refresh_dashboard");
 
-            Assert.Contains("- Gas | <ic_refresh_dashboard> | £42.17 | Credit | " + Gas, screen);
-            Assert.Contains("- Electricity | <ic_refresh_dashboard> | £18.40 | Debit | " + Electricity, screen);
+            Assert.Contains("- <Gas £42.17 " + Gas + " Credit>", screen);
+            Assert.Contains("- <Electricity £18.40 " + Electricity + " Debit>", screen);
             Assert.Contains("Last updated", screen);
         }
 
         [Fact]
-        public async Task BalanceInformationOpens()
+        public async Task BalanceInformationAndBalanceUnavailablePopupsOpenAndClose()
         {
-            await using var phone = await AtHomeSiteAsync();
+            await using var phone = await DeviceHost.StartAsync();
+            phone.FirstRun("sam.taylor@example.com", "Quiet#Hill7");
+            // Sam's gas account has no balance yet: its row offers "Learn more".
+            var screen = phone.Until("tap 5 Beacon Court, Westmere, WM4 8RS", "Learn more");
+            Assert.DoesNotContain("£", screen);
 
-            var popup = phone.Run("tap Balance information");
+            var popup = phone.Run("tap Learn more");
+            Assert.Contains("page BalanceUnavailableInfo", popup);
+            Assert.Contains("your balance won't show until your first bill", popup);
+            Assert.DoesNotContain("page BalanceUnavailableInfo", phone.Run("tap Close"));
 
-            Assert.Contains("page BalanceInfo", popup);
+            popup = phone.Run("tap Balance information");
             Assert.Contains("since your last online meter reading", popup);
+            Assert.DoesNotContain("page BalanceInfo", phone.Run("tap Close"));
         }
 
         [Fact]
@@ -82,7 +90,7 @@ namespace TalveTro.Tests.Jobs
             Assert.DoesNotContain(Gas, moving);
 
             phone.Run("tap SWITCH SITE", "tap " + Steps.HomeSite);
-            Assert.Contains("£42.17 | Credit | " + Gas, phone.Until(phone.Screen, Gas));
+            Assert.Contains("<Gas £42.17 " + Gas + " Credit>", phone.Until(phone.Screen, Gas));
         }
 
         [Fact]

@@ -33,8 +33,9 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             this.summariesRepeaterView.HeightRequest = this.summariesRepeaterView.Height;
 #pragma warning restore
 
-            // The rows' templates: the alert cards by their type, the placeholders, tariffs and
-            // quick links.
+            // The rows' templates: the alert cards by their type, the account balances (AccountBalance
+            // rows, which offer "Learn more", in place of the XAML's card), the placeholders, tariffs
+            // and quick links.
             var alertRow = new DataTemplate(LoadSummaryAlertTemplate);
             BindableLayout.SetItemTemplateSelector(summariesRepeaterView, new SummaryItemTemplateSelector
             {
@@ -49,6 +50,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 SummaryTariffActionTemplate = (DataTemplate)Resources["SummaryTariffActionTemplate"],
                 SummaryDirectDebitReviewActionTemplate = CreateDirectDebitReviewActionTemplate()
             });
+            accountBalancesView.ItemTemplate = CreateAccountBalanceTemplate();
             BindableLayout.SetItemTemplate(placeholderSummariesRepeaterView, CreatePlaceholderSummaryTemplate());
             BindableLayout.SetItemTemplate(tariffRepeaterView, CreateTariffTemplate());
             BindableLayout.SetItemTemplate(quicklinksRepeaterView, new DataTemplate(LoadDataTemplate));
