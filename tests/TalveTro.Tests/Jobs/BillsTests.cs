@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -13,15 +12,11 @@ namespace TalveTro.Tests.Jobs
     public class BillsTests
     {
         /// <summary>The sample data with no bills on the home site's accounts.</summary>
-        private static string DataWithoutBills()
+        private static string DataWithoutBills() => SignedInServices.SampleDataChanged(data =>
         {
-            var data = JObject.Parse(File.ReadAllText(SignedInServices.SampleData));
             foreach (var account in data["users"][0]["accounts"].Where(a => ((string)a["accountNo"]).StartsWith("8")))
                 account["bills"] = new JArray();
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(file, data.ToString());
-            return file;
-        }
+        });
 
         [Fact]
         public async Task BillHistoryShowsByYear()
@@ -93,10 +88,8 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task FailedDownloadAndRefreshAreReported()
         {
-            var data = JObject.Parse(File.ReadAllText(SignedInServices.SampleData));
-            ((JObject)data["users"][0]["accounts"].First(a => (string)a["accountNo"] == "820000123457")["documents"]).Remove("BL-820000123457-20261110");
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(file, data.ToString());
+            var file = SignedInServices.SampleDataChanged(data =>
+                ((JObject)data["users"][0]["accounts"].First(a => (string)a["accountNo"] == "820000123457")["documents"]).Remove("BL-820000123457-20261110"));
             var server = await StandInServer.StartAsync(file);
             await using var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { Server = server });
             phone.Run("tab Bills");

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -9,6 +8,7 @@ using RenraZo.Mobile.TalveTro.Services.Configuration;
 using TalveTro.Device;
 using TalveTro.StandIn.Server;
 using Xamarin.Essentials;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -45,7 +45,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task LoginDetailsThatCannotLoadShowTheErrorView()
         {
-            var server = await StandInServer.StartAsync(Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+            var server = await StandInServer.StartAsync(SignedInServices.SampleData);
             await using var phone = await StartAtMoreAsync(new DeviceOptions { Server = server });
             await server.DisposeAsync();
 
@@ -93,7 +93,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task ChangedPasswordIsTheOneToSignInWith()
         {
-            await using var server = await StandInServer.StartAsync(Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+            await using var server = await StandInServer.StartAsync(SignedInServices.SampleData);
             await using (var phone = await StartAtMoreAsync(new DeviceOptions { Server = server }))
             {
                 LoginDetails(phone);
@@ -212,7 +212,7 @@ namespace TalveTro.Tests.Jobs
         /// <summary>A first run on the day the prompt is due: asked twice on earlier days, the last yesterday.</summary>
         private static async Task<DeviceHost> StartAtPromptAsync()
         {
-            var home = Path.Combine(Path.GetTempPath(), "talvetro-tests", Guid.NewGuid().ToString("N"));
+            var home = Steps.NewHome();
             Phone.HomeFolder = home;
             new AppConfiguration { RateTheAppCount = 2, RateTheAppDate = DateTime.Now.AddDays(-1) };
             var phone = await Steps.StartAtDashboardAsync(new DeviceOptions { HomeFolder = home });

@@ -1,10 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using TalveTro.Device;
 using TalveTro.StandIn.Server;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -14,14 +14,8 @@ namespace TalveTro.Tests.Jobs
         private const string ElectricityAccount = "820000123457";
 
         /// <summary>The sample data with a change to Alex Morgan's data, in a file of its own.</summary>
-        private static DeviceOptions Data(Action<JsonNode> change)
-        {
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json")));
-            change(data["users"][0]);
-            var file = Path.Combine(Path.GetTempPath(), "talvetro-readings-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(file, data.ToJsonString());
-            return new DeviceOptions { DataFile = file };
-        }
+        private static DeviceOptions Data(Action<JToken> change) =>
+            new DeviceOptions { DataFile = SignedInServices.SampleDataChanged(data => change(data["users"][0])) };
 
         /// <summary>A first run, then the home site chosen: its dashboard once the alerts show.</summary>
         private static async Task<DeviceHost> AtHomeSiteAsync(DeviceOptions options = null)
@@ -31,12 +25,12 @@ namespace TalveTro.Tests.Jobs
             return phone;
         }
 
-        private static JsonNode Account(JsonNode user, string accountNo) =>
-            user["sites"][0]["accounts"].AsArray().First(a => (string)a["accountNo"] == accountNo);
+        private static JToken Account(JToken user, string accountNo) =>
+            user["sites"][0]["accounts"].First(a => (string)a["accountNo"] == accountNo);
 
         private static DeviceOptions BothAccountsInTheAlert(string electricityStatus) => Data(user =>
         {
-            user["alerts"][0]["accounts"].AsArray().Add(ElectricityAccount);
+            ((JArray)user["alerts"][0]["accounts"]).Add(ElectricityAccount);
             Account(user, ElectricityAccount)["smartStatus"] = "Projected";
             Account(user, ElectricityAccount)["accountStatus"] = electricityStatus;
         });

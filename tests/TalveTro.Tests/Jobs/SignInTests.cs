@@ -1,10 +1,10 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using RenraZo.Mobile.TalveTro.Services.Configuration;
 using TalveTro.Device;
 using TalveTro.StandIn.Server;
 using Xamarin.Essentials;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -129,7 +129,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task ReauthenticationRequiredAtStartShowsReauthenticate()
         {
-            var home = NewHome();
+            var home = Steps.NewHome();
             Phone.HomeFolder = home;
             new AppConfiguration { UserHasCompletedFirstRun = true, RequiresReauthentication = true };
             await SecureStorage.SetAsync("IdToken", "id-token-of-an-earlier-sign-in");
@@ -161,14 +161,12 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("page WelcomePage", again.Until("screen", "page WelcomePage"));
         }
 
-        private static string NewHome() => Path.Combine(Path.GetTempPath(), "talvetro-tests", Guid.NewGuid().ToString("N"));
-
         /// <summary>Options for two starts on one phone against one server.</summary>
         private static async Task<DeviceOptions> ReturningOptions(bool biometrics) => new DeviceOptions
         {
-            HomeFolder = NewHome(),
+            HomeFolder = Steps.NewHome(),
             Biometrics = biometrics,
-            Server = await StandInServer.StartAsync(Path.Combine(AppContext.BaseDirectory, "sample-data.json"))
+            Server = await StandInServer.StartAsync(SignedInServices.SampleData)
         };
     }
 

@@ -1,9 +1,9 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using RenraZo.Mobile.TalveTro.Services.Configuration;
 using TalveTro.Device;
 using Xamarin.Essentials;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -24,7 +24,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task ReturningUserIsAskedToUnlock()
         {
-            var home = Path.Combine(Path.GetTempPath(), "talvetro-tests", Guid.NewGuid().ToString("N"));
+            var home = Steps.NewHome();
             Phone.HomeFolder = home;
             new AppConfiguration().UserHasCompletedFirstRun = true;
             await SecureStorage.SetAsync("IdToken", "id-token-of-an-earlier-sign-in");

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using TalveTro.Device;
 using TalveTro.StandIn.Server;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -48,14 +49,17 @@ namespace TalveTro.Tests.Jobs
             return phone;
         }
 
+        /// <summary>A phone's home folder of its own.</summary>
+        public static string NewHome() => Path.Combine(Path.GetTempPath(), "talvetro-tests", Guid.NewGuid().ToString("N"));
+
         /// <summary>A returning user: a first run on one start, then a new start of the app on the same phone.</summary>
         public static async Task<DeviceHost> StartReturningAsync(DeviceOptions options = null)
         {
             options ??= new DeviceOptions();
-            options.HomeFolder ??= Path.Combine(Path.GetTempPath(), "talvetro-tests", Guid.NewGuid().ToString("N"));
+            options.HomeFolder ??= NewHome();
             // The back end keeps the tokens of the first start, so both starts use one server, which
             // stays up until the test process ends.
-            options.Server ??= await StandInServer.StartAsync(options.DataFile ?? Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+            options.Server ??= await StandInServer.StartAsync(options.DataFile ?? SignedInServices.SampleData);
             await (await StartAtDashboardAsync(options)).DisposeAsync();
             return await DeviceHost.StartAsync(options);
         }

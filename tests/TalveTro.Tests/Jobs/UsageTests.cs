@@ -1,9 +1,9 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using TalveTro.Device;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -18,11 +18,7 @@ namespace TalveTro.Tests.Jobs
         {
             if (change == null)
                 return await Steps.StartAtDashboardAsync();
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json")));
-            change(data);
-            var file = Path.Combine(Path.GetTempPath(), "talvetro-usage-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(file, data.ToString());
-            return await Steps.StartAtDashboardAsync(new DeviceOptions { DataFile = file });
+            return await Steps.StartAtDashboardAsync(new DeviceOptions { DataFile = SignedInServices.SampleDataChanged(change) });
         }
 
         /// <summary>The sample customer whose one site has smart gas (read monthly) and smart electricity (half-hourly).</summary>

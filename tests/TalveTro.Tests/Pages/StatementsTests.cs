@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -17,15 +16,11 @@ namespace TalveTro.Tests.Pages
     public class StatementsTests
     {
         /// <summary>The sample data with a gas bill two years older than the others.</summary>
-        private static string DataWithAnOldBill()
+        private static string DataWithAnOldBill() => SignedInServices.SampleDataChanged(data =>
         {
-            var data = JObject.Parse(File.ReadAllText(SignedInServices.SampleData));
             var gas = (JArray)data["users"][0]["accounts"].First(a => (string)a["accountNo"] == "810000123456")["bills"];
             gas.Add(new JObject { ["billDate"] = "2024-11-10", ["documentId"] = "BL-810000123456-20241110", ["isAnnualSummary"] = false });
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(file, data.ToString());
-            return file;
-        }
+        });
 
         [Fact]
         public async Task BillsAreGroupedByYear()

@@ -49,10 +49,14 @@ namespace TalveTro.Tests.Server
             Path.Combine(AppContext.BaseDirectory, "sample-data.json");
 
         /// <summary>The sample data with the given top-level members replaced.</summary>
-        public static string SampleDataWith(string member, string json)
+        public static string SampleDataWith(string member, string json) =>
+            SampleDataChanged(data => data[member] = Newtonsoft.Json.Linq.JToken.Parse(json));
+
+        /// <summary>A changed copy of the sample data, in a file of its own.</summary>
+        public static string SampleDataChanged(Action<Newtonsoft.Json.Linq.JObject> change)
         {
             var data = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(SampleData));
-            data[member] = Newtonsoft.Json.Linq.JToken.Parse(json);
+            change(data);
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(file, data.ToString());
             return file;
