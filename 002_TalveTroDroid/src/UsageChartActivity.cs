@@ -1,4 +1,5 @@
 using Android.App;
+using Android.OS;
 using RenraZo.Mobile.TalveTro.Pages.Usage;
 using TalveTro.Droid.NativeForms;
 
@@ -10,5 +11,10 @@ namespace TalveTro.Droid
         ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
     public class UsageChartActivity : XamarinFormsActivity<UsageChartPage, UsageChartPageModel>
     {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            ViewModel.OnCloseAction = Finish;
+        }
     }
 }

@@ -103,12 +103,13 @@ namespace TalveTro.Tests.Jobs
             phone.Run("tab Usage", "tap Yes, remind me");
 
             var chart = phone.Run("tap View Full Screen");
-            phone.Run("back");
+            var closed = phone.Run("tap Close");
             var days = phone.Run("tap " + LastMonth.ToString("MMMM", English));
             var halfHours = phone.Run("tap " + new DateTime(LastMonth.Year, LastMonth.Month, 10).ToString("dd MMM", English));
 
             Assert.Contains("page UsageChartPage", chart);
             Assert.Contains("chart Gas usage: ", chart);
+            Assert.Contains("page UsageReadingsPage", closed);
             Assert.Contains("page DailyUsagePage", days);
             Assert.Contains("\n- ", days);
             Assert.Contains("page HalfHourlyUsagePage", halfHours);
