@@ -145,6 +145,26 @@ namespace TalveTro.Tests.Jobs
         }
 
         [Fact]
+        public async Task ADirectDebitReviewAlertForSeveralAccountsOpensTheDirectDebitChooser()
+        {
+            await using var phone = await AtHomeSiteAsync();
+
+            Change(phone, u =>
+            {
+                // The review's View is then the only one on the dashboard.
+                u.Alerts.RemoveAll(a => a.AlertType != AlertType.DirectDebitAmount);
+                var review = u.Alerts.Single();
+                review.Accounts = new[] { Gas, Electricity };
+                review.Message = "We've reviewed your Direct Debits.";
+            });
+            phone.Until("pull", "We've reviewed your Direct Debits.");
+            Assert.Contains("Direct Debit options", phone.Until("tap View", "Direct Debit options"));
+
+            var screen = phone.Until("tap Gas Review Direct Debit", "page DirectDebitReviewPage");
+            Assert.Contains("£48.00 a month", screen);
+        }
+
+        [Fact]
         public async Task QuicklinkOpensItsPageInTheBrowser()
         {
             await using var phone = await AtHomeSiteAsync();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reactive;
@@ -11,6 +12,7 @@ using RenraZo.Mobile.TalveTro.Framework;
 using RenraZo.Mobile.TalveTro.Pages.Payments;
 using RenraZo.Mobile.TalveTro.Pages.Readings;
 using RenraZo.Mobile.TalveTro.Pages.Shared;
+using RenraZo.Mobile.TalveTro.Services.CustomerAccounts;
 using RenraZo.Mobile.TalveTro.Services.DirectDebit;
 using RenraZo.Xamarin.Infrastructure;
 using RenraZo.Xamarin.Infrastructure.Reactive;
@@ -298,6 +300,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         private readonly ISchedulerProvider _schedulerProvider;
         private readonly IDirectDebitReviewService _directDebitReviewService;
         private readonly IStateAwarePopups _stateAwarePopups;
+        private readonly IAccountsService _accountsService;
+        private readonly IServiceLocator _serviceLocator;
         private readonly bool _isViewingDirectDebitReviewActive = false;
 
         private ObservableAsPropertyHelper<bool> _isBusy;
@@ -310,13 +314,17 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                                               IAnalyticsTracker analyticsTracker,
                                               ISchedulerProvider schedulerProvider,
                                               IDirectDebitReviewService directDebitReviewService,
-                                              IStateAwarePopups stateAwarePopups)
+                                              IStateAwarePopups stateAwarePopups,
+                                              IAccountsService accountsService,
+                                              IServiceLocator serviceLocator = null)
         {
             _errorReporter = errorReporter;
             _analyticsTracker = analyticsTracker;
             _schedulerProvider = schedulerProvider;
             _directDebitReviewService = directDebitReviewService;
             _stateAwarePopups = stateAwarePopups;
+            _accountsService = accountsService;
+            _serviceLocator = serviceLocator ?? ServiceLocator.Current;
 
             // Runs on the main thread because the task pushes a popup or the review page.
             ViewDirectDebitReview = ReactiveCommand.CreateFromTask(ViewDirectDebitReviewAsync, outputScheduler: _schedulerProvider.MainThread);
@@ -331,7 +339,13 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             // With more than one account, the user chooses in the selector popup. Otherwise the
             // review opens for the first account, or for null when the list is empty.
             if(Alert.Accounts.Count() > 1)
-                await _stateAwarePopups.PushAsync("AccountSelectorPopUp", true);
+            {
+                // The alert's accounts are those whose Direct Debit was reviewed, so each opens its review.
+                _serviceLocator.GetInstance<DirectDebitAccountSelectorViewModel>().Accounts = new ObservableCollection<DirectDebitAccountViewModel>(
+                    _accountsService.SelectedSite.Accounts.Where(a => Alert.Accounts.Contains(a.AccountNo))
+                        .Select(a => new DirectDebitAccountViewModel { AccountViewModel = a, PaymentMethod = DirectDebitAccountViewModel.DDB }));
+                await _stateAwarePopups.PushAsync(ViewModelLocator.DirectDebitAccountSelectorPageKey, true);
+            }
             else
                 await _directDebitReviewService.ShowDirectDebitReviewAsync(Alert.Accounts.FirstOrDefault());
 
