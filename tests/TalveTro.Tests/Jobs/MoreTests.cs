@@ -126,6 +126,11 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("(on) Meter reading notifications", screen);
             Assert.Contains("(off) Notifications about my bills", screen);
             Assert.Equal("Submit", Preferences.Get("NotificationHubTags", ""));
+
+            // The page appears again when the app comes back from the background.
+            var again = phone.Run("home", "launch");
+            Assert.Contains("(off) Notifications about my bills", again);
+            Assert.DoesNotContain("! error", again);
         }
 
         [Fact]
@@ -151,6 +156,12 @@ namespace TalveTro.Tests.Jobs
             // Opening the page sets the switch to the stored value, which changes nothing.
             Assert.Contains("(on) Allow GARRILIX to use performance cookies", phone.Run("tap Privacy settings"));
             Assert.Equal(logId, config.LogId);
+
+            // The page appears again after the privacy policy in the browser.
+            Assert.Contains("handed to browser: https://app.example/about-us/legal/mobile-app-privacy-policy", phone.Run("tap Privacy Policy page."));
+            var again = phone.Run("back");
+            Assert.Contains("(on) Allow GARRILIX to use performance cookies", again);
+            Assert.DoesNotContain("! error", again);
 
             phone.Run("toggle Allow GARRILIX to use performance cookies");
             var events = AppCenterRecord.Events.Count;

@@ -54,7 +54,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.More
                 group.States.Add(stateOn);
                 group.States.Add(stateOff);
 
-                VisualStateManager.GetVisualStateGroups(MySwitch).Add(group);
+                VisualStateManager.SetVisualStateGroups(MySwitch, new VisualStateGroupList { group });
             }
 #pragma warning restore XA0002 // Xamarin APIs for which there are locations to consider improving the resulting app size.
         }

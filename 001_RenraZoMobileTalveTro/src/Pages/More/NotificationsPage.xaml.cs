@@ -48,7 +48,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.More
             offState.Setters.Add(new Setter { Property = Switch.ThumbColorProperty, Value = Color.LightGray });
             visualStateGroup.States.Add(onState);
             visualStateGroup.States.Add(offState);
-            VisualStateManager.GetVisualStateGroups(switchControl).Add(visualStateGroup);
+            VisualStateManager.SetVisualStateGroups(switchControl, new VisualStateGroupList { visualStateGroup });
         }
     }
 }
