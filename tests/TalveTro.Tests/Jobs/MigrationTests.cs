@@ -34,7 +34,8 @@ namespace TalveTro.Tests.Jobs
             var screen = phone.Run("tap " + MovingSite, "tap Find out what's changing");
             Assert.Contains("page MigrationInProgressPage", screen);
             Assert.Contains("Your account is on the move", screen);
-            screen = phone.Run("tap Next", "tap Next", "tap Next", "tap Read more online");
+            Assert.Contains("handed to browser: https://energy-supplier.example/help/moving-supplier", phone.Run("tap Read about moving supplier"));
+            screen = phone.Run("back", "tap Next", "tap Next", "tap Next", "tap Read more online");
             Assert.Contains("handed to browser: https://energy-supplier.example/help/moving-supplier", screen);
 
             screen = phone.Run("back", "tap Next", "tap Next", "tap Next", "tap Got it");

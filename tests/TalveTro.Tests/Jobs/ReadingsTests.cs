@@ -131,6 +131,8 @@ namespace TalveTro.Tests.Jobs
 
             var screen = phone.Until("tap Submit", "page StaticMeterReadPage");
             Assert.Contains("We can't take meter readings in the app at the moment.", screen);
+            Assert.Contains("handed to browser: https://energy-supplier.example/help/meter-readings", phone.Run("tap Help with meter readings"));
+            phone.Run("back");
             Assert.Contains("page StaticMeterReadPage", phone.Run("tap Try again"));
 
             lock (phone.Server.State.Sync)
