@@ -118,6 +118,7 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("01 November 2026", screen);
             Assert.Contains("4052", screen);
             Assert.Contains("(e)", screen);
+            Assert.DoesNotContain("Electricity Day", screen);
             Assert.Contains("Meter serial no", phone.Until("tap Submit a meter reading", "Meter serial no"));
         }
 

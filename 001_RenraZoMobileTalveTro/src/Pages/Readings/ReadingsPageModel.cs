@@ -94,11 +94,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
 
             var canLoad = this.WhenAnyValue(x => x._meterDetailsQuery.IsBusy).Select(x => !x);
             Load = ReactiveCommand.CreateFromObservable(() =>
-                _meterDetailsQuery.GetMeterDetails(_accountsService.Accounts, false, GetCacheKey()), canLoad, _schedulerProvider.MainThread);
+                _meterDetailsQuery.GetMeterDetails(HistoryAccounts, false, GetCacheKey()), canLoad, _schedulerProvider.MainThread);
             Load.Subscribe(OnReadings);
             Load.ThrownExceptions.Subscribe(OnError);
             Refresh = ReactiveCommand.CreateFromObservable(() =>
-                _meterDetailsQuery.RefreshMeterDetails(_accountsService.Accounts, false, GetCacheKey()), canLoad, _schedulerProvider.MainThread);
+                _meterDetailsQuery.RefreshMeterDetails(HistoryAccounts, false, GetCacheKey()), canLoad, _schedulerProvider.MainThread);
             Refresh.Subscribe(OnReadings);
             Refresh.ThrownExceptions.Subscribe(OnError);
             HeaderCta = ReactiveCommand.CreateFromTask(SubmitMeterReadingAsync, outputScheduler: _schedulerProvider.MainThread);
@@ -130,7 +130,12 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
                 .Subscribe(_ => Observable.Return(Unit.Default).InvokeCommand(Refresh));
         }
 
-        private string GetCacheKey() => string.Join("-", _accountsService.Accounts) + SharedCacheKeys.ReadingsCacheKeySuffix;
+        // Beside smart meters, the history is that of the meters read by hand, the segment's fuel.
+        private string[] HistoryAccounts => _accountsService.EnergyUsage == EnergyUsageTypes.Both
+            ? _accountsService.ActiveLegacyAccounts.Select(a => a.AccountNo).ToArray()
+            : _accountsService.Accounts;
+
+        private string GetCacheKey() => string.Join("-", HistoryAccounts) + SharedCacheKeys.ReadingsCacheKeySuffix;
 
         public Task OnViewAppearing()
         {
