@@ -34,6 +34,13 @@ namespace TalveTro.Droid
             HandleIntent(intent);
         }
 
+        public override void OnBackPressed()
+        {
+            // Back never leaves this screen, as on MigrationInProgressActivity: the only way on is
+            // to sign in again, so the task goes to the background.
+            MoveTaskToBack(true);
+        }
+
         private void HandleIntent(Intent intent)
         {
             var callback = intent?.Data?.ToString();

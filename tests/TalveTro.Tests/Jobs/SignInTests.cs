@@ -137,6 +137,13 @@ namespace TalveTro.Tests.Jobs
             await using var phone = await DeviceHost.StartAsync(new DeviceOptions { HomeFolder = home });
 
             Assert.Contains("Please log in again", phone.Until("screen", "page ReauthenticatePage"));
+
+            // An abandoned sign-in says so; back leaves only for the background.
+            phone.Run("tap Log in");
+            Assert.Contains("We couldn't sign you in", phone.Until("open co.uk.talvetro://callback/reauthenticate?error=access_denied", "-- alert"));
+            phone.Run("answer OK");
+            Assert.Contains("home screen (the app is in the background)", phone.Run("back"));
+            Assert.Contains("page ReauthenticatePage", phone.Run("launch"));
         }
 
         [Fact]

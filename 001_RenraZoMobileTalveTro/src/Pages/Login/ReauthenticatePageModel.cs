@@ -20,6 +20,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
     /// </summary>
     public class ReauthenticatePageModel : ReactiveViewModel, IViewModel, ISitesLoadedListener
     {
+        private readonly IErrorReporter _errorReporter;
         private readonly IIdentityService _identityService;
         private readonly IIdentityConfiguration _identityConfiguration;
         private readonly IBrowser _browser;
@@ -44,6 +45,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
         public ReauthenticatePageModel(IErrorReporter errorReporter, ISchedulerProvider schedulerProvider, IIdentityService identityService,
             IIdentityConfiguration identityConfiguration, IBrowser browser, IFirstRunService firstRunService, IStartupCoordinator startupCoordinator)
         {
+            _errorReporter = errorReporter;
             _identityService = identityService;
             _identityConfiguration = identityConfiguration;
             _browser = browser;
@@ -64,8 +66,18 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
 
         private async Task OnCompleteLogin(string callback)
         {
-            await _firstRunService.HandleRedirectUrl(callback);
-            await _firstRunService.CompleteReauthenticate();
+            try
+            {
+                await _firstRunService.HandleRedirectUrl(callback);
+                await _firstRunService.CompleteReauthenticate();
+            }
+            catch (Exception e)
+            {
+                // As at the first sign-in, a failed or abandoned sign-in can be tried again.
+                _errorReporter.TrackError(e);
+                DialogPresenter?.ShowAlert("Please try to sign in again.", "We couldn't sign you in");
+                return;
+            }
 
             _startupCoordinator.DialogPresenter = DialogPresenter;
             _startupCoordinator.MonitorConnectivity();
