@@ -59,12 +59,15 @@ namespace TalveTro.Device
             options ??= new DeviceOptions();
             var app = LoadApp();
             var tempHome = options.HomeFolder == null ? Path.Combine(Path.GetTempPath(), "talvetro-device-" + Guid.NewGuid().ToString("N")) : null;
-            var server = options.Server ?? await StandInServer.StartAsync(options.DataFile ?? Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
+            var home = Path.GetFullPath(options.HomeFolder ?? tempHome);
+            // The sign-in server keeps the tokens it issued in the phone's folder, so a later start with it is a returning user.
+            var server = options.Server ?? await StandInServer.StartAsync(options.DataFile ?? Path.Combine(AppContext.BaseDirectory, "sample-data.json"),
+                tokensFile: Path.Combine(home, "sign-in-server-tokens.json"));
             foreach (var setting in server.Settings)
                 Environment.SetEnvironmentVariable(setting.Key, setting.Value);
 
             // A fresh phone: its own folder, online, no dialogs or popups left from an earlier start in this process.
-            Phone.HomeFolder = Path.GetFullPath(options.HomeFolder ?? tempHome);
+            Phone.HomeFolder = home;
             Directory.CreateDirectory(Phone.HomeFolder);
             Phone.Network = NetworkAccess.Internet;
             lock (Acr.UserDialogs.UserDialogs.Open)

@@ -16,10 +16,10 @@ namespace TalveTro.StandIn.Server
 {
     public static class StandInServer
     {
-        public static async Task<RunningServer> StartAsync(string dataFile, int port = 0)
+        public static async Task<RunningServer> StartAsync(string dataFile, int port = 0, string tokensFile = null)
         {
             var data = StandInData.Load(dataFile);
-            var state = new ServerState(data, new TokenStore(TimeSpan.FromSeconds(data.TokenLifetimeSeconds)));
+            var state = new ServerState(data, new TokenStore(TimeSpan.FromSeconds(data.TokenLifetimeSeconds), tokensFile));
 
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ApplicationName = typeof(StandInServer).Assembly.GetName().Name });
             builder.Logging.ClearProviders();

@@ -1,8 +1,10 @@
 // Stand-in for the sign-in server's grant store: one-time codes and opaque tokens mapped to a user and an expiry.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using Newtonsoft.Json;
 
 namespace TalveTro.StandIn.Server
 {
@@ -14,11 +16,22 @@ namespace TalveTro.StandIn.Server
         private readonly Dictionary<string, Grant> _refreshTokens = new Dictionary<string, Grant>();
         private readonly Dictionary<string, Grant> _idTokens = new Dictionary<string, Grant>();
         private readonly TimeSpan _lifetime;
+        private readonly string _file;
 
-        public TokenStore(TimeSpan accessTokenLifetime)
+        // With a file, the tokens issued outlive the server, as a real sign-in server's do: a later
+        // start with the same file still knows them.
+        public TokenStore(TimeSpan accessTokenLifetime, string file = null)
         {
             _lifetime = accessTokenLifetime;
+            _file = file;
+            if (file == null || !File.Exists(file)) return;
+            var kept = JsonConvert.DeserializeObject<Dictionary<string, Grant>[]>(File.ReadAllText(file));
+            for (var i = 0; i < kept.Length; i++)
+                foreach (var grant in kept[i])
+                    Tokens[i][grant.Key] = grant.Value;
         }
+
+        private Dictionary<string, Grant>[] Tokens => new[] { _accessTokens, _refreshTokens, _idTokens };
 
         public int LifetimeSeconds => (int)_lifetime.TotalSeconds;
 
@@ -42,7 +55,11 @@ namespace TalveTro.StandIn.Server
         public string RedeemRefreshToken(string refreshToken)
         {
             lock (_sync)
-                return refreshToken != null && _refreshTokens.Remove(refreshToken, out var grant) ? grant.Sub : null;
+            {
+                var sub = refreshToken != null && _refreshTokens.Remove(refreshToken, out var grant) ? grant.Sub : null;
+                Save();
+                return sub;
+            }
         }
 
         public (string AccessToken, string IdToken, string RefreshToken) IssueTokens(string sub)
@@ -50,9 +67,11 @@ namespace TalveTro.StandIn.Server
             lock (_sync)
             {
                 var forever = DateTimeOffset.MaxValue;
-                return (Add(_accessTokens, new Grant(sub, null, DateTimeOffset.UtcNow + _lifetime)),
+                var tokens = (Add(_accessTokens, new Grant(sub, null, DateTimeOffset.UtcNow + _lifetime)),
                     Add(_idTokens, new Grant(sub, null, forever)),
                     Add(_refreshTokens, new Grant(sub, null, forever)));
+                Save();
+                return tokens;
             }
         }
 
@@ -74,10 +93,17 @@ namespace TalveTro.StandIn.Server
         {
             lock (_sync)
             {
-                foreach (var store in new[] { _accessTokens, _refreshTokens, _idTokens })
+                foreach (var store in Tokens)
                 foreach (var key in store.Where(p => p.Value.Sub == sub).Select(p => p.Key).ToList())
                     store.Remove(key);
+                Save();
             }
+        }
+
+        private void Save()
+        {
+            if (_file != null)
+                File.WriteAllText(_file, JsonConvert.SerializeObject(Tokens));
         }
 
         private static string Add(Dictionary<string, Grant> store, Grant grant)

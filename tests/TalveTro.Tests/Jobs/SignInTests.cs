@@ -1,10 +1,9 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using RenraZo.Mobile.TalveTro.Services.Configuration;
 using TalveTro.Device;
-using TalveTro.StandIn.Server;
 using Xamarin.Essentials;
-using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -70,7 +69,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task FingerprintChosenAtFirstRunUnlocksTheReturningUser()
         {
-            var options = await ReturningOptions(biometrics: true);
+            var options = ReturningOptions(biometrics: true);
             await using (var first = await DeviceHost.StartAsync(options))
             {
                 first.SignIn();
@@ -111,11 +110,13 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task ASessionTheServerNoLongerRenewsAsksToSignInAgain()
         {
-            var options = await ReturningOptions(biometrics: false);
+            var options = ReturningOptions(biometrics: false);
             await using (var first = await DeviceHost.StartAsync(options))
+            {
                 first.FirstRun();
-            // A new server knows none of the tokens: the 401 can't be renewed.
-            options.Server = null;
+                // The sign-in server ends the session: the 401 can't be renewed.
+                first.Server.State.Tokens.EndUserTokens(first.Server.State.Data.Users.First(u => u.Email == Steps.Email).Sub);
+            }
             await using var phone = await DeviceHost.StartAsync(options);
 
             phone.Until("screen", "page AuthenticationPage");
@@ -149,7 +150,7 @@ namespace TalveTro.Tests.Jobs
         [Fact]
         public async Task LogOutAfterACancelReturnsToWelcomeAndTheNextStartIsAFirstRun()
         {
-            var options = await ReturningOptions(biometrics: false);
+            var options = ReturningOptions(biometrics: false);
             await using (var phone = await DeviceHost.StartAsync(options))
             {
                 phone.FirstRun();
@@ -168,13 +169,8 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("page WelcomePage", again.Until("screen", "page WelcomePage"));
         }
 
-        /// <summary>Options for two starts on one phone against one server.</summary>
-        private static async Task<DeviceOptions> ReturningOptions(bool biometrics) => new DeviceOptions
-        {
-            HomeFolder = Steps.NewHome(),
-            Biometrics = biometrics,
-            Server = await StandInServer.StartAsync(SignedInServices.SampleData)
-        };
+        /// <summary>Options for two starts on one phone, each with a server of its own as the start command has.</summary>
+        private static DeviceOptions ReturningOptions(bool biometrics) => new DeviceOptions { HomeFolder = Steps.NewHome(), Biometrics = biometrics };
     }
 
     /// <summary>Steps that wait for the screen they lead to: on a busy machine the app's thread-pool work can outlast the host's settling.</summary>

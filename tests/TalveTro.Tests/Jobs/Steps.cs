@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using TalveTro.Device;
-using TalveTro.StandIn.Server;
-using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -57,9 +55,8 @@ namespace TalveTro.Tests.Jobs
         {
             options ??= new DeviceOptions();
             options.HomeFolder ??= NewHome();
-            // The back end keeps the tokens of the first start, so both starts use one server, which
-            // stays up until the test process ends.
-            options.Server ??= await StandInServer.StartAsync(options.DataFile ?? SignedInServices.SampleData);
+            // Each start has a server of its own, as the start command does; the sign-in server's
+            // tokens are kept in the phone's folder.
             await (await StartAtDashboardAsync(options)).DisposeAsync();
             return await DeviceHost.StartAsync(options);
         }
