@@ -105,22 +105,16 @@ namespace TalveTro.Tests.App
         public Task PostInitialiseSetUp() => Task.CompletedTask;
     }
 
-    /// <summary>The pages pushed, in order, and how many were popped.</summary>
+    /// <summary>The pages pushed, in order.</summary>
     public class RecordingView : IView
     {
         public List<object> Pushed { get; } = new List<object>();
-
-        public int Pops { get; private set; }
 
         public IObservable<Unit> PushPage(object viewModel, string contract = null, bool resetStack = false, bool animated = true, bool sleepAfterPush = false) => Push(viewModel);
 
         public IObservable<Unit> PushModal(object viewModel, string contract = null, bool animated = true) => Push(viewModel);
 
-        public IObservable<Unit> PopPage(bool animated = true)
-        {
-            Pops++;
-            return Observable.Return(Unit.Default);
-        }
+        public IObservable<Unit> PopPage(bool animated = true) => Observable.Return(Unit.Default);
 
         public IObservable<Unit> PopModal(bool animated = true) => Observable.Return(Unit.Default);
 

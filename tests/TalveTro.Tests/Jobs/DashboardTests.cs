@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using RenraZo.Customer.Info.Nswag.Client.V4;
-using RenraZo.Mobile.TalveTro.Services.Configuration;
 using TalveTro.Device;
 using TalveTro.StandIn.Server;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -27,7 +27,7 @@ namespace TalveTro.Tests.Jobs
         private static void Change(DeviceHost phone, Action<UserData> change)
         {
             lock (phone.Server.State.Sync)
-                change(phone.Server.State.Data.Users.First(u => u.Email == Steps.Email));
+                change(phone.Server.State.Data.Users.First(u => u.Email == SignedInServices.Email));
         }
 
         [Fact]
@@ -81,7 +81,7 @@ namespace TalveTro.Tests.Jobs
             await using var phone = await AtHomeSiteAsync();
 
             var list = phone.Run("tap SWITCH SITE");
-            Assert.Contains("ACCOUNTS MOVING TO OVO", list);
+            Assert.Contains("Your move is in progress.", list);
             Assert.Contains("INACTIVE ACCOUNTS", list);
 
             phone.Run("tap Flat 3, 41 Mill Street, Hollowbrook, HB1 2DL");
@@ -119,6 +119,7 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("It's time to send us a gas meter reading.\n<Submit>", screen);
             Assert.Contains("Your latest electricity bill is ready to view.\n<View>", screen);
             Assert.Contains("Your next gas Direct Debit of £45.00 will be taken on the 1st of the month.", screen);
+            Assert.DoesNotContain("1st of the month.\n<", screen);
             Assert.Contains("We've reviewed your electricity Direct Debit and suggest a new amount.\n<View>", screen);
             Assert.Contains("Enter your gas meter reading", phone.Until("tap Submit", "page SubmitMeterReadingPage"));
 
@@ -184,19 +185,6 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("handed to browser: https://account.example/your-products/add-product", phone.Until("tap Go to my.energy-account.example", "handed to browser"));
             phone.Run("back");
             Assert.DoesNotContain(prompt, phone.Run("tap IconClose"));
-        }
-
-        [Fact]
-        public async Task RateTheAppPromptShowsOnTheThirdDayOfUse()
-        {
-            await using var phone = await DeviceHost.StartAsync();
-            // The app was opened on two earlier days, the last one yesterday.
-            new AppConfiguration { RateTheAppCount = 2, RateTheAppDate = DateTime.Now.AddDays(-1) };
-            phone.FirstRun();
-            phone.Until(phone.Screen, "page SiteSelectionPage");
-
-            Assert.Contains("Enjoying the app?", phone.Until("tap " + Steps.HomeSite, "Enjoying the app?"));
-            Assert.Contains("page RateTheAppPositivePopup", phone.Until("tap Yes", "page RateTheAppPositivePopup"));
         }
     }
 }

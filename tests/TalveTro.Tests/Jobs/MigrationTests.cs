@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using TalveTro.Device;
 using TalveTro.StandIn.Server;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -123,7 +124,7 @@ namespace TalveTro.Tests.Jobs
                 d.ServiceStatus.RemoveAll(s => s.ServiceName == "PLogNoLogn");
                 d.ServiceStatus.Add(LogOnOutage("Planned", 24));
             });
-            phone.Run("tap Refresh the app", $"signin {Steps.Email} {Steps.Password}");
+            phone.Run("tap Refresh the app", $"signin {SignedInServices.Email} {SignedInServices.Password}");
             phone.TypePin(Steps.Pin);
             phone.TypePin(Steps.Pin);
             var screen = phone.Run("tap Let's go");

@@ -62,7 +62,7 @@ namespace TalveTro.Tests.Jobs
             LoginDetails(phone);
 
             phone.Run("tap Email address", "type New email address alex.new@example.com", "type Confirm new email address alex.new@example.com",
-                "tap OK, next", "type Password " + Steps.Password);
+                "tap OK, next", "type Password " + SignedInServices.Password);
             var screen = phone.Until("tap Submit", "snackbar");
 
             Assert.Contains("page LoginDetailsPage", screen);
@@ -83,10 +83,11 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("<OK, next> [disabled]", screen);
 
             phone.Run("type New email address sam.taylor@example.com", "type Confirm new email address sam.taylor@example.com", "tap OK, next");
-            Assert.Contains("Email address already in use", phone.Run("type Password " + Steps.Password, "tap Submit"));
+            Assert.Contains("Email address already in use", phone.Run("type Password " + SignedInServices.Password, "tap Submit"));
             Assert.Contains("[Password: ]", phone.Run("answer OK"));
             Assert.Contains("Incorrect password", phone.Run("type Password wrong-1", "tap Submit"));
-            phone.Run("answer OK", "type Password wrong-2", "tap Submit", "answer OK");
+            Assert.Contains("[Password: ]", phone.Run("answer OK"));
+            phone.Run("type Password wrong-2", "tap Submit", "answer OK");
             Assert.Contains("You can’t update your email address right now", phone.Run("type Password wrong-3", "tap Submit"));
         }
 
@@ -99,7 +100,7 @@ namespace TalveTro.Tests.Jobs
                 LoginDetails(phone);
                 phone.Run("tap Password", "type Current password wrong-one");
                 Assert.Contains("Incorrect password", phone.Run("tap OK, next"));
-                phone.Run("answer OK", "type Current password " + Steps.Password);
+                phone.Run("answer OK", "type Current password " + SignedInServices.Password);
                 Assert.Contains("Please create a new password.", phone.Run("tap OK, next"));
                 var screen = phone.Run("type New password " + NewPassword, "type Confirm password Fresh-2026");
                 Assert.Contains("error: The passwords don’t match", screen);
@@ -111,8 +112,8 @@ namespace TalveTro.Tests.Jobs
             await using var other = await DeviceHost.StartAsync(new DeviceOptions { Server = server });
             other.Until("screen", "<Log in>");
             other.Run("tap Log in", "tap Accept and continue");
-            Assert.Contains("Incorrect email or password", other.Run($"signin {Steps.Email} {Steps.Password}"));
-            Assert.Contains("page EnterPinPage", other.Run($"signin {Steps.Email} {NewPassword}"));
+            Assert.Contains("Incorrect email or password", other.Run($"signin {SignedInServices.Email} {SignedInServices.Password}"));
+            Assert.Contains("page EnterPinPage", other.Run($"signin {SignedInServices.Email} {NewPassword}"));
         }
 
         [Fact]

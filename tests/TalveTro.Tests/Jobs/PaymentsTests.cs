@@ -32,7 +32,7 @@ namespace TalveTro.Tests.Jobs
 
             var screen = phone.Run("tab Payments");
             Assert.InRange(screen.IndexOf("November 2026"), 0, screen.IndexOf("October 2026"));
-            Assert.Contains("Direct Debit (Electricity)\n01 Nov 2026\n£62.00", screen.Replace("\r", ""));
+            Assert.Contains("November 2026\nDirect Debit (Gas)\n01 Nov 2026\n£45.00\nDirect Debit (Electricity)\n01 Nov 2026\n£62.00\nOctober 2026", screen.Replace("\r", ""));
             Assert.DoesNotContain("December 2025", screen);
 
             lock (phone.Server.State.Sync)

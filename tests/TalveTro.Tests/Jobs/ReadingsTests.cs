@@ -51,6 +51,7 @@ namespace TalveTro.Tests.Jobs
 
             screen = phone.Run("online", "type 4052 4000", "tap Submit reading");
             Assert.Contains("This reading doesn’t look right.", screen);
+            Assert.DoesNotContain("Meter reading submitted", screen);
 
             screen = phone.Until(() => phone.Run("type 4052 4100", "tap Submit reading"), "Meter reading submitted");
             Assert.Contains("Thanks, we've got your meter reading.", screen);
@@ -103,6 +104,8 @@ namespace TalveTro.Tests.Jobs
             screen = phone.Run("toggle Torch", "answer Deny, don't ask again");
             Assert.Contains("Permission required", screen);
             Assert.Contains("(off) Torch", screen);
+            // Unlike the app's other dialogs, the permission prompt stays when the app comes back.
+            Assert.Contains("Permission required", phone.Run("home", "launch"));
             screen = phone.Run("answer Open Settings");
             Assert.Contains("APPLICATION_DETAILS_SETTINGS", screen);
         }

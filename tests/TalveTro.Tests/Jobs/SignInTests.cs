@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using RenraZo.Mobile.TalveTro.Services.Configuration;
 using TalveTro.Device;
 using Xamarin.Essentials;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -19,8 +20,8 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("handed to browser: https://energy-supplier.example/about-us/legal/mobile-app-privacy-policy", phone.Run("tap Privacy Policy page"));
             phone.Until("back", "page OptInPage");
             Assert.Contains("/connect/authorize", phone.Run("tap Accept and continue"));
-            Assert.Contains("Incorrect email or password", phone.Run($"signin {Steps.Email} wrong"));
-            Assert.Contains("Create a PIN", phone.Until($"signin {Steps.Email} {Steps.Password}", "page EnterPinPage"));
+            Assert.Contains("Incorrect email or password", phone.Run($"signin {SignedInServices.Email} wrong"));
+            Assert.Contains("Create a PIN", phone.Until($"signin {SignedInServices.Email} {SignedInServices.Password}", "page EnterPinPage"));
         }
 
         [Fact]
@@ -115,7 +116,7 @@ namespace TalveTro.Tests.Jobs
             {
                 first.FirstRun();
                 // The sign-in server ends the session: the 401 can't be renewed.
-                first.Server.State.Tokens.EndUserTokens(first.Server.State.Data.Users.First(u => u.Email == Steps.Email).Sub);
+                first.Server.State.Tokens.EndUserTokens(first.Server.State.Data.Users.First(u => u.Email == SignedInServices.Email).Sub);
             }
             await using var phone = await DeviceHost.StartAsync(options);
 
@@ -123,7 +124,7 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("Please log in again", phone.Until(() => phone.TypePin(Steps.Pin), "page ReauthenticatePage"));
             Assert.True(new AppConfiguration().RequiresReauthentication);
             Assert.Contains("callback%2Freauthenticate", phone.Run("tap Log in"));
-            Assert.Contains("page DashboardPage", phone.Until($"signin {Steps.Email} {Steps.Password}", "page DashboardPage"));
+            Assert.Contains("page DashboardPage", phone.Until($"signin {SignedInServices.Email} {SignedInServices.Password}", "page DashboardPage"));
             Assert.False(new AppConfiguration().RequiresReauthentication);
         }
 
@@ -200,7 +201,7 @@ namespace TalveTro.Tests.Jobs
             return screen;
         }
 
-        public static void SignIn(this DeviceHost phone, string email = Steps.Email, string password = Steps.Password)
+        public static void SignIn(this DeviceHost phone, string email = SignedInServices.Email, string password = SignedInServices.Password)
         {
             phone.Until("tap Log in", "page OptInPage");
             phone.Run("tap Accept and continue");

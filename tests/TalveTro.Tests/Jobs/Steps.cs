@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using TalveTro.Device;
+using TalveTro.Tests.Server;
 using Xunit;
 
 namespace TalveTro.Tests.Jobs
@@ -9,8 +10,6 @@ namespace TalveTro.Tests.Jobs
     /// <summary>The steps many jobs start with, done as a user does them on the device host.</summary>
     public static class Steps
     {
-        public const string Email = "alex.morgan@example.com";
-        public const string Password = "Meter-2024";
         public const string Pin = "2468";
         public const string HomeSite = "12 Orchard Lane, Hollowbrook, HB3 7QT";
 
@@ -26,7 +25,7 @@ namespace TalveTro.Tests.Jobs
             phone.Run($"type Entry1 {pin[0]}", $"type Entry2 {pin[1]}", $"type Entry3 {pin[2]}", $"type Entry4 {pin[3]}");
 
         /// <summary>A new user's first run, from Welcome to the main screen.</summary>
-        public static string FirstRun(this DeviceHost phone, string email = Email, string password = Password)
+        public static string FirstRun(this DeviceHost phone, string email = SignedInServices.Email, string password = SignedInServices.Password)
         {
             phone.SignIn(email, password);
             phone.Until(() => phone.TypePin(Pin), "page ConfirmPinPage");

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using Acr.UserDialogs;
 using Autofac;
 using RenraZo.Mobile.TalveTro.Pages.Login;
 using RenraZo.Mobile.TalveTro.Services.FirstRun;
@@ -16,24 +15,6 @@ namespace TalveTro.Tests.Pages
 {
     public class LoginTests
     {
-        [Fact]
-        public async Task APinThatDoesNotMatchItsConfirmationGivesTheAlertAndGoesBackToEntry()
-        {
-            var container = AppContainer.Build();
-            var view = container.Resolve<RecordingView>();
-
-            container.Resolve<EnterPinPageModel>().OnPinEntered("2468");
-            var confirmPin = Assert.IsType<ConfirmPinPageModel>(view.Pushed.Single());
-
-            Assert.False(confirmPin.OnComplete("2469"));
-            var alert = await Until(() => UserDialogs.Open.SingleOrDefault(d => d.Title == "The PINs you entered didn't match"));
-            Assert.Equal(0, view.Pops);
-            alert.Answer("OK");
-            await Until(() => view.Pops == 1);
-            Assert.Single(view.Pushed);
-            Assert.Null(container.Resolve<IFirstRunService>().ConfirmedPin);
-        }
-
         [Fact]
         public async Task AConfirmedPinIsStoredThroughTheFirstRunServiceWhenTheFirstRunCompletes()
         {

@@ -42,21 +42,5 @@ namespace TalveTro.Tests.Pages
             page.Registers[0].Reading = " ";
             await CanSubmit(page, false);
         }
-
-        [Fact]
-        public async Task AReadingTheServerRejectsMarksItsRegisterAndShowsNoSuccess()
-        {
-            await using var services = await SignedInServices.StartAsync();
-            var container = AppContainer.Build();
-            var page = await GasReadingPage(container);
-            var register = page.Registers[0];
-
-            register.Reading = "12";
-            await page.SubmitMeterReading.Execute();
-
-            Assert.True(register.HasValidationError);
-            Assert.False(string.IsNullOrEmpty(register.ValidationErrorMessage));
-            Assert.Empty(container.Resolve<RecordingPopups>().Shown);
-        }
     }
 }

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Akavache;
 using RenraZo.Mobile.TalveTro.Services.Configuration;
 using RenraZo.Mobile.TalveTro.Services.FirstRun;
 using RenraZo.Mobile.TalveTro.Services.Http;
@@ -14,6 +12,7 @@ using RenraZo.Mobile.TalveTro.Services.SecureStore;
 using RenraZo.Xamarin.Identity;
 using RenraZo.Xamarin.Infrastructure;
 using TalveTro.StandIn.Server;
+using TalveTro.Tests.App;
 using Xamarin.Essentials;
 
 namespace TalveTro.Tests.Server
@@ -27,11 +26,6 @@ namespace TalveTro.Tests.Server
         public const string Email = "alex.morgan@example.com";
         public const string Password = "Meter-2024";
 
-        private class LoopbackHandlers : IMessageHandlerFactory
-        {
-            public HttpMessageHandler Create() => new HttpClientHandler { AllowAutoRedirect = false };
-        }
-
         private class Errors : IErrorReporter
         {
             public void TrackError(Exception exception) { }
@@ -41,9 +35,6 @@ namespace TalveTro.Tests.Server
 
         public AppConfiguration Configuration { get; } = new AppConfiguration();
         public SecureStore SecureStore { get; } = new SecureStore(new Errors());
-        public IdentityService Identity { get; private set; }
-        public GarrilixHttpClientFactory CustomerInfo { get; private set; }
-        public IBlobCache Cache { get; } = new InMemoryBlobCache();
 
         public static string SampleData =>
             Path.Combine(AppContext.BaseDirectory, "sample-data.json");
@@ -69,13 +60,10 @@ namespace TalveTro.Tests.Server
             foreach (var setting in services._server.Settings)
                 Environment.SetEnvironmentVariable(setting.Key, setting.Value);
 
-            var handlers = new LoopbackHandlers();
             var identityConfiguration = new IdentityConfiguration();
-            services.Identity = new IdentityService(identityConfiguration,
-                new IdentityHttpClientFactory(handlers, identityConfiguration), services.SecureStore);
-            services.CustomerInfo = new GarrilixHttpClientFactory(handlers, services.Configuration, services.Identity);
-
-            var firstRun = new FirstRunService(services.Identity, services.SecureStore, services.Configuration);
+            var identity = new IdentityService(identityConfiguration,
+                new IdentityHttpClientFactory(new LoopbackHandlers(), identityConfiguration), services.SecureStore);
+            var firstRun = new FirstRunService(identity, services.SecureStore, services.Configuration);
             await firstRun.HandleRedirectUrl(await SignIn(identityConfiguration));
             firstRun.ConfirmedPin = "1357";
             await firstRun.CompleteFirstRun();
@@ -104,7 +92,6 @@ namespace TalveTro.Tests.Server
 
         public async ValueTask DisposeAsync()
         {
-            CustomerInfo.Reset();
             foreach (var setting in _server.Settings)
                 Environment.SetEnvironmentVariable(setting.Key, null);
             await _server.DisposeAsync();

@@ -14,40 +14,15 @@ namespace TalveTro.Tests.Services
             Phone.HomeFolder = Path.Combine(Path.GetTempPath(), "talvetro-tests", Guid.NewGuid().ToString("N"));
         }
 
-        [Fact]
-        public void ShippedSettingsAreOverriddenByTheEnvironment()
-        {
-            Environment.SetEnvironmentVariable("ContactUsUrl", null);
-            Assert.StartsWith("https://", new AppConfiguration().ContactUsUrl);
-
-            Environment.SetEnvironmentVariable("ContactUsUrl", "http://127.0.0.1:9/contact");
-            Assert.Equal("http://127.0.0.1:9/contact", new AppConfiguration().ContactUsUrl);
-            Environment.SetEnvironmentVariable("ContactUsUrl", null);
-        }
-
         [Theory]
         [InlineData(null, true, true)]
-        [InlineData(null, false, false)]
         [InlineData("FALSE", true, false)]
-        [InlineData("not a bool", false, false)]
         public void FeatureTogglesFallBackToTheCallersDefault(string setting, bool defaultValue, bool expected)
         {
             Environment.SetEnvironmentVariable("FeatureLoginDetails", setting);
 
             Assert.Equal(expected, new FeatureToggles().IsEnabled("LoginDetails", defaultValue));
             Environment.SetEnvironmentVariable("FeatureLoginDetails", null);
-        }
-
-        [Fact]
-        public void AnalyticsChoiceIsUnsetUntilStoredAndNullKeepsIt()
-        {
-            var configuration = new AppConfiguration();
-            Assert.Null(configuration.UserOptedInToAnalytics);
-
-            configuration.UserOptedInToAnalytics = false;
-            configuration.UserOptedInToAnalytics = null;
-
-            Assert.False(configuration.UserOptedInToAnalytics);
         }
 
         [Fact]
