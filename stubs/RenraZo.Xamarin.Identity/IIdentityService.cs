@@ -27,10 +27,5 @@ namespace RenraZo.Xamarin.Identity
         /// Renews the stored tokens unless they were already renewed since accessToken was read.
         /// </summary>
         Task RenewAccessToken(string accessToken);
-
-        /// <summary>
-        /// The browser sign-out page, returning to the logout callback.
-        /// </summary>
-        Task<string> CreateEndSessionUrl();
     }
 }

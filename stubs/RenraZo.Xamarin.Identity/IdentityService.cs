@@ -119,15 +119,6 @@ namespace RenraZo.Xamarin.Identity
             }
         }
 
-        public async Task<string> CreateEndSessionUrl()
-        {
-            return UrlQuery.Append(_configuration.EndSessionEndpoint, new Dictionary<string, string>
-            {
-                ["id_token_hint"] = await _secureStore.Get(IdTokenKey),
-                ["post_logout_redirect_uri"] = _configuration.LogoutRedirectUri
-            });
-        }
-
         /// <summary>
         /// A refused grant becomes AccessTokenException; a network failure is thrown as it is.
         /// </summary>

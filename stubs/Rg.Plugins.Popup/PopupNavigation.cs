@@ -34,7 +34,6 @@ namespace Rg.Plugins.Popup.Contracts
 
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
-        Task PopAllAsync(bool animate = true);
         Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 }
@@ -97,14 +96,6 @@ namespace Rg.Plugins.Popup.Services
             return RemovePageAsync(top, animate);
         }
 
-        public async Task PopAllAsync(bool animate = true)
-        {
-            if (PopupStack.Count == 0)
-                throw new IndexOutOfRangeException("No Page in PopupStack");
-            foreach (var page in PopupStack.Reverse())
-                await RemovePageAsync(page, animate);
-        }
-
         public Task RemovePageAsync(PopupPage page, bool animate = true)
         {
             lock (_stack)
@@ -123,15 +114,8 @@ namespace Rg.Plugins.Popup.Services
 
 namespace Rg.Plugins.Popup.Extensions
 {
+    // The app's files import this namespace and call none of its extensions.
     public static class NavigationExtensions
     {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
-            => Services.PopupNavigation.Instance.PushAsync(page, animate);
-
-        public static Task PopPopupAsync(this INavigation sender, bool animate = true)
-            => Services.PopupNavigation.Instance.PopAsync(animate);
-
-        public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true)
-            => Services.PopupNavigation.Instance.RemovePageAsync(page, animate);
     }
 }

@@ -13,6 +13,15 @@ namespace RenraZo.Mobile.TalveTro.Framework
     /// </summary>
     public class BaseView : ContentPage, IActivatableView
     {
+        public BaseView()
+        {
+        }
+
+        protected BaseView(object viewModel)
+        {
+            BindingContext = viewModel;
+        }
+
         public void SendOnAppearing() => SendAppearing();
 
         public void SendOnDisappearing() => SendDisappearing();

@@ -22,7 +22,6 @@ namespace TalveTro.Tests.Services
             public string CreateAuthorizeUrl(string redirectUri) => throw new NotSupportedException();
             public Task<UserToken> HandleRedirectUrl(string redirectUri) => throw new NotSupportedException();
             public DateTime CalculateAccessTokenExpiry(int expiresIn) => throw new NotSupportedException();
-            public Task<string> CreateEndSessionUrl() => throw new NotSupportedException();
             public Task<string> GetAccessToken() => Task.FromResult(Token);
 
             public Task RenewAccessToken(string accessToken)

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
-using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using CommonServiceLocator;
 using DynamicData.Binding;
@@ -44,7 +43,6 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         private readonly IAppConfiguration _appConfiguration;
         private readonly IApiErrorHandler _apiErrorHandler;
         private readonly IServiceLocator _serviceLocator;
-        private readonly Subject<Unit> _buttonClicked = new Subject<Unit>();
 
         public ObservableCollectionExtended<AccountBalanceViewModel> AccountBalances { get; } = new ObservableCollectionExtended<AccountBalanceViewModel>();
 
@@ -53,18 +51,10 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         [Reactive] public bool IsInError { get; set; }
         [Reactive] public bool IsDirectDebitEnabled { get; set; }
         [Reactive] public bool IsConventionalMeter { get; set; }
-        [Reactive] public bool IsSmartMeter { get; set; }
-        [Reactive] public bool IsConventionalMeterWithDirectDebit { get; set; }
-        [Reactive] public bool IsSmartMeterWithDirectDebit { get; set; }
         [Reactive] public string FormattedLastUpdate { get; set; }
         [Reactive] public bool ShowMissingAcount { get; set; }
         [Reactive] public string MissingAcountIcon { get; set; }
         [Reactive] public string MissingAcountText { get; set; }
-
-        /// <summary>
-        /// Each press of a payment button (Direct Debit, make a payment).
-        /// </summary>
-        public IObservable<Unit> ButtonClicked => _buttonClicked;
 
         public ReactiveCommand<Unit, ICollection<PaymentMethodAccountSetup>> Load { get; }
         public ReactiveCommand<Unit, ICollection<PaymentMethodAccountSetup>> Refresh { get; }
@@ -129,7 +119,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             ShowBalances = false;
             IsInError = false;
             ShowMissingAcount = false;
-            SetPaymentKind(false, false);
+            IsConventionalMeter = false;
         }
 
         private void Balances_OnNext(ICollection<PaymentMethodAccountSetup> setups)
@@ -148,17 +138,9 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 IsInError = false;
                 FormattedLastUpdate = $"Last updated {DateTime.Now.ToString("dd MMM yyyy HH:mm", GarrilixCulture)}";
                 IsDirectDebitEnabled = balances.Any(b => b.DirectDebitAccountViewModel?.PaymentMethod == DirectDebitAccountViewModel.DDB);
-                SetPaymentKind(accounts.Any(a => a.Smart == SmartStatus.Smart), IsDirectDebitEnabled);
+                IsConventionalMeter = ShowBalances && accounts.All(a => a.Smart != SmartStatus.Smart) && !IsDirectDebitEnabled;
                 SetMissingAccount(accounts);
             });
-        }
-
-        private void SetPaymentKind(bool isSmart, bool hasDirectDebit)
-        {
-            IsSmartMeter = ShowBalances && isSmart && !hasDirectDebit;
-            IsSmartMeterWithDirectDebit = ShowBalances && isSmart && hasDirectDebit;
-            IsConventionalMeter = ShowBalances && !isSmart && !hasDirectDebit;
-            IsConventionalMeterWithDirectDebit = ShowBalances && !isSmart && hasDirectDebit;
         }
 
         /// <summary>
@@ -190,7 +172,6 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 : amount > 0 ? BalanceSummaryDisplayType.Credit
                 : amount < 0 ? BalanceSummaryDisplayType.Debit
                 : BalanceSummaryDisplayType.Zero;
-            balanceViewModel.BalanceDate = DateTimeOffset.Now;
             balanceViewModel.DirectDebitAccountViewModel = setup == null ? null : new DirectDebitAccountViewModel
             {
                 AccountViewModel = account,
@@ -212,7 +193,6 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         private async Task OnDirectDebit(string tracking)
         {
             _analyticsTracker.TrackEvent(tracking + "_DirectDebitClicked");
-            _buttonClicked.OnNext(Unit.Default);
             var selector = _serviceLocator.GetInstance<DirectDebitAccountSelectorViewModel>();
             selector.Accounts = new ObservableCollection<DirectDebitAccountViewModel>(
                 AccountBalances.Select(b => b.DirectDebitAccountViewModel).Where(d => d != null));

@@ -19,10 +19,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         #region DashboardPage()
 
         /// <summary>
-        /// The model is optional so the page can also be built without one; it then shows the
-        /// container's.
+        /// The model is optional so the page can also be built without one; null goes straight to
+        /// the base view.
         /// </summary>
         public DashboardPage(DashboardPageModel model = null)
+            : base(model)
         {
             // Must run first: it creates summariesRepeaterView from the XAML, so the next
             // statement would throw a null reference without it.

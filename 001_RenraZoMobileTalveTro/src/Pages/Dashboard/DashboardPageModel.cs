@@ -49,7 +49,6 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 
         public IMigrationContentCache MigrationContentCache { get; }
         public AccountBalanceSummaryViewModel AccountBalanceSummary { get; }
-        public AccountBalanceSummaryViewModel AccountBalanceSummaryViewModel => AccountBalanceSummary;
         public TariffSummaryViewModel TariffSummary { get; }
         public PromotionViewModel PromotionViewModel { get; }
         public RateTheAppViewModel RateTheAppViewModel { get; }
@@ -61,8 +60,6 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         /// Grey rows shown in place of a card while it loads.
         /// </summary>
         public IEnumerable<int> PlaceholderSummaries { get; } = Enumerable.Range(0, 2).ToList();
-        public IEnumerable<int> PlaceholderAccountBalances { get; } = Enumerable.Range(0, 2).ToList();
-        public IEnumerable<int> PlaceholderTariffSummaries { get; } = Enumerable.Range(0, 2).ToList();
 
         [Reactive] public bool MigrationInProgressClosed { get; set; }
         [Reactive] public string WelcomeGreeting { get; set; }
@@ -81,7 +78,6 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         [ObservableAsProperty] public bool ShowTariffPlaceHolder { get; }
         [ObservableAsProperty] public bool ShowTariffError { get; }
         [ObservableAsProperty] public bool ShowRateTheApp { get; }
-        public bool ShowQuicklinks => Quicklinks.Any();
 
         public ReactiveCommand<Unit, Unit> Refresh { get; }
         public ReactiveCommand<Unit, Unit> SwitchSite { get; }

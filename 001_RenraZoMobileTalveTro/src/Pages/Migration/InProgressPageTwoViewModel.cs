@@ -1,14 +1,13 @@
 using System.Threading.Tasks;
 using RenraZo.Xamarin.Infrastructure;
 using RenraZo.Xamarin.Infrastructure.Reactive;
-using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Migration
 {
     /// <summary>
-    /// Second page of the in-progress migration flow; its buttons move on and open the content's
-    /// link, like the other pages.
+    /// Second page of the in-progress migration flow; only the primary button behaviour differs
+    /// from the shared base view model.
     /// </summary>
     public class InProgressPageTwoViewModel : MigrationInProgressViewModel
     {
@@ -35,12 +34,6 @@ namespace RenraZo.Mobile.TalveTro.Pages.Migration
             MigrationInProgressPagePresenter.MoveNext();
             // Work here is synchronous, so an already completed task is returned.
             return Task.CompletedTask;
-        }
-
-        protected override async Task OnLinkCta()
-        {
-            AnalyticsTracker.TrackEvent("MigrationInProgressPageTwo_LinkCta_Pressed");
-            await Browser.OpenAsync(Model.Cta.LinkCtaDestination, BrowserLaunchMode.External);
         }
     }
 }

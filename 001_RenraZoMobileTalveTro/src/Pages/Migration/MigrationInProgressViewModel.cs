@@ -6,6 +6,7 @@ using ReactiveUI.Fody.Helpers;
 using RenraZo.Mobile.TalveTro.Services.Caches;
 using RenraZo.Xamarin.Infrastructure;
 using RenraZo.Xamarin.Infrastructure.Reactive;
+using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
 
 namespace RenraZo.Mobile.TalveTro.Pages.Migration
@@ -84,6 +85,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Migration
 
         protected abstract Task OnPrimaryCta();
 
-        protected abstract Task OnLinkCta();
+        // By default the link opens the content's destination in the browser.
+        protected virtual Task OnLinkCta() => Browser.OpenAsync(Model.Cta.LinkCtaDestination, BrowserLaunchMode.External);
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using CommonServiceLocator;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
@@ -57,6 +58,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
         private readonly IAlertsCache _alertsCache;
         private readonly IView _navigationService;
         private readonly IStateAwarePopups _stateAwarePopups;
+        private readonly IServiceLocator _serviceLocator;
         private readonly ObservableCollectionExtended<AlertViewModel> _notifications = new ObservableCollectionExtended<AlertViewModel>();
 
         public ObservableCollectionExtended<MeterReadingGroupViewModel> MeterReadings { get; } = new ObservableCollectionExtended<MeterReadingGroupViewModel>();
@@ -80,7 +82,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
 
         public ReadingsPageModel(IErrorReporter errorReporter, IAnalyticsTracker analyticsTracker, ISchedulerProvider schedulerProvider,
             IMeterDetailsQuery meterDetailsQuery, IAccountsService accountsService, IAlertsCache alertsCache, ICacheController cacheController,
-            IApiErrorHandler apiErrorHandler, IView navigationService, IStateAwarePopups stateAwarePopups)
+            IApiErrorHandler apiErrorHandler, IView navigationService, IStateAwarePopups stateAwarePopups, IServiceLocator serviceLocator = null)
         {
             _errorReporter = errorReporter;
             _analyticsTracker = analyticsTracker;
@@ -91,6 +93,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
             _alertsCache = alertsCache;
             _navigationService = navigationService;
             _stateAwarePopups = stateAwarePopups;
+            _serviceLocator = serviceLocator ?? ServiceLocator.Current;
 
             var canLoad = this.WhenAnyValue(x => x._meterDetailsQuery.IsBusy).Select(x => !x);
             Load = ReactiveCommand.CreateFromObservable(() =>
@@ -160,7 +163,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Readings
                 return;
             }
 
-            var pageModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<SubmitMeterReadingPageModel>();
+            var pageModel = _serviceLocator.GetInstance<SubmitMeterReadingPageModel>();
             pageModel.AccountNo = accounts[0];
             await _navigationService.PushModal(pageModel);
         }

@@ -21,6 +21,7 @@ using RenraZo.Xamarin.Infrastructure.Reactive;
 using Xamarin.Forms;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Windows.Input;
 
 using ReactiveCommand = ReactiveUI.ReactiveCommand;
 using Unit = System.Reactive.Unit;
@@ -214,7 +215,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Usage
 
                     // The RefreshView starts a refresh whenever IsBusy turns true; one that the cache
                     // refuses leaves the outcome of the load in flight shown.
-                    if (((System.Windows.Input.ICommand)_usageCache.Refresh).CanExecute(null))
+                    if (((ICommand)_usageCache.Refresh).CanExecute(null))
                         IsInError = false;
                     // InvokeCommand executes the cache command only while it can execute.
                     Observable.Return(_accountsService.SmartAccounts).InvokeCommand(_usageCache.Refresh);
