@@ -47,7 +47,7 @@ namespace RenraZo.Mobile.TalveTro.Controls
             }
             else if (control.ContentTemplateSelector != null)
             {
-                var template = control.ContentTemplateSelector.SelectTemplate(control.Content, null);
+                var template = control.ContentTemplateSelector.SelectTemplate(control.SourceContent, null);
                 if (template != null)
                 {
                     var view = (View)template.CreateContent();
@@ -89,7 +89,7 @@ namespace RenraZo.Mobile.TalveTro.Controls
             var control = (ContentControl)bindable;
             if (control.ContentTemplateSelector != null)
             {
-                var template = control.ContentTemplateSelector.SelectTemplate(control.Content, null);
+                var template = control.ContentTemplateSelector.SelectTemplate(control.SourceContent, null);
                 if (template != null)
                 {
                     var view = (View)template.CreateContent();
