@@ -16,19 +16,12 @@ namespace RenraZo.Mobile.TalveTro.Framework
         private readonly ISchedulerProvider _schedulerProvider;
         private readonly IUserDialogs _dialogs;
         private readonly IApplicationLifecycleObserver _applicationLifecycleObserver;
-        private IDisposable _lifecycleSubscription;
 
         public StateAwareDialogs(ISchedulerProvider schedulerProvider, IUserDialogs dialogs, IApplicationLifecycleObserver applicationLifecycleObserver)
         {
             _schedulerProvider = schedulerProvider;
             _dialogs = dialogs;
             _applicationLifecycleObserver = applicationLifecycleObserver;
-        }
-
-        private void StopTrackingLifecycle()
-        {
-            _lifecycleSubscription?.Dispose();
-            _lifecycleSubscription = null;
         }
 
         /// <summary>
@@ -52,7 +45,8 @@ namespace RenraZo.Mobile.TalveTro.Framework
             {
                 // Events are observed on the main thread, so the cancel and the unsubscribe run
                 // there rather than on the thread that sent the event.
-                _lifecycleSubscription = _applicationLifecycleObserver.LifecycleNotifications
+                IDisposable lifecycleSubscription = null;
+                lifecycleSubscription = _applicationLifecycleObserver.LifecycleNotifications
                                                                       .ObserveOn(_schedulerProvider.MainThread)
                                                                       .Subscribe(lifecycleEvent =>
                                                                       {
@@ -60,7 +54,7 @@ namespace RenraZo.Mobile.TalveTro.Framework
                                                                           {
                                                                               //Hide the dialog by cancelling the token
                                                                               cancellationTokenSource?.Cancel();
-                                                                              StopTrackingLifecycle();
+                                                                              lifecycleSubscription?.Dispose();
                                                                           }
                                                                       });
 
@@ -69,7 +63,7 @@ namespace RenraZo.Mobile.TalveTro.Framework
                 // When a resume has already cancelled the dialog, the handler has stopped tracking
                 // and this call does nothing. It matters when the user closes the dialog, so that
                 // a later resume doesn't reach a token that has been disposed.
-                StopTrackingLifecycle();
+                lifecycleSubscription.Dispose();
             }
         }
 
@@ -107,7 +101,8 @@ namespace RenraZo.Mobile.TalveTro.Framework
 
             using (var cancellationTokenSource = new CancellationTokenSource())
             {
-                _lifecycleSubscription = _applicationLifecycleObserver.LifecycleNotifications
+                IDisposable lifecycleSubscription = null;
+                lifecycleSubscription = _applicationLifecycleObserver.LifecycleNotifications
                                                                       .ObserveOn(_schedulerProvider.MainThread)
                                                                       .Subscribe(lifecycleEvent =>
                                                                       {
@@ -115,7 +110,7 @@ namespace RenraZo.Mobile.TalveTro.Framework
                                                                           {
                                                                               //Hide the dialog by cancelling the token
                                                                               cancellationTokenSource?.Cancel();
-                                                                              StopTrackingLifecycle();
+                                                                              lifecycleSubscription?.Dispose();
                                                                           }
                                                                       });
 
@@ -123,7 +118,7 @@ namespace RenraZo.Mobile.TalveTro.Framework
                 var dialogResult = await _dialogs.ConfirmAsync(config, cancellationTokenSource.Token);
                 // Tracking is dropped after the user's answer, for the same reason as in
                 // AlertAsync.
-                StopTrackingLifecycle();
+                lifecycleSubscription.Dispose();
                 return dialogResult;
             }
         }
@@ -136,7 +131,8 @@ namespace RenraZo.Mobile.TalveTro.Framework
         {
             using (var cancellationTokenSource = new CancellationTokenSource())
             {
-                _lifecycleSubscription = _applicationLifecycleObserver.LifecycleNotifications
+                IDisposable lifecycleSubscription = null;
+                lifecycleSubscription = _applicationLifecycleObserver.LifecycleNotifications
                                                                       .ObserveOn(_schedulerProvider.MainThread)
                                                                       .Subscribe(lifecycleEvent =>
                                                                       {
@@ -144,14 +140,14 @@ namespace RenraZo.Mobile.TalveTro.Framework
                                                                           {
                                                                               //Hide the dialog by cancelling the token
                                                                               cancellationTokenSource?.Cancel();
-                                                                              StopTrackingLifecycle();
+                                                                              lifecycleSubscription?.Dispose();
                                                                           }
                                                                       });
 
 
                 var dialogResult = await _dialogs.ActionSheetAsync(title, cancel, destructive, cancellationTokenSource.Token, buttons);
                 // Tracking is dropped once a choice is made, before the token source is disposed.
-                StopTrackingLifecycle();
+                lifecycleSubscription.Dispose();
                 return dialogResult;
 
             }
