@@ -49,7 +49,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 // scope, and the tap subscriptions added to it go with it.
                 var indicatorDisposable = new CompositeDisposable(Disposable.Create(() => BalancesIndicatorGesture.GestureRecognizers.Remove(indicatorTap))).DisposeWith(disposable);
 
-                CompositeDisposable localDisposables = new CompositeDisposable();
+                CompositeDisposable localDisposables = new CompositeDisposable().DisposeWith(disposable);
+                var itemDisposables = new CompositeDisposable().DisposeWith(localDisposables);
 
                 // Items are disabled while either the loading error or the no-results message is
                 // showing, and enabled again when both are false.
@@ -64,7 +65,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                         {
                             EnableAllItems();
                         }
-                    });
+                    })
+                    .DisposeWith(disposable);
 
                 this.Bind(ViewModel, vm => vm.AccountType, v => v.AccountTypeLabel.Text).DisposeWith(disposable);
                 this.Bind(ViewModel, vm => vm.FullAddress, v => v.AddressLabel.Text).DisposeWith(disposable);
@@ -78,6 +80,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 ViewModel.MeterReadingSummaryPreviewViewModel.WhenAnyValue(x => x.Items)
                     .Subscribe(summaryItems =>
                     {
+                        itemDisposables.Clear();
                         foreach (var item in summaryItems)
                         {
                             item.WhenAnyValue(x => x.Alert)
@@ -87,7 +90,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                                 {
                                     ShowAlertMessage(x);
                                 })
-                                .DisposeWith(localDisposables);
+                                .DisposeWith(itemDisposables);
                         }
                     })
                     .DisposeWith(localDisposables);
