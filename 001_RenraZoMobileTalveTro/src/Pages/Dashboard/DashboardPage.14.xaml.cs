@@ -122,8 +122,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 {
 
                     this.WhenAnyValue(x => x.GetCirclesCoverageCommand.Errors).Subscribe(model => { HandleApiError(model); }).DisposeWith(d);
+                    var tapSubscriptions = new SerialDisposable().DisposeWith(d);
                     this.WhenAnyValue(x => x.ViewModel.CirclesCoverage).Subscribe(model =>
                        {
+                           var taps = new CompositeDisposable();
+                           tapSubscriptions.Disposable = taps;
                            if (ViewModel.CirclesCoverage != null)
                            {
                                var services = ViewModel.CirclesCoverage.AccountServices;
@@ -181,7 +184,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                                                            this.WhenAnyValue(x => x.RewardStackLayoutWithTapGestureRecognizer.TransientTapGestures).Subscribe(delegate
                                                            {
                                                                ViewModel.NavigateToRewards();
-                                                           }).DisposeWith(d);
+                                                           }).DisposeWith(taps);
                                                        }
                                                        else
                                                        {
@@ -196,7 +199,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                                                        {
                                                            ViewModel.NavigateToCommunityFlow(@"BPA_Readings");
 
-                                                       }).DisposeWith(d);
+                                                       }).DisposeWith(taps);
                                                        // The label text is replaced only when this service
                                                        // has a see-more link.
                                                        if (service.SeeMoreLink.IsNotEmpty())
@@ -208,7 +211,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                                                        this.WhenAnyValue(x => x.OutagesAndMaintenaceStackLayoutWithTapGestureRecognizer.TransientTapGestures).Subscribe(delegate
                                                        {
                                                            ViewModel.FetchOmnCategory();
-                                                       }).DisposeWith(d);
+                                                       }).DisposeWith(taps);
 
                                                        break;
 
@@ -219,13 +222,13 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                                                            this.WhenAnyValue(x => x.StormCenterStackLayoutWithTapGestureRecognizer.TransientTapGestures).Subscribe(delegate
                                                            {
                                                                ViewModel.NavigateToStormCenterCommand.Execute(null);
-                                                           }).DisposeWith(d);
+                                                           }).DisposeWith(taps);
                                                        else
                                                            this.WhenAnyValue(x => x.StormCenterStackLayoutWithTapGestureRecognizer.TransientTapGestures).Subscribe(delegate
                                                            {
                                                                ViewModel.GetStormCenterAccessKeyCommand.Execute(null);
                                                                ViewModel.GetStormCenterLinkCommand.Execute(null);
-                                                           }).DisposeWith(d);
+                                                           }).DisposeWith(taps);
                                                        break;
                                                }
 
@@ -404,11 +407,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                         else
                         {
                             this.Log().Info("Log For VVV 4:");
-                            var summaryBill = ViewModel.FetchAccounts.FirstOrDefault().LastBillData.SummaryOfBill;
-                            // The bill summary must contain items with exactly these texts,
-                            // because Value is read from the FirstOrDefault result.
-                            var bill_date = summaryBill.Items.FirstOrDefault(x => x.Text == @"DATE BILLED").Value;
-                            var due_date = summaryBill.Items.FirstOrDefault(x => x.Text == @"PAY BY DATE").Value;
+                            var summaryBill = ViewModel.FetchAccounts.FirstOrDefault().LastBillData?.SummaryOfBill;
+                            // Items are matched by exactly these texts; a missing bill or item
+                            // leaves the label empty.
+                            var bill_date = summaryBill?.Items.FirstOrDefault(x => x.Text == @"DATE BILLED")?.Value;
+                            var due_date = summaryBill?.Items.FirstOrDefault(x => x.Text == @"PAY BY DATE")?.Value;
                             billDateLabel.Text = bill_date;
                             billDateLabel.IsVisible = true;
                             dueDateLabel.Text = due_date;
