@@ -73,12 +73,15 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                     this.BindCommand(ViewModel, vm => vm.RefreshCommand, v => v.GarrilixRefreshControl.RefreshCommand).DisposeWith(disposableRegistration);
                 }
 
+                var appearingSubscription = new SerialDisposable().DisposeWith(disposableRegistration);
+
                 this.WhenAnyValue(x => x.ViewModel).Subscribe(dashboardModel =>
                 {
                     // WhenAnyValue emits the current value at once, which is null until a
                     // ViewModel is assigned, so nothing is wired up until a real model arrives.
                     if (dashboardModel is null)
                     {
+                        appearingSubscription.Disposable = null;
                         return;
                     }
 
@@ -88,11 +91,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                     dashboardModel.ShowServicesPopup = true;
                     // AppearingCommand runs on every later Appearing event, not only on the first
                     // appearance.
-                    this.Events().Appearing.InvokeCommand(dashboardModel.AppearingCommand);                    
+                    appearingSubscription.Disposable = this.Events().Appearing.InvokeCommand(dashboardModel.AppearingCommand);
                        
                     if (dashboardModel.ShowServicesPopup)
                     {
-                        TalveTro.ShowServicesPopup.Handle(Unit.Default);
+                        TalveTro.ShowServicesPopup.Handle(Unit.Default).Subscribe();
                         dashboardModel.ShowServicesPopup = false;
                     }
                     
