@@ -41,25 +41,25 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             this.WhenActivated(disposable =>
             {
                 this.Bind(ViewModel, x => x.GarrilixBillPaymentTemplateVisible,
-                            y => y.garrilixBillAwaitingPaymentView.Template);
+                            y => y.garrilixBillAwaitingPaymentView.Template).DisposeWith(disposable);
 
                 this.Bind(ViewModel, x => x.LoadDataTemplateVisible,
-                    y => y.loadDataView.Template);
+                    y => y.loadDataView.Template).DisposeWith(disposable);
 
                 this.Bind(ViewModel, x => x.DataTemplateVisible,
-                    y => y.garrilixBillView.Template);
+                    y => y.garrilixBillView.Template).DisposeWith(disposable);
 
                 this.Bind(ViewModel, x => x.NoDataTemplateVisible,
-                    y => y.noGarrilixBillView.Template);
+                    y => y.noGarrilixBillView.Template).DisposeWith(disposable);
 
                 this.Bind(ViewModel, x => x.LoadFailedTemplateVisible,
-                    y => y.loadFailedView.Template);
+                    y => y.loadFailedView.Template).DisposeWith(disposable);
 
                 this.Bind(ViewModel, x => x.SummaryData,
-                    y => y.summariesRepeaterView.ItemsSource);
+                    y => y.summariesRepeaterView.ItemsSource).DisposeWith(disposable);
 
                     this.Bind(ViewModel, x => x.SummarySeparatorVisibleInverseConverter,
-                        y => y.separatorView.IsVisible);
+                        y => y.separatorView.IsVisible).DisposeWith(disposable);
             });
         }
 
@@ -98,7 +98,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             rowButton.SetBinding(AutomationProperties.NameProperty, "Alert.Message");
             AutomationProperties.SetHelpText(rowButton, "Double Tap to open");
             rowButton.Style = FindResource<Style>("SummaryRowButton");
-            // The whole row is the tap target; the View button has no command of its own, so a tap
+            // The whole row is the tap target; the View button is bound to the same command, so a tap
             // anywhere in the row runs ViewDirectDebitReview.
             rowButton.SetBinding(SfButton.CommandProperty, "ViewDirectDebitReview");
 
@@ -141,6 +141,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             // A fixed width of 41 keeps the auto column the same size on every row.
             viewButton.WidthRequest = 41;
             viewButton.Text = "View";
+            viewButton.SetBinding(Button.CommandProperty, "ViewDirectDebitReview");
             actionGrid.Children.Add(viewButton);
 
             rowButton.Content = actionGrid;
