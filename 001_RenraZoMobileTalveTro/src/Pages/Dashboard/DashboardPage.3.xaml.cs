@@ -34,12 +34,12 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                     this.ViewModel.OnLoadSummary.Execute(SyncOption.SkipCache).Subscribe().DisposeWith(disposables);
                 }
 
-                // These subscriptions are not added to the disposables, so each activation adds
-                // another handler alongside the earlier ones.
-                this.ViewModel.OnCloseEarn.Subscribe(e => this.OnActionClicked(e));
-                this.ViewModel.OnCloseBurn.Subscribe(e => this.OnActionClicked(e));
+                // These subscriptions are added to the disposables, so each activation replaces
+                // the handlers of the earlier ones.
+                this.ViewModel.OnCloseEarn.Subscribe(e => this.OnActionClicked(e)).DisposeWith(disposables);
+                this.ViewModel.OnCloseBurn.Subscribe(e => this.OnActionClicked(e)).DisposeWith(disposables);
 
-                this.ViewModel.OnCloseSummaryDetail.Subscribe(this.OnTapOutSummaryDetail);
+                this.ViewModel.OnCloseSummaryDetail.Subscribe(this.OnTapOutSummaryDetail).DisposeWith(disposables);
             });
         }
 
