@@ -140,7 +140,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 if (AppSingleton.User.CustomerUsageInfo?.IsActivePremise == true && AppSingleton.User.IsOwner == true)
                 {
                     this.BindCommand(this.ViewModel, x => x.SelectedIndexChangedCommand, x => x.tabCarousel.Events().SelectionChanged)
-                        .DisposeWith(Disposables);
+                        .DisposeWith(disposables);
                 }
 
                 // Without MoveNext, the add-property interaction gets no handler either.
@@ -148,12 +148,13 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                 {
                     return;
                 }
-                tabCarousel.Processors.Add(
-                    new SwipeProcessor
+                var swipeProcessor = new SwipeProcessor
                     {
                         // Left to right
                         Command = this.ViewModel.MoveNext
-                    });
+                    };
+                tabCarousel.Processors.Add(swipeProcessor);
+                Disposable.Create(() => tabCarousel.Processors.Remove(swipeProcessor)).DisposeWith(disposables);
                 
                 this.ViewModel.Handle.RegisterHandler(async context =>
                 {
