@@ -166,6 +166,16 @@ namespace TalveTro.Tests.Jobs
         }
 
         [Fact]
+        public async Task WhatsNewBannerOpensThePromotionOnceForThisVersion()
+        {
+            await using var phone = await AtHomeSiteAsync();
+
+            Assert.Contains("Using the app just got easier", phone.Until(phone.Screen, "What’s new?"));
+            phone.Until("tap What’s new?", "page PromotionNotificationPopup");
+            Assert.DoesNotContain("What’s new?", phone.Until("tap Close", "page DashboardPage"));
+        }
+
+        [Fact]
         public async Task QuicklinkOpensItsPageInTheBrowser()
         {
             await using var phone = await AtHomeSiteAsync();

@@ -64,7 +64,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
         {
             if (_appConfiguration.CurrentVersion != _versionTracking.CurrentVersion)
             {
-                ShouldShowPromotion = false;
+                ShouldShowPromotion = true;
                 return;
             }
 
