@@ -71,8 +71,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
             _tariffDetailsCache
                 .TariffDetails
                 .Connect()
-                .Bind(_tariffs)
                 .ObserveOn(_schedulerProvider.MainThread)
+                .Bind(_tariffs)
                 .DisposeMany()
                 .Subscribe();
 
@@ -96,12 +96,17 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
 
             _executingViewTariffDetails = true;
 
-            _analyticsTracker.TrackEvent("Dashboard_TariffDetailsClicked");
-            var model = _serviceLocator.GetInstance<Shared.TariffDetailsPageModel>();
-            await _navigationService.PushModal(model);
-
-            // The flag is cleared only after PushModal completes.
-            _executingViewTariffDetails = false;
+            try
+            {
+                _analyticsTracker.TrackEvent("Dashboard_TariffDetailsClicked");
+                var model = _serviceLocator.GetInstance<Shared.TariffDetailsPageModel>();
+                await _navigationService.PushModal(model);
+            }
+            finally
+            {
+                // The flag is cleared only after PushModal completes or fails.
+                _executingViewTariffDetails = false;
+            }
         }
 
         public void ObserveCollections()
