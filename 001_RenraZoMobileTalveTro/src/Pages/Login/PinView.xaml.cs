@@ -115,6 +115,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
                 // Deleting this digit moves focus back one box, so backspacing walks toward the
                 // first box.
                 Entry3.Focus();
+                Pin = Entry1.Text + Entry2.Text + Entry3.Text + Entry4.Text;
+                PinEntered = false;
             }
         }
 
