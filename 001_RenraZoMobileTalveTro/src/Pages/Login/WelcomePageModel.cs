@@ -47,10 +47,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Login
             _browser = browser;
             _serviceLocator = serviceLocator ?? ServiceLocator.Current;
 
-            // IsBusy follows the initializer's IsInitialized value and is updated on the main
+            // IsBusy is the inverse of the initializer's IsInitialized value and is updated on the main
             // thread.
             this
                 .WhenAnyValue(x => x._formsInitializer.IsInitialized)
+                .Select(isInitialized => !isInitialized)
                 .ObserveOn(schedulerProvider.MainThread)
                 .ToPropertyEx(this, x => x.IsBusy, scheduler: _schedulerProvider.MainThread);
 
