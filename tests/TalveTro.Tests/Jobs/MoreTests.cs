@@ -82,7 +82,11 @@ namespace TalveTro.Tests.Jobs
             Assert.Contains("error: Please confirm your new email address. Email addresses must match.", screen);
             Assert.Contains("<OK, next> [disabled]", screen);
 
-            phone.Run("type New email address sam.taylor@example.com", "type Confirm new email address sam.taylor@example.com", "tap OK, next");
+            phone.Run("type New email address sam.taylor@example.com", "type Confirm new email address sam.taylor@example.com");
+            screen = phone.Run("type New email address sam.tailor@example.com");
+            Assert.Contains("error: Please confirm your new email address. Email addresses must match.", screen);
+            Assert.Contains("<OK, next> [disabled]", screen);
+            phone.Run("type New email address sam.taylor@example.com", "tap OK, next");
             Assert.Contains("Email address already in use", phone.Run("type Password " + SignedInServices.Password, "tap Submit"));
             Assert.Contains("[Password: ]", phone.Run("answer OK"));
             Assert.Contains("Incorrect password", phone.Run("type Password wrong-1", "tap Submit"));

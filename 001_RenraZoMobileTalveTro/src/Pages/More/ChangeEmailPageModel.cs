@@ -156,8 +156,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.More
                             ? string.Empty
                             : EmailValidationError);
             
-            // The confirmation is compared with NewEmail only when ConfirmEmail itself changes.
-            this.WhenAnyValue(x => x.ConfirmEmail)
+            // The confirmation is compared with NewEmail whenever either field changes.
+            this.WhenAnyValue(x => x.ConfirmEmail, x => x.NewEmail, (confirmEmail, newEmail) => confirmEmail)
                 .ObserveOn(schedulerProvider.MainThread)
                 .Subscribe(x => ConfirmEmailErrorText =
                     string.IsNullOrEmpty(x)
