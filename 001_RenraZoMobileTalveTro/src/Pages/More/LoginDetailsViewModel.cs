@@ -29,7 +29,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.More
         private string SetPassword()
         {
             string newString = "";
-            for (var i = 0; i < Password.Count(); i++)
+            for (var i = 0; i < (Password ?? "").Count(); i++)
             {
                 newString += Device.RuntimePlatform == "Android" ? "● " : "●";
             }
