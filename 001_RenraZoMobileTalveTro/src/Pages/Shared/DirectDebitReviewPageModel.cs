@@ -270,12 +270,14 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
         }
 
         /// <summary>
-        /// Errors from the eligibility checks are reported, but they do not set ApiErrored.
+        /// Errors from the eligibility checks are reported and set ApiErrored.
         /// </summary>
         private void PerformChecks_OnError(Exception e)
         {
             _apiErrorHandler.HandleException(e);
             _errorReporter.TrackError(e);
+            // Setting ApiErrored turns on ShowError and ShowApiFallout.
+            ApiErrored = true;
         }
 
         private async Task OnLoad()
