@@ -32,7 +32,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.SiteSelection
                                                                              header.GetFlags() |
                                                                              MiscHelper.BugFix_RespectRTLScriptDirection()));
 
-                                   this.BindCommand(
+                                   d(this.BindCommand(
                                                     this.ViewModel,
                                                     vm => vm.Back,
                                                     v => v.BackButton,
@@ -40,7 +40,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.SiteSelection
                                                     mapCanExecute: nameof(Button.IsEnabled),
                                                     mapVisibility: nameof(Button.IsVisible),
                                                     mapText: nameof(Button.Text),
-                                                    converter: ImageResourceConverter.Default);
+                                                    converter: ImageResourceConverter.Default));
 
                                    // Hands the picked location to the view model. The lambda reads
                                    // ViewModel each time it runs, so it always uses the current
