@@ -88,23 +88,22 @@ namespace RenraZo.Mobile.TalveTro.Pages.SiteSelection
                 d(this.OneWayBind(this.ViewModel,
                     vm => vm.IsActiveClockPlan,
                     v => v.DefaultPlanLabelPopup.IsVisible));
-                // The command is assigned to the checkbox's StateChangedCommand property rather
-                // than hooked to an event. It therefore runs on every state change, whether the
-                // box is checked or unchecked.
+                // The command is hooked to the checkbox's StateChanged event. It therefore runs on
+                // every state change, whether the box is checked or unchecked.
                 d(this.BindCommand(this.ViewModel,
                     vm => vm.ShowBusinessPlanPopupCommand,
                     v => v.DefaultPlanCheckbox,
-                    nameof(SfCheckBox.StateChangedCommand)));
+                    nameof(SfCheckBox.StateChanged)));
                 d(this.BindCommand(this.ViewModel,
                     vm => vm.ShowBusinessPlanPopupCommand,
                     v => v.DefaultPlanCheckboxPopup,
-                    nameof(SfCheckBox.StateChangedCommand)));
+                    nameof(SfCheckBox.StateChanged)));
                 // Dismissing is done through a view model command because the IsOpen binding
                 // cannot carry a close back from the view.
                 d(this.BindCommand(this.ViewModel,
                     vm => vm.DismissSiteInformationCommand,
                      v => v.DismissButton,
-                     nameof(SfButton.ClickCommand)));
+                     nameof(SfButton.Clicked)));
             });
         }
     }
