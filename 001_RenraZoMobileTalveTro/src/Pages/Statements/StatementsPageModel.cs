@@ -215,12 +215,13 @@ namespace RenraZo.Mobile.TalveTro.Pages.Statements
             RetryServiceStatus = ReactiveCommand.CreateFromTask(OnRetryServiceStatus, null, _schedulerProvider.MainThread);
             RetryServiceStatus.ThrownExceptions.Subscribe(errorReporter.TrackError);
 
-            // Enabled only while Load or Refresh is executing. At other times, invoking it through
-            // InvokeCommand is ignored.
+            // Enabled only while Load, Refresh or a statement query is executing. At other times,
+            // invoking it through InvokeCommand is ignored.
             CancelInFlightQueries =
                 ReactiveCommand.Create(() => { },
                     this.WhenAnyObservable(x => x.Load.IsExecuting, y => y.Refresh.IsExecuting,
-                        (x, y) => x || y));
+                        z => z.LoadStatements.IsExecuting, w => w.RefreshStatements.IsExecuting,
+                        (x, y, z, w) => x || y || z || w));
 
             ViewStatement = ReactiveCommand.CreateFromTask<StatementHistoryViewModel>(OnViewStatement, null, _schedulerProvider.MainThread);
             ViewStatement.ThrownExceptions.Subscribe(errorReporter.TrackError);
@@ -475,7 +476,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Statements
         
         private async Task PerformSmartCheck(Func<Task> operation, IInterrupted interrupted)
         {
-            if (_featureToggles.IsEnabled("ServiceOutage", true))
+            if (_featureToggles?.IsEnabled("ServiceOutage", true) ?? true)
             {
                 await _serviceStatusController.GetBillsStatus();
 
