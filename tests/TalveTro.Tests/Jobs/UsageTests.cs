@@ -46,6 +46,24 @@ namespace TalveTro.Tests.Jobs
         }
 
         [Fact]
+        public async Task SiteWithSmartMetersOpensOnUsageAfterASiteWithReadingsOnly()
+        {
+            await using var phone = await DeviceHost.StartAsync();
+            phone.FirstRun();
+            phone.Until(phone.Screen, "page SiteSelectionPage");
+            phone.Until("tap Flat 3, 41 Mill Street, Hollowbrook, HB1 2DL", "page DashboardPage");
+            Assert.Contains("page UsageReadingsPage: Meter Readings", phone.Run("tab Usage"));
+
+            phone.Run("tab Dashboard");
+            phone.Until("tap SWITCH SITE", "page SiteSelectionPage");
+            phone.Until("tap " + Steps.HomeSite, "HB3 7QT");
+            var screen = phone.Run("tab Usage");
+
+            Assert.Contains("segments: *Electricity Usage* | Gas Readings", screen);
+            Assert.Contains("chart Electricity: ", screen);
+        }
+
+        [Fact]
         public async Task FuelSegmentsPickTheChart()
         {
             await using var phone = await StartDualFuelAsync();

@@ -114,10 +114,9 @@ namespace RenraZo.Mobile.TalveTro.Pages.UsageReadings
                         new SfSegmentItem{Text =projectedSmartTitle}
                     };
 
-                    // This writes the backing field directly, so the setter's change notification
-                    // and OnPageSelection do not run. In the Both case ShowUsageOrReadings stays
-                    // as it was until a segment is picked or OnViewAppearing sets the index.
-                    _selectedSegmentIndex = SmartSegmentIndex;
+                    // This goes through the setter, so the change notification and OnPageSelection
+                    // run and ShowUsageOrReadings matches the smart segment.
+                    SelectedSegmentIndex = SmartSegmentIndex;
                     break;
 
                 case EnergyUsageTypes.SmartOnly:
@@ -167,29 +166,38 @@ namespace RenraZo.Mobile.TalveTro.Pages.UsageReadings
             _hasLoaded = true;
             // Observable.Start returns at once, so the task handed back below completes before
             // either child page model has finished loading. The async work is scheduled on the
-            // main thread.
+            // main thread. A failed load is reported and clears the flag, so the next appearance tries
+            // again.
             Observable.Start(async () =>
             {
-                switch (_accountsService.EnergyUsage)
+                try
                 {
-                    case EnergyUsageTypes.Both:
-                        var usageTask = _usagePageModel.OnViewAppearing();
-                        var readingTask = _readingsPageModel.OnViewAppearing();
-                        await Task.WhenAll(usageTask, readingTask);
-                        break;
+                    switch (_accountsService.EnergyUsage)
+                    {
+                        case EnergyUsageTypes.Both:
+                            var usageTask = _usagePageModel.OnViewAppearing();
+                            var readingTask = _readingsPageModel.OnViewAppearing();
+                            await Task.WhenAll(usageTask, readingTask);
+                            break;
 
-                    case EnergyUsageTypes.SmartOnly:
-                        await _usagePageModel.OnViewAppearing();
-                        ShowUsageOrReadings = UsageOrReadings.EnergyUsage;
-                        break;
+                        case EnergyUsageTypes.SmartOnly:
+                            await _usagePageModel.OnViewAppearing();
+                            ShowUsageOrReadings = UsageOrReadings.EnergyUsage;
+                            break;
 
-                    case EnergyUsageTypes.LegacyOnly:
-                        await _readingsPageModel.OnViewAppearing();
-                        ShowUsageOrReadings = UsageOrReadings.MeterReadings;
-                        break;
+                        case EnergyUsageTypes.LegacyOnly:
+                            await _readingsPageModel.OnViewAppearing();
+                            ShowUsageOrReadings = UsageOrReadings.MeterReadings;
+                            break;
 
-                    default:
-                        throw new ArgumentOutOfRangeException();
+                        default:
+                            throw new ArgumentOutOfRangeException();
+                    }
+                }
+                catch (Exception e)
+                {
+                    _errorReporter.TrackError(e);
+                    _hasLoaded = false;
                 }
             }, _schedulerProvider.MainThread);
 
