@@ -8,7 +8,7 @@ namespace RenraZo.Mobile.TalveTro.Services.Caches
     /// Button and link content for migration screens, also used by the unsupported-version and
     /// meter-read screens.
     /// </summary>
-    public class MigrationCTA
+    public class MigrationCTA : ReactiveObject
     {
         [Reactive] public string PrimaryCtaText { get; set; }
         [Reactive] public string PrimaryCtaDestination { get; set; }
