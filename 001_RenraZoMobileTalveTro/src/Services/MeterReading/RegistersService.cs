@@ -111,6 +111,7 @@ namespace RenraZo.Mobile.TalveTro.Services.MeterReading
                 .ObserveOn(_schedulerProvider.MainThread)
                 .DisposeMany()
                 .Subscribe());
+            this.RaisePropertyChanged(nameof(Registers));
 
 
             // This pipeline has no sort, so the serial comes from the first register in cache
