@@ -62,7 +62,7 @@ namespace RenraZo.Mobile.TalveTro.Services.MigrationStatus
             _migrationContentCache = migrationContentCache;
             _navigationService = navigationService;
             _serviceLocator = serviceLocator ?? ServiceLocator.Current;
-            _featureToggles = featureToggles;
+            _featureToggles = featureToggles ?? _serviceLocator.GetInstance<IFeatureToggles>();
         }
 
         public async Task<bool> GetMigrationStatuses()
