@@ -22,9 +22,11 @@ namespace TalveTro.Droid.Bootstrap
             // activity to SetStartPage.
             _activity = activity;
             ISchedulerProvider schedularProvider = ServiceLocator.Current.GetInstance<ISchedulerProvider>();
-            // The returned observable is not subscribed to or awaited, so a failure inside
-            // OnStartup is not observed here.
-            System.Reactive.Linq.Observable.Start(async () => await OnStartup(), schedularProvider.ThreadPool);
+            // The startup task is observed here so that a failure inside OnStartup is reported.
+            System.Reactive.Linq.Observable.Start(async () => await OnStartup(), schedularProvider.ThreadPool)
+                .Subscribe(startup => startup.ContinueWith(
+                    t => ServiceLocator.Current.GetInstance<IErrorReporter>().TrackError(t.Exception),
+                    TaskContinuationOptions.OnlyOnFaulted));
         }
 
         private static async Task OnStartup()
