@@ -196,14 +196,14 @@ namespace TalveTro.Droid
             _bottomNavigation.LabelVisibilityMode = LabelVisibilityMode.LabelVisibilityLabeled;
             _bottomNavigation.SetOnItemSelectedListener(this);
 
-            // Both casts must succeed; if either view is not an AppCompatTextView the cast gives
-            // null and setting its Typeface throws.
+            // Each menu item id resolves to the item's container view, so the font is set on the
+            // text views found inside it.
             new[]
                 {
-                    _bottomNavigation.FindViewById(Resource.Id.action_dashboard) as AndroidX.AppCompat.Widget.AppCompatTextView,
-                    _bottomNavigation.FindViewById(Resource.Id.action_usage) as AndroidX.AppCompat.Widget.AppCompatTextView
+                    _bottomNavigation.FindViewById(Resource.Id.action_dashboard),
+                    _bottomNavigation.FindViewById(Resource.Id.action_usage)
                 }
-                .ForEach(x => { x.Typeface = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "MuseoSansRounded_300.otf"); });
+                .ForEach(x => { SetLabelTypeface(x, Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "MuseoSansRounded_300.otf")); });
 
             // The title text follows the view model title, and ShowTitle toggles between the title
             // text and the logo, so exactly one of the two is visible.
@@ -364,6 +364,21 @@ namespace TalveTro.Droid
         {
             _fragmentLoaded = true;
             HandleMenu(id);
+        }
+
+        private static void SetLabelTypeface(Android.Views.View view, Typeface typeface)
+        {
+            if (view is TextView textView)
+            {
+                textView.Typeface = typeface;
+            }
+            else if (view is ViewGroup group)
+            {
+                for (var i = 0; i < group.ChildCount; i++)
+                {
+                    SetLabelTypeface(group.GetChildAt(i), typeface);
+                }
+            }
         }
 
         private static string GetPageTitle(int pageId)
