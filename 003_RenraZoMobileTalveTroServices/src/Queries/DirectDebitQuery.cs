@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Net.Http;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -60,9 +59,8 @@ namespace RenraZo.Mobile.TalveTro.Services.Queries
                     var directDebitDetails = await FetchDirectDebitDetails(accountIds)
                         .ConfigureAwait(false);
 
-                    // Because FetchDirectDebitDetails swallows errors and returns an empty
-                    // collection, a failed request overwrites a good cached value with an empty
-                    // one here.
+                    // FetchDirectDebitDetails rethrows errors, so a failed request never reaches
+                    // this insert and the cached value is left as it was.
                     await _blobCache
                         .InsertObject(cacheKey, directDebitDetails, absoluteExpiration)
                         .GetAwaiter();
@@ -95,11 +93,10 @@ namespace RenraZo.Mobile.TalveTro.Services.Queries
             }
             catch (Exception exception)
             {
-                // Errors are reported and turned into an empty collection rather than rethrown, so
-                // callers never see OnError from a failed request and cannot tell failure from no
-                // setups.
+                // Errors are reported and rethrown, so callers see OnError from a failed request
+                // and can tell failure from no setups.
                 _errorReporter.TrackError(exception);
-                return new Collection<PaymentMethodAccountSetup>();
+                throw;
             }
             finally
             {
