@@ -45,8 +45,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
             // disposes tariff rows as the cache removes them.
             _tariffDetailsCache.TariffDetails
                                   .Connect()
-                                  .Bind(out _tariffs)
                                   .ObserveOn(_schedulerProvider.MainThread)
+                                  .Bind(out _tariffs)
                                   .DisposeMany()
                                   .Subscribe();
 
