@@ -252,14 +252,20 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
             }
 
             _executingSubmitMeterReading = true;
-            await _stateAwarePopups.PopAsync();
-            _analyticsTracker.TrackEvent("AccountSummary_SubmitReadingClicked");
-            var submitMeterReadingViewModel = _serviceLocator.GetInstance<SubmitMeterReadingPageModel>();
-            // The account number must be set before the push so the reading page opens for this
-            // account.
-            submitMeterReadingViewModel.AccountNo = AccountNo;
-            await _navigationService.PushModal(submitMeterReadingViewModel);
-            _executingSubmitMeterReading = false;
+            try
+            {
+                await _stateAwarePopups.PopAsync();
+                _analyticsTracker.TrackEvent("AccountSummary_SubmitReadingClicked");
+                var submitMeterReadingViewModel = _serviceLocator.GetInstance<SubmitMeterReadingPageModel>();
+                // The account number must be set before the push so the reading page opens for this
+                // account.
+                submitMeterReadingViewModel.AccountNo = AccountNo;
+                await _navigationService.PushModal(submitMeterReadingViewModel);
+            }
+            finally
+            {
+                _executingSubmitMeterReading = false;
+            }
         }
 
         private async Task ViewBillsAsync()
@@ -303,11 +309,17 @@ namespace RenraZo.Mobile.TalveTro.Pages.Shared
             }
 
             _executingViewTariffDetails = true;
-            await _stateAwarePopups.PopAsync();
-            _analyticsTracker.TrackEvent("AccountSummary_ViewTariffClicked");
-            var tariffDetailsPageModel = _serviceLocator.GetInstance<TariffDetailsPageModel>();
-            await _navigationService.PushModal(tariffDetailsPageModel);
-            _executingViewTariffDetails = false;
+            try
+            {
+                await _stateAwarePopups.PopAsync();
+                _analyticsTracker.TrackEvent("AccountSummary_ViewTariffClicked");
+                var tariffDetailsPageModel = _serviceLocator.GetInstance<TariffDetailsPageModel>();
+                await _navigationService.PushModal(tariffDetailsPageModel);
+            }
+            finally
+            {
+                _executingViewTariffDetails = false;
+            }
         }
 
         private async Task CloseAccountActionSelectorAsync()

@@ -221,12 +221,17 @@ namespace RenraZo.Mobile.TalveTro.Services.DirectDebit
 
             _executingShowDirectDebit = true;
 
-            // The page model is resolved from the locator on every call.
-            _directDebitReviewPageModel = _serviceLocator.GetInstance<DirectDebitReviewPageModel>();
-            _directDebitReviewPageModel.DirectDebitAccount = directDebitAccountViewModel;
-            await _navigationService.PushModal(_directDebitReviewPageModel);
-
-            _executingShowDirectDebit = false;
+            try
+            {
+                // The page model is resolved from the locator on every call.
+                _directDebitReviewPageModel = _serviceLocator.GetInstance<DirectDebitReviewPageModel>();
+                _directDebitReviewPageModel.DirectDebitAccount = directDebitAccountViewModel;
+                await _navigationService.PushModal(_directDebitReviewPageModel);
+            }
+            finally
+            {
+                _executingShowDirectDebit = false;
+            }
         }
     }
 }
