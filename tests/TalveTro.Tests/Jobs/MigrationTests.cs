@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TalveTro.Tests.Jobs
 {
-    /// <summary>Moving supplier (J37, J38), the full-screen error (J39), service outage (J40), unsupported version (J41).</summary>
+    /// <summary>Moving supplier, the full-screen error, service outage and the unsupported version.</summary>
     public class MigrationTests
     {
         private const string MovingSite = "Flat 3, 41 Mill Street, Hollowbrook, HB1 2DL";

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace TalveTro.Tests.Jobs
 {
-    /// <summary>The More tab's jobs (J27-J36), each from the start.</summary>
+    /// <summary>The More tab's jobs, each from the start.</summary>
     public class MoreTests
     {
         private const string NewPassword = "Fresh-2025";

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TalveTro.Tests.Jobs
 {
-    /// <summary>J20 smart usage, J21 drilling into it, J22b smart-usage reminders.</summary>
+    /// <summary>Smart usage, drilling into it, and smart-usage reminders.</summary>
     public class UsageTests
     {
         private static readonly CultureInfo English = new CultureInfo("en-GB");
