@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 public partial class DashboardPage
     {
-        private sealed partial class mh
+        private sealed partial class PlaceholderTemplate
         {
             internal object LoadDataTemplate()
             {
