@@ -18,8 +18,7 @@ namespace RenraZo.Mobile.TalveTro.Converters
 
                 if (isColor)
                 {
-                    var hex = valueColor.ToHex();
-                    return hex;
+                    return valueColor.ToHex();
                 }
 
                 return Color.Default;

@@ -17,8 +17,7 @@ namespace RenraZo.Mobile.TalveTro.Converters
                 // red gives 0.299 and white text.
                 double luminance = 0.299 * color.R + 0.587 * color.G + 0.114 * color.B;
 
-                Color valueColor = luminance > 0.5 ? Color.Black : Color.White;
-                return valueColor;
+                return luminance > 0.5 ? Color.Black : Color.White;
             }
 
             return Color.Default;

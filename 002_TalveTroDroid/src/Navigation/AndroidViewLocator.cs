@@ -123,9 +123,7 @@ namespace TalveTro.Droid.Navigation
 				return null;
 			}
 
-			var viewTypeName = ViewModelToViewFunc.Invoke(viewModelType);
-
-			return viewTypeName;
+			return ViewModelToViewFunc.Invoke(viewModelType);
 		}
 
 		/// <summary>

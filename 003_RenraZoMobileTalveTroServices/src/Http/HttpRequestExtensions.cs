@@ -32,8 +32,7 @@ namespace RenraZo.Mobile.TalveTro.Services.Http
             // A value of any other type under the key is ignored and null is returned.
             if (request.Properties.TryGetValue(TimeoutPropertyKey, out var value) && value is TimeSpan)
             {
-                var timeout = (TimeSpan)value;
-                return timeout;
+                return (TimeSpan)value;
             }
 
             return null;

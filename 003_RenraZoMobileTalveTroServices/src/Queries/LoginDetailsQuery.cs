@@ -28,9 +28,7 @@ namespace RenraZo.Mobile.TalveTro.Services.Queries
         /// </summary>
         public async Task<LoginDetails> GetLoginDetails(string cacheKey)
         {
-            var results = await FetchLoginDetails();
-
-            return results;
+            return await FetchLoginDetails();
         }
 
         private async Task<LoginDetails> FetchLoginDetails()

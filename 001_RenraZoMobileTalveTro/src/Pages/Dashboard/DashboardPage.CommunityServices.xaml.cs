@@ -241,7 +241,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                                    catch (Exception ex)
                                    {
 
-                                       this.ViewModel.AppInsights().TrackException(ex as System.Exception);
+                                       this.ViewModel.AppInsights().TrackException(ex);
 
                                    }
                                }
