@@ -239,8 +239,8 @@ namespace RenraZo.Mobile.TalveTro.Pages.UsageReadings
 
         private void OnPageSelection()
         {
-            // Only index 0 shows usage. Any other index shows meter readings.
-            ShowUsageOrReadings = _selectedSegmentIndex == 0 ? UsageOrReadings.EnergyUsage : UsageOrReadings.MeterReadings;
+            // Only the smart segment shows usage. Any other index shows meter readings.
+            ShowUsageOrReadings = _selectedSegmentIndex == SmartSegmentIndex ? UsageOrReadings.EnergyUsage : UsageOrReadings.MeterReadings;
         }
     }
 }
