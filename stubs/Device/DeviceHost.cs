@@ -147,7 +147,7 @@ namespace TalveTro.Device
             }
             catch (FileNotFoundException)
             {
-                throw new InvalidOperationException(AppAssembly + ".dll is not next to the device host: build 002_TalveTroDroid.");
+                throw new InvalidOperationException(AppAssembly + ".dll is not next to the device host: build TalveTro.Droid.");
             }
 
             if (!app.GetTypes().Any(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true))
