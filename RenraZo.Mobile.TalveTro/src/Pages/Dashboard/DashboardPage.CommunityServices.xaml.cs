@@ -188,9 +188,11 @@ namespace RenraZo.Mobile.TalveTro.Pages.Dashboard
                                                        }
                                                        else
                                                        {
-                                                           // With the flag off, this navigates right away,
-                                                           // while the coverage handler runs, not on a tap.
-                                                           ViewModel.NavigateToRewards();
+                                                           // With the flag off, the tile still waits for a tap.
+                                                           this.WhenAnyValue(x => x.RewardStackLayoutWithTapGestureRecognizer.TransientTapGestures).Subscribe(delegate
+                                                           {
+                                                               ViewModel.NavigateToRewards();
+                                                           }).DisposeWith(taps);
                                                        }
                                                        break;
 

@@ -28,7 +28,7 @@ namespace RenraZo.Mobile.TalveTro.Pages.SiteSelection
                                    // Both header labels get the flags from MiscHelper added on top
                                    // of their existing ones, so flags already set are kept.
                                    var headers = new[] { this.LocateSitesHeaderLabel, this.ChangeSiteHeaderLabel };
-                                   headers.ForEach(header => Device.SetFlags(
+                                   headers.ForEach(header => header.SetFlags(
                                                                              header.GetFlags() |
                                                                              MiscHelper.BugFix_RespectRTLScriptDirection()));
 
